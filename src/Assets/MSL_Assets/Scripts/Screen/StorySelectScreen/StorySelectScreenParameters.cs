@@ -1,0 +1,5 @@
+public class StorySelectScreenParameters : StateParameters
+{
+	public string GoToStory;
+	public int GoToAct = -1;
+}

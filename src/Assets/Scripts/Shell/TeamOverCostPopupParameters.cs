@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+using UnityEngine;
+
+using TMPro;
+
+public class TeamOverCostPopupParameters : StateParameters
+{
+    public List<InventoryUnitDataDB> teamUnits;
+}

@@ -1,0 +1,6 @@
+using System;
+
+public class CapacityReachedPopupParameters : StateParameters
+{
+  public Action<bool> expandFinishCallback;
+}

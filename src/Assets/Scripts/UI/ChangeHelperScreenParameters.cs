@@ -1,0 +1,4 @@
+public class ChangeHelperScreenParameters : StateParameters
+{
+  public InventoryScreen.UnitsSelectedDelegate helperUpdatedDelegate;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DebugActPreviewParameters : StateParameters
+{
+	public InventoryUnitDataDB baseUnit;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ArrowProjectileAttackerEffect : SpecialEffectBase
+{
+
+	public void ShootArrow()
+	{
+	}
+}

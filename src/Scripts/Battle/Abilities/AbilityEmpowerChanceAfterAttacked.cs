@@ -1,0 +1,38 @@
+using System.Collections;
+
+public class AbilityEmpowerChanceAfterAttacked : AbilityBase
+{
+    protected Fx m_chance;
+
+    public AbilityEmpowerChanceAfterAttacked()
+        : base()
+    {
+        m_chance = 0;
+    }
+
+    public override void InitWithMetaData(AbilityMetaData abilityMetaData)
+    {
+        base.InitWithMetaData(abilityMetaData);
+    }
+
+    public override void OnAdd()
+    {
+        base.OnAdd();
+        m_chance = m_metaData.GetFloatVariable("Chance");
+    }
+
+    public override void OnDefendFinish(UnitInstance attacker, uint finalDamageDealt, SkirmishParameters skirmishParameters, TimingScore[] scores)
+    {
+        if (m_unitInstance.IsAlive && AceScripter.RandomFloat() < m_chance)
+        {
+            Activate();
+        }
+    }
+
+    protected override IEnumerator MainAbilityAction()
+    {
+        var ae = AceScripter.CreateAbility<AbilityKeywordEmpowered>("Empowered");
+        m_unitInstance.AddAbility(ae);
+        yield break;
+    }
+}

@@ -1,0 +1,5 @@
+using System;
+
+public class CrystalStoreScreenParameters : StateParameters {
+	public System.Action<bool> purchaseFinishedCallback;
+}

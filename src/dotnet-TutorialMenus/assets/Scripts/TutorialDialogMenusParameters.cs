@@ -1,0 +1,4 @@
+public class TutorialDialogMenusParameters : StateParameters
+{
+    public TutorialManager.TutorialJITMenu tutorial;
+}

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using MiniJSON;
 
-using Tempo;
 
 public class TStartBattle : YahooRequest {
     private int m_partyIndex;

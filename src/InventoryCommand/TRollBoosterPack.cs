@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using MiniJSON;
 using UnityEngine;
 
-using Tempo;
 
 public class TRollBoosterPack : YahooRequest {
     private string m_boosterPackId;

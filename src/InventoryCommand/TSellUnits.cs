@@ -3,7 +3,6 @@ using System.Linq;
 using MiniJSON;
 using UnityEngine;
 
-using Tempo;
 
 public class TSellUnits : YahooRequest {
     private uint[] m_unitIds;

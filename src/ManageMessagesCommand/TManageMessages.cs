@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MiniJSON;
-using Tempo;
 
 public class TManageMessages : YahooRequest {
     private List<string> m_messageIdsToView;

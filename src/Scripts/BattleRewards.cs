@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using MinigameDataContracts;
 
 public class BattleRewards : BaseShellScreen
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using MiniJSON;
 using UnityEngine;
 
-using Tempo;
 
 public class TGetSocial : YahooRequest {
 

@@ -7,7 +7,6 @@ using MiniJSON;
 using UnityEngine;
 using PlayerIOClient;
 
-using Tempo;
 
 public class TLoginRefresh : YahooRequest {
     private int m_timezoneOffsetMinutes;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ClientAPI.Data;
-using OkraClient;
 using PlayerIOClient;
 
 public class KragleNodeTutorialsKode : KragleNodeKode

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AudioMixer;
 
 public class SharedMusicPlayer : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using OkraProphecyClient;
 
 public class MinigameManager : MonoBehaviour, MiniGameListener
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using EvdaLor.Animation;
 using UnityEngine;
 
 /// <summary>

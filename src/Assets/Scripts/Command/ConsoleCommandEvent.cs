@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using OkraClient;
 
 public class ConsoleCommandEvent
 {

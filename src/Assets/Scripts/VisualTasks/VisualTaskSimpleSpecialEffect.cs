@@ -2,7 +2,6 @@ using System.Collections;
 
 using UnityEngine;
 
-using StateBehaviors;
 
 /// <summary>
 /// Visual Task for creating a simple special effect on a unit or at a process location.

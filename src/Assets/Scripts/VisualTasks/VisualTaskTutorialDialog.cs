@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using StateBehaviors;
 
 /// <summary>
 /// Visual Task that shows a tutorial encounter message until it is dismissed

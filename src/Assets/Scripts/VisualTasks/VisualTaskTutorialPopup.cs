@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using StateBehaviors;
 
 /// <summary>
 /// Visual Task for a tutorial popup. Popups are no longer shown, so the task completes at once.

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using StateBehaviors;
 
 /// <summary>
 /// Visual Task to see the stats details of a unit

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FensaRio.Collections;
 
 // Normally, KRAGL doesn't have a way to call methods on instances, and it's static only,
 // but we're throwing that away and going with instance methods.

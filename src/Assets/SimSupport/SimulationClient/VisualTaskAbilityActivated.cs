@@ -1,5 +1,4 @@
 using UnityEngine;
-using FensaRio.Collections;
 
 public class VisualTaskAbilityActivated : AbstractVisualTask
 {

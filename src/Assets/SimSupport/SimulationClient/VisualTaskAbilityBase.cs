@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using FensaRio.Collections;
 
 // As of this writing, it seems a bit overkill, but this is going to be the base for all the
 // abilities which will do a lot of stuff that has a high chance of being overlapping.

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FensaRio.Collections;
 
 public class VisualTaskAttackUnit : AbstractVisualTask, MiniGameListener
 {

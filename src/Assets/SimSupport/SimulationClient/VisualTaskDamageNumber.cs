@@ -1,4 +1,3 @@
-using FensaRio.Collections;
 using UnityEngine;
 
 public class VisualTaskDamageNumber : AbstractVisualTask

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PlayerIOClient;
-using OkraClient;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

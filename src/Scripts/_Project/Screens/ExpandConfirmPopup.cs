@@ -1,5 +1,4 @@
 using PlayerIOClient;
-using OkraClient;
 using UnityEngine;
 using TMPro;
 

@@ -1,0 +1,10 @@
+// Stand-in
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public class TMP_Text : MaskableGraphic
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in
+namespace TMPro
+{
+	public class TMP_TextInfo
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in
+namespace TMPro
+{
+	public class TextMeshPro : TMP_Text
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in
+namespace TMPro
+{
+	public class TextMeshProUGUI : TMP_Text
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.AnimationEvent: the parameters an animation event hands to its method.
+namespace UnityEngine
+{
+	public class AnimationEvent
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.AudioClip: a name and a length.
+namespace UnityEngine
+{
+	public class AudioClip : Object
+	{
+	}
+}

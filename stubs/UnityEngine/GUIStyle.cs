@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.GUIStyle
+namespace UnityEngine
+{
+	public class GUIStyle
+	{
+	}
+}

@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine.Input: the pointer and keys that the player or a test sends in, one frame at a time.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		private static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_keysQueued = new HashSet<KeyCode>();
+		private static bool s_mouseHeld;
+
+		public static Vector3 mousePosition { get; set; }
+
+		public static bool multiTouchEnabled { get; set; }
+
+		public static void PressKey(KeyCode key)
+		{
+			s_keysQueued.Add(key);
+		}
+
+		public static void SetMouseButton(bool held)
+		{
+			s_mouseHeld = held;
+		}
+
+		internal static void BeginFrame()
+		{
+			s_keysDown.Clear();
+			s_keysDown.UnionWith(s_keysQueued);
+			s_keysQueued.Clear();
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return s_keysDown.Contains(key);
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return s_keysDown.Contains(key);
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return button == 0 && s_mouseHeld;
+		}
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Backspace = 8,
+		Return = 13,
+		Escape = 27,
+		Space = 32
+	}
+}

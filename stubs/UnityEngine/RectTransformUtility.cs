@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.RectTransformUtility
+namespace UnityEngine
+{
+	public static class RectTransformUtility
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.SpringJoint: keeps its values; no physics.
+namespace UnityEngine
+{
+	public class SpringJoint : Component
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem
+namespace UnityEngine.EventSystems
+{
+	public class EventSystem : UIBehaviour
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in
+namespace UnityEngine.EventSystems
+{
+	public static class ExecuteEvents
+	{
+	}
+}

@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.UI.GridLayoutGroup
+using UnityEngine.EventSystems;
+namespace UnityEngine.UI
+{
+	public class GridLayoutGroup : UIBehaviour
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.UI.Slider
+namespace UnityEngine.UI
+{
+	public class Slider : Selectable
+	{
+	}
+}

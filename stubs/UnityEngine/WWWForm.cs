@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.WWWForm
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+	}
+}

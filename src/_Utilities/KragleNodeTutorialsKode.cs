@@ -35,7 +35,7 @@ public class KragleNodeTutorialsKode : KragleNodeKode
     //  Calls functions not associated with a specific object.
     protected override bool TryCallGlobalFunction(string functionName, List<System.Object> parameters, out System.Object returnValue)
     {
-        returnValue = VoidReturnValue;
+        returnValue = KragleExecutableBase.VoidReturnValue;
 
         //  Check for an endpoint...
         if (functionName == "UnitExists")
@@ -387,7 +387,7 @@ public class KragleNodeTutorialsKode : KragleNodeKode
     //  Calls functions on node descendants specific to a unitId.
     protected override bool TryCallUnitFunction(uint unitId, string functionName, List<System.Object> parameters, out System.Object returnValue)
     {
-        returnValue = VoidReturnValue;
+        returnValue = KragleExecutableBase.VoidReturnValue;
 
         //  Get the unit
         UnitCard unitCard = m_simulationMaster.GameBoard.GetUnitCard(unitId);

@@ -3,5 +3,9 @@ namespace UnityEngine
 {
 	public class AnimationEvent
 	{
+		public string stringParameter = "";
+		public float floatParameter;
+		public int intParameter;
+		public Object objectReferenceParameter;
 	}
 }

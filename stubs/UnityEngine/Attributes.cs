@@ -37,8 +37,10 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public RequireComponent(Type type) { }
-		public RequireComponent(Type type, Type type2) { }
+		internal readonly Type[] m_types;
+
+		public RequireComponent(Type type) { m_types = new Type[] { type }; }
+		public RequireComponent(Type type, Type type2) { m_types = new Type[] { type, type2 }; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine.AudioClip: a name and a length.
+// Stand-in for UnityEngine.AudioClip: a named sound asset with no samples.
 namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
+		internal AudioClip() { }
 	}
 }

@@ -1,7 +1,14 @@
-// Stand-in for UnityEngine.Collider: enabled and trigger flag; no physics.
+// Stand-in for UnityEngine.Collider: an enabled flag; no physics.
 namespace UnityEngine
 {
 	public class Collider : Component
 	{
+		private bool m_enabled = true;
+
+		public bool enabled
+		{
+			get { return m_enabled; }
+			set { m_enabled = value; }
+		}
 	}
 }

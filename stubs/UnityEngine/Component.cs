@@ -24,6 +24,10 @@ namespace UnityEngine
 			set { if (m_gameObject != null) m_gameObject.name = value; else base.name = value; }
 		}
 
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+
+		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+
 		public bool CompareTag(string tag) { return m_gameObject.CompareTag(tag); }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }

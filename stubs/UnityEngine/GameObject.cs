@@ -53,6 +53,8 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return this; } }
 
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+
 		public int layer { get; set; }
 
 		public string tag { get; set; } = "Untagged";
@@ -128,6 +130,16 @@ namespace UnityEngine
 					ReplaceTransform(rt);
 				}
 				return m_transform;
+			}
+			foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type requiredType in required.m_types)
+				{
+					if (GetComponent(requiredType) == null)
+					{
+						AddComponent(requiredType);
+					}
+				}
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);

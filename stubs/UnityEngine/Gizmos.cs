@@ -1,7 +1,14 @@
-// Stand-in for UnityEngine.Gizmos
+// Stand-in for UnityEngine.Gizmos: editor drawing; keeps the color, draws nothing.
 namespace UnityEngine
 {
 	public static class Gizmos
 	{
+		public static Color color { get; set; } = Color.white;
+
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+
+		public static void DrawSphere(Vector3 center, float radius) { }
+
+		public static void DrawCube(Vector3 center, Vector3 size) { }
 	}
 }

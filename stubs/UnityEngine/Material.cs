@@ -12,15 +12,6 @@ namespace UnityEngine
 
 		internal Material() { }
 
-		public Material(Material source)
-		{
-			name = source.name;
-			m_colors = new Dictionary<string, Color>(source.m_colors);
-			m_floats = new Dictionary<string, float>(source.m_floats);
-			m_textures = new Dictionary<string, Texture>(source.m_textures);
-			m_vectors = new Dictionary<string, Vector2>(source.m_vectors);
-		}
-
 		public Color color
 		{
 			get { return GetColor("_Color"); }
@@ -42,7 +33,12 @@ namespace UnityEngine
 		public Vector2 mainTextureOffset
 		{
 			get { Vector2 v; return m_vectors.TryGetValue("_MainTex_Offset", out v) ? v : Vector2.zero; }
-			set { m_vectors["_MainTex_Offset"] = value; }
+			set { SetTextureOffset("_MainTex", value); }
+		}
+
+		public void SetTextureOffset(string propertyName, Vector2 offset)
+		{
+			m_vectors[propertyName + "_Offset"] = offset;
 		}
 
 		public void SetColor(string propertyName, Color value)
@@ -50,7 +46,7 @@ namespace UnityEngine
 			m_colors[propertyName] = value;
 		}
 
-		public Color GetColor(string propertyName)
+		private Color GetColor(string propertyName)
 		{
 			Color c;
 			return m_colors.TryGetValue(propertyName, out c) ? c : Color.white;
@@ -61,18 +57,12 @@ namespace UnityEngine
 			m_floats[propertyName] = value;
 		}
 
-		public float GetFloat(string propertyName)
-		{
-			float f;
-			return m_floats.TryGetValue(propertyName, out f) ? f : 0f;
-		}
-
 		public void SetTexture(string propertyName, Texture value)
 		{
 			m_textures[propertyName] = value;
 		}
 
-		public Texture GetTexture(string propertyName)
+		private Texture GetTexture(string propertyName)
 		{
 			Texture t;
 			return m_textures.TryGetValue(propertyName, out t) ? t : null;

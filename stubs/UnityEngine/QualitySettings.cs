@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine.QualitySettings
+// Stand-in for UnityEngine.QualitySettings: the values set, kept.
 namespace UnityEngine
 {
 	public static class QualitySettings
 	{
+		public static int vSyncCount { get; set; } = 1;
 	}
 }

@@ -124,6 +124,11 @@ namespace UnityEngine
 				Object mapped;
 				return map.TryGetValue(obj, out mapped) ? mapped : value;
 			}
+			UnityEngine.Events.UnityEventBase unityEvent = value as UnityEngine.Events.UnityEventBase;
+			if (unityEvent != null)
+			{
+				return unityEvent.CopyPersistentCalls(o => (Object)Remap(o, map));
+			}
 			Array arr = value as Array;
 			if (arr != null)
 			{

@@ -10,6 +10,8 @@ namespace UnityEngine
 
 		internal Sprite() { }
 
+		public float pixelsPerUnit { get { return m_pixelsPerUnit; } }
+
 		public Texture2D texture
 		{
 			get
@@ -25,7 +27,7 @@ namespace UnityEngine
 			{
 				m_texture = new Texture2D();
 				m_texture.name = name;
-				m_rect = new Rect(0f, 0f, m_texture.width, m_texture.height);
+				m_rect = new Rect(0f, 0f, m_texture.m_width, m_texture.m_height);
 			}
 		}
 

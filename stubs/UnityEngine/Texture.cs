@@ -5,9 +5,5 @@ namespace UnityEngine
 	{
 		internal int m_width = 2;
 		internal int m_height = 2;
-
-		public virtual int width { get { return m_width; } }
-
-		public virtual int height { get { return m_height; } }
 	}
 }

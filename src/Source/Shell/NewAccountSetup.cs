@@ -11,7 +11,7 @@ using UnityEngine;
 public class NewAccountSetup : ShellRoot 
 {
 	[SerializeField]
-	private HeroSelectSlidingWindow m_slidingWindow = null;
+	private HeroSelectCarousel m_slidingWindow = null;
 
     [SerializeField]
     private OkraButton m_startButton = null;
@@ -36,7 +36,7 @@ public class NewAccountSetup : ShellRoot
 		m_starterSets = new List<string> ();
 		m_selectedStarterSet = null;
 
-		m_slidingWindow.OnHeroDetails += new HeroSelectSlidingWindow.HeroSelectDelegate(ViewHeroDetails);
+		m_slidingWindow.OnHeroDetails += new HeroSelectCarousel.HeroSelectDelegate(ViewHeroDetails);
 
         NewAccountSetupParameters nasp = parameters as NewAccountSetupParameters;
         if (nasp != null)

@@ -10,6 +10,7 @@ using Object = UnityEngine.Object;
 public class YahooRequest
 {
 	public int SequenceCode { get { return m_sequenceCode; } set { m_sequenceCode = value; } }
+	public string Name { get { return GetType().Name; } }
 	public bool RequiresServiceRoom { get { return m_requiresServiceRoom; } }
 	public bool Done { get { return m_done; } }
 	public bool Success { get { return m_responseStatus == YahooNetworkRequestStatus.Ok; } }

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.UI.GraphicRaycaster
+// Stand-in for UnityEngine.UI.GraphicRaycaster: the canvas component that lets the EventSystem hit its graphics.
 using UnityEngine.EventSystems;
+
 namespace UnityEngine.UI
 {
 	public class GraphicRaycaster : UIBehaviour

@@ -1,7 +1,47 @@
-// Stand-in for UnityEngine.UI.Slider
+// Stand-in for UnityEngine.UI.Slider: a value kept within minValue..maxValue, reported to listeners on change.
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
 	public class Slider : Selectable
 	{
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		private float m_minValue;
+		private float m_maxValue = 1f;
+		private float m_value;
+
+		public SliderEvent onValueChanged = new SliderEvent();
+
+		public float minValue
+		{
+			get { return m_minValue; }
+			set { m_minValue = value; Set(m_value); }
+		}
+
+		public float maxValue
+		{
+			get { return m_maxValue; }
+			set { m_maxValue = value; Set(m_value); }
+		}
+
+		public float value
+		{
+			get { return m_value; }
+			set { Set(value); }
+		}
+
+		private void Set(float input)
+		{
+			float clamped = Mathf.Clamp(input, m_minValue, m_maxValue);
+			if (m_value == clamped)
+			{
+				return;
+			}
+			m_value = clamped;
+			onValueChanged.Invoke(m_value);
+		}
 	}
 }

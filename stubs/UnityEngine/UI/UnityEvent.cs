@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-	public class UnityEvent
+	public class UnityEvent : UnityEventBase
 	{
 		private readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
@@ -24,6 +24,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistentCalls();
 			foreach (UnityAction call in m_listeners.ToArray())
 			{
 				call();
@@ -31,7 +32,7 @@ namespace UnityEngine.Events
 		}
 	}
 
-	public class UnityEvent<T0>
+	public class UnityEvent<T0> : UnityEventBase
 	{
 		private readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
 
@@ -52,6 +53,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistentCalls();
 			foreach (UnityAction<T0> call in m_listeners.ToArray())
 			{
 				call(arg0);

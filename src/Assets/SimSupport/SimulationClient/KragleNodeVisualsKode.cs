@@ -29,7 +29,7 @@ public class KragleNodeVisualsKode : KragleNodeKode
 
 	protected override bool TryCallGlobalFunction(string functionName, List<object> parameters, out object returnValue)
 	{
-		returnValue = VoidReturnValue;
+		returnValue = KragleExecutableBase.VoidReturnValue;
 		if(functionName == "UnitExists")
 		{
 			if(parameters.Count == 1 && parameters[0] is uint)
@@ -167,7 +167,7 @@ public class KragleNodeVisualsKode : KragleNodeKode
 	
 	protected override bool TryCallUnitFunction(uint unitId, string functionName, List<object> parameters, out object returnValue)
 	{
-		returnValue = VoidReturnValue;
+		returnValue = KragleExecutableBase.VoidReturnValue;
 		UnitCard unit = m_simulationMaster.GameBoard.GetUnitCard(unitId);
 		if(unit == null)
 		{

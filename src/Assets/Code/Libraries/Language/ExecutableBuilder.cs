@@ -116,7 +116,7 @@ public class ExecutableBuilder
 			{
 				string token = (content as KragleEntityToken).Token;
 				
-				if ((content.Tags & (uint)KragleEntityBase.Tag.IsInputWire) != 0)
+				if ((content.Tags & KragleKodeTags.ENTITY_WIRE) != 0)
 				{
 					// straight wire connection, like node a.b = someNode.wire; make a wire list for it
 					node.InputMap[name] = new List<string>(new string[]{token});

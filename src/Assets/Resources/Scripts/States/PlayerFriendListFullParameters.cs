@@ -1,0 +1,5 @@
+public class PlayerFriendListFullParameters : GenericConfirmPopupParameters
+{
+	public FriendRequestListItem friendRequest;
+	public System.Action<FriendRequestListItem> removeDelegate;
+}

@@ -1,0 +1,4 @@
+public class LevelUpUnitParameters : StateParameters
+{
+	public InventoryUnitDataDB unitData;
+}

@@ -1,0 +1,10 @@
+public enum AbilityActivationRule
+{
+    None,
+    Any,
+    EnemyAny,
+    EnemySameLane,
+    AllyAdjacent,
+    EmptyTile,
+    Custom,
+}

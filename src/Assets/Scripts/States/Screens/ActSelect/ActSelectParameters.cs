@@ -1,0 +1,5 @@
+public class ActSelectParameters : StateParameters
+{
+	public string storyId;
+	public int actId = -1;
+}

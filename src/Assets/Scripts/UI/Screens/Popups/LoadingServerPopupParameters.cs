@@ -1,0 +1,5 @@
+public class LoadingServerPopupParameters : StateParameters
+{
+	public bool allowCancel = true;
+	public string loadingBody;
+}

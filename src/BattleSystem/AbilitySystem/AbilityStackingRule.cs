@@ -1,0 +1,7 @@
+public enum AbilityStackingRule
+{
+    Overwrite,
+    Multiple,
+    Independent,
+    Custom,
+}

@@ -1,0 +1,7 @@
+public enum MoveReason
+{
+    Default,
+    Forced,
+    ForceSwap,
+    Limited,
+}

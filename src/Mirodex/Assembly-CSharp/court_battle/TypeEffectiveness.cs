@@ -1,0 +1,8 @@
+public enum TypeEffectiveness
+{
+    SuperEffective,
+    Normal,
+    NotEffective,
+    NoBonus = Normal,
+    Neutral = Normal,
+}

@@ -1,0 +1,7 @@
+public class UnitMoveEvent
+{
+    public Vector2i StartTile;
+    public Vector2i EndTile;
+    public uint MainUnitId;
+    public uint SwappedUnitId;
+}

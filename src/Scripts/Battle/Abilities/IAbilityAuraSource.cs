@@ -1,0 +1,4 @@
+public interface IAbilityAuraSource
+{
+    void AuraEffectRemoved(AbilityAuraEffectBase effect);
+}

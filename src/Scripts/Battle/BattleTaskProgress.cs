@@ -1,0 +1,5 @@
+public enum BattleTaskProgress
+{
+    NoProgress,
+    Progress,
+}

@@ -1,0 +1,4 @@
+public interface IBattleSimulationListener
+{
+    void OnBattleSimEvent(BattleEvent battleEvent);
+}

@@ -1,0 +1,5 @@
+public enum TimingFunction
+{
+    Instant,
+    Critical,
+}

@@ -1,0 +1,6 @@
+public enum TimingScore
+{
+    Miss,
+    Good,
+    Perfect,
+}

@@ -1,0 +1,6 @@
+public class CardUnveilParameters : StateParameters
+{
+	public InventoryUnitDataDB inventoryUnitData;
+	public bool autoContinue;
+	public System.Action cardUnveilFinished;
+}

@@ -1,0 +1,5 @@
+public enum NetworkRequestStatus
+{
+	Ok,
+	UnknownNetworkError
+}

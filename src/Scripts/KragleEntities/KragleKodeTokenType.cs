@@ -1,0 +1,8 @@
+public enum KragleKodeTokenType
+{
+	None,
+	Text,
+	Number,
+	String,
+	Control,
+}

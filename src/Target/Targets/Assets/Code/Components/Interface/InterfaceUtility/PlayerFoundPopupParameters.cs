@@ -1,0 +1,5 @@
+public class PlayerFoundPopupParameters : StateParameters
+{
+	public HelperUnitDataDB helperData;
+	public string searchId;
+}

@@ -1,0 +1,8 @@
+public enum UnitStrengthTier
+{
+    Trivial,
+    Minion,
+    Normal,
+    Elite,
+    Boss,
+}

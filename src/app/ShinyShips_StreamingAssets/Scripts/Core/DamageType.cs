@@ -1,0 +1,11 @@
+public enum DamageType
+{
+    None,
+    Basic,
+    True,
+    Fire,
+    Water,
+    Nature,
+    Light,
+    Dark,
+}

@@ -1,0 +1,9 @@
+public enum YahooNetworkRequestStatus
+{
+	Ok,
+	ErrorConnection,
+	ErrorInvalidLogin,
+	ErrorRegistration,
+	ErrorServerFail,
+	ErrorUnknown
+}

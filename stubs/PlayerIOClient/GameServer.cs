@@ -1,0 +1,114 @@
+// Stand-in for the PlayerIO game server: an in-process server that keeps users and passwords in a file, keeps one player's
+// data seeded from Common/GameData/PlayerData, and answers each message on a later frame. It applies no game rules.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using UnityEngine;
+
+namespace PlayerIOClient
+{
+	internal static class GameServer
+	{
+		public const string PatchVersion = "1";
+
+		private static JsonNode s_playerData;
+
+		private static string UsersFilePath
+		{
+			get { return Path.Combine(Application.persistentDataPath, "PlayerIOUsers.json"); }
+		}
+
+		private static Dictionary<string, string> LoadUsers()
+		{
+			if (!File.Exists(UsersFilePath))
+			{
+				return new Dictionary<string, string>();
+			}
+			return JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(UsersFilePath));
+		}
+
+		public static bool Register(string username, string password)
+		{
+			Dictionary<string, string> users = LoadUsers();
+			if (users.ContainsKey(username))
+			{
+				return false;
+			}
+			users[username] = password;
+			File.WriteAllText(UsersFilePath, JsonSerializer.Serialize(users));
+			return true;
+		}
+
+		public static ErrorCode? SignIn(string username, string password)
+		{
+			string stored;
+			if (!LoadUsers().TryGetValue(username, out stored))
+			{
+				return ErrorCode.UnknownUser;
+			}
+			if (stored != password)
+			{
+				return ErrorCode.InvalidPassword;
+			}
+			return null;
+		}
+
+		public static Message Answer(string type, int sequenceCode)
+		{
+			JsonObject data = new JsonObject();
+			if (type == "TLoginRefresh" || type == "TGetSocial")
+			{
+				if (s_playerData == null)
+				{
+					s_playerData = JsonNode.Parse(Resources.Load<TextAsset>("Common/GameData/PlayerData").text);
+				}
+				data["playerData"] = s_playerData.DeepClone();
+			}
+			if (type == "TLoginRefresh")
+			{
+				data["patchData"] = new JsonObject { ["patch"] = PatchVersion };
+			}
+			JsonObject response = new JsonObject
+			{
+				["success"] = true,
+				["serverTime"] = DateTime.UtcNow.ToBinary(),
+				["data"] = data
+			};
+			return new Message(type, sequenceCode, response.ToJsonString());
+		}
+
+		public static void Later(Action action)
+		{
+			ServerFrames.Instance.StartCoroutine(RunLater(action));
+		}
+
+		private static IEnumerator RunLater(Action action)
+		{
+			yield return null;
+			action();
+		}
+
+		private class ServerFrames : MonoBehaviour
+		{
+			private static ServerFrames s_instance;
+
+			public static ServerFrames Instance
+			{
+				get
+				{
+					if (s_instance == null)
+					{
+						GameObject go = new GameObject("PlayerIO GameServer");
+						go.hideFlags = HideFlags.HideInHierarchy;
+						DontDestroyOnLoad(go);
+						s_instance = go.AddComponent<ServerFrames>();
+					}
+					return s_instance;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,53 @@
+// Stand-in for UnityEngine.Events.UnityEventBase: the persistent calls a scene or prefab wires to an event
+// (target component, method, optional object argument); an instantiated copy points them at the copied objects.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.Events
+{
+	public abstract class UnityEventBase
+	{
+		internal List<PersistentCall> m_persistentCalls = new List<PersistentCall>();
+
+		internal class PersistentCall
+		{
+			public Object Target;
+			public string MethodName;
+			public Object Argument;
+		}
+
+		internal void AddPersistentCall(Object target, string methodName, Object argument)
+		{
+			m_persistentCalls.Add(new PersistentCall { Target = target, MethodName = methodName, Argument = argument });
+		}
+
+		internal UnityEventBase CopyPersistentCalls(Func<Object, Object> remap)
+		{
+			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+			foreach (PersistentCall call in m_persistentCalls)
+			{
+				copy.AddPersistentCall(remap(call.Target), call.MethodName, call.Argument == null ? null : remap(call.Argument));
+			}
+			return copy;
+		}
+
+		protected void InvokePersistentCalls()
+		{
+			foreach (PersistentCall call in m_persistentCalls.ToArray())
+			{
+				if (call.Target == null)
+				{
+					continue;
+				}
+				MethodInfo method = call.Target.GetType().GetMethod(call.MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (method == null)
+				{
+					Debug.LogError("No method " + call.MethodName + " on " + call.Target.GetType().Name);
+					continue;
+				}
+				method.Invoke(call.Target, method.GetParameters().Length == 0 ? null : new object[] { call.Argument });
+			}
+		}
+	}
+}

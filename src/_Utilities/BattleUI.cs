@@ -309,7 +309,7 @@ public class BattleUI
     public void SetActionPoints(Fx actionPoints)
     {
         m_knownAP = actionPoints;
-        m_actionChargeDisplay.SetCharges(actionPoints, m_apHoverCost);
+        m_actionChargeDisplay.SetCharges((float)actionPoints, m_apHoverCost);
     }
 
     public void SetGameTime(string gameTimeText)

@@ -1,5 +1,4 @@
-// Stand-in for PlayerIOClient.Client, Multiplayer, ServerEndpoint and GameFS: rooms open on the in-process GameServer,
-// GameFS files are read from the GameFS/ folder shipped beside the binary.
+// Stand-in for PlayerIOClient.Client, Multiplayer, ServerEndpoint and GameFS: rooms on the in-process GameServer, files in the shipped GameFS/ folder.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,4 @@
-// Stand-in for the PlayerIO game server: an in-process server that keeps users and passwords in a file, keeps one player's
-// data seeded from Common/GameData/PlayerData, and answers each message on a later frame. It applies no game rules.
+// Stand-in for the PlayerIO game server: in-process, users in a file, one player's data from PlayerData, answers on a later frame, no game rules.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for Soomla.Store.PurchasableVirtualItem: a store item with its id and how it is paid for.
+// Stand-in for Soomla.Store.PurchasableVirtualItem: a store item and how it is paid for.
 namespace Soomla.Store
 {
 	public abstract class PurchasableVirtualItem

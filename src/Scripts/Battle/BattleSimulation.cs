@@ -546,7 +546,7 @@ public class BattleSimulation
 
                         // Spawn abilities
                         // Only monsters get abilities
-                        if (statsCard.StrengthTier != UnitStatsCard.Tier.Tier0)
+                        if (statsCard.StrengthTier != UnitStrengthTier.Trivial)
                         {
                             for (int i = 0; i < metaData.Abilities.Count; i++)
                             {

@@ -45,7 +45,7 @@ public struct Fx
 
     public static implicit operator Fx(int value) { return FromInt(value); }
     public static implicit operator Fx(uint value) { return FromUint(value); }
-    public static explicit operator Fx(float value) { return FromFloat(value); }
+    public static implicit operator Fx(float value) { return FromFloat(value); }
     public static explicit operator int(Fx value) { return (int)(value.m_raw / s_oneRaw); }
     public static explicit operator uint(Fx value) { return (uint)(value.m_raw / s_oneRaw); }
     public static explicit operator float(Fx value) { return value.ToFloat(); }

@@ -129,7 +129,7 @@ public static class CommandTokenUtil
         token |= (ulong)count << s_movePathCountShift;
         for (int i = 0; i < count; i++)
         {
-            ulong tile = (ulong)(path[i].x & 3) | ((ulong)(path[i].y & 3) << 2);
+            ulong tile = (uint)(path[i].x & 3) | ((uint)(path[i].y & 3) << 2);
             token |= tile << (s_movePathShift + i * 4);
         }
         return token;

@@ -9,6 +9,8 @@ public struct Vector2i
         this.y = y;
     }
 
+    public int sqrMagnitude { get { return x * x + y * y; } }
+
     public static Vector2i operator +(Vector2i a, Vector2i b) { return new Vector2i(a.x + b.x, a.y + b.y); }
     public static Vector2i operator -(Vector2i a, Vector2i b) { return new Vector2i(a.x - b.x, a.y - b.y); }
     public static bool operator ==(Vector2i a, Vector2i b) { return a.x == b.x && a.y == b.y; }

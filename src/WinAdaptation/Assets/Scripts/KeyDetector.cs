@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 public class KeyDetector : MonoBehaviour
@@ -7,14 +6,10 @@ public class KeyDetector : MonoBehaviour
 	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			List<LoadableSceneContent> scenes = LoadableSceneContent.LoadedScenes;
-			for (int i = scenes.Count - 1; i >= 0; i--)
+			StateBehavior topState = StateBehavior.TopState;
+			if (topState != null)
 			{
-				if (scenes[i].gameObject.activeInHierarchy)
-				{
-					scenes[i].OnKeyPressed(KeyCode.Escape);
-					return;
-				}
+				topState.OnKeyPressed(KeyCode.Escape);
 			}
 		}
 	}

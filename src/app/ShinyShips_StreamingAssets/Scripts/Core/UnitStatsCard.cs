@@ -43,6 +43,7 @@ public class UnitStatsCard
     public UnitStatsCard()
     {
         m_traits = new List<string>();
+        m_strengthTier = UnitStrengthTier.Normal;
         m_canAttackBase = true;
         m_actionSpeedBase = Fx.Zero;
         m_unitTypeBase = DamageType.None;

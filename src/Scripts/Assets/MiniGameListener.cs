@@ -1,0 +1,6 @@
+public interface MiniGameListener
+{
+    void OnMinigameStarted(BaseMinigame minigame);
+    void OnMinigameScored(BaseMinigame minigame, TimingScore score);
+    void OnMinigameFinished(BaseMinigame minigame);
+}

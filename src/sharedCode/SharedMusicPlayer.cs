@@ -188,7 +188,7 @@ public class SharedMusicPlayer : MonoBehaviour
 	/// <param name="targetVolume"></param>
     public void TransitionToClip(AudioClip clip, float targetVolume)
     {
-		AudioMixer.AudioMixer mixer = GameMaster.Instance.AudioMixer;
+		AudioMixer mixer = GameMaster.Instance.AudioMixer;
 		if (mixer != null && m_audioLeaf == null)
 		{
 			m_audioLeaf = GameMaster.Instance.AudioMixer.CreateLeaf(m_audioSource, Mathf.Clamp(targetVolume, 0.0f, 1.0f) * m_masterVolume, "Music");

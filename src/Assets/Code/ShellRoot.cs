@@ -194,7 +194,7 @@ public class ShellRoot : LoadableSceneContent
 			Resources.UnloadUnusedAssets();
 
 			if (m_musicClip != null) {
-				GameMaster.Instance.DefaultMusicPlayer.TransitionToClip (m_musicClip);
+				GameMaster.Instance.DefaultMusicPlayer.TransitionToClip (m_musicClip, 1.0f);
 			}
 
 			m_updateUnitCard = false;

@@ -70,8 +70,7 @@ public class ReactivateHelperPopup : BaseShellScreen
         get { return m_state; }
         set 
         {
-            if (value == FriendListItemController.FriendState.Active ||
-                value == FriendListItemController.FriendState.Unknown)
+            if (value == FriendListItemController.FriendState.Active)
             {
                 Debug.LogError("Invalid state (" + value + ") set for ReactivateHelperPopup");
                 return;

@@ -253,7 +253,7 @@ public class SimulationStateBattle : SimulationStateBase
     public void DoReadyPause(float briefPauseTime)
     {
         GameOptions.ATBStyle atbStyle = GameOptions.ATBStyle.BriefPauseOnReady;
-        if (atbStyle == GameOptions.ATBStyle.FullPauseOnReady)
+        if (atbStyle == GameOptions.ATBStyle.HardPauseOnReady)
         {
             SetPaused(true);
         }

@@ -121,7 +121,7 @@ public class FriendListScreen : GenericMenuFilterScreen
 		// ============================================================================================================
 		{
 			// get all the helpers for these players
-			TGetHelper getHelper = new TGetHelper(friends.ToArray());
+			TGetHelper getHelper = new TGetHelper(friends.ToArray(), null, null);
 			YahooNetworkManager networkManager = GameMaster.Instance.NetworkManager;
 			UnityEngine.Debug.Log("send helper request");
 			float startTime = UnityEngine.Time.time;

@@ -95,7 +95,7 @@ public class FriendSelectScreen : GenericMenuFilterScreen
         List<string> allIds = new List<string>(visitors.Count + friends.Count);
         allIds.AddRange(visitors);
         allIds.AddRange(friends);
-        TGetHelper getHelper = new TGetHelper(allIds.ToArray());
+        TGetHelper getHelper = new TGetHelper(allIds.ToArray(), null, null);
 
         YahooNetworkManager yahooNetworkManager = GameMaster.Instance.NetworkManager;
         Debug.Log("send helper request");

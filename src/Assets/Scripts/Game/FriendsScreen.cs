@@ -21,7 +21,7 @@ public class FriendsScreen : GenericMenuScreen
 
     private void UpdateFriendCount()
     {
-        int friendRequests = GameMaster.Instance.LocalPlayerData.MessageCount(PlayerDataDB.MailType.FriendRequestReceived);
+        int friendRequests = GameMaster.Instance.LocalPlayerData.MessageCount(MessageTypes.FRIEND_INVITE, false);
         Transform friendRequestTransform = ContentTransform.FindChild("friendRequests");
         if (friendRequestTransform != null)
         {

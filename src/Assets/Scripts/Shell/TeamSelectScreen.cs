@@ -210,7 +210,7 @@ public class TeamSelectScreen : BaseShellScreen
                         HelperOptionsPopupParameters hopp = new HelperOptionsPopupParameters();
                         GameObject friendListItemGo = GameMaster.Instance.PrefabFactory.GetOrCreatePrefab("FriendListItem");
                         FriendListItemController friendListItem = friendListItemGo.GetComponent<FriendListItemController>();
-                        friendListItem.State = m_teamSelectParameters.helperIsVisitor ? FriendListItemController.FriendState.VisitorsList : FriendListItemController.FriendState.FriendsList;
+                        friendListItem.State = m_teamSelectParameters.helperIsVisitor ? FriendListItemController.FriendState.Visitor : FriendListItemController.FriendState.Active;
                         friendListItem.HelperData = helperData;
                         hopp.friendListItem = friendListItem;
                         hopp.removeFriendDelegate = null;

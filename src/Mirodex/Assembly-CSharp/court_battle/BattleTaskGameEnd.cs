@@ -49,10 +49,7 @@ public class BattleTaskGameEnd : AbstractBattleTask
         {
             PlayerUnitHorcrux horcrux = horcruxes[i];
             Vector2i position = new Vector2i(horcrux.LastTilePosition.x, horcrux.LastTilePosition.y);
-            if (m_battleSimulation.GetUnit(horcrux.UnitId) != null || !m_battleSimulation.SpawnUnit(horcrux.UnitMetaData, horcrux.StatsCard, playerBoard.BoardIndex, position))
-            {
-                playerBoard.UnitHorcruxes.Add(horcrux);
-            }
+            m_battleSimulation.SpawnUnit(horcrux.UnitMetaData, horcrux.StatsCard, playerBoard.BoardIndex, position);
         }
 
         m_battleSimulation.RestartRealTime(true);

@@ -206,7 +206,7 @@ public class StartupRoot : ShellRoot
     		}
 
     		// Check if there are new updates to be downloaded
-    		if (updateCheckOutput.Status == FilePatcher.UpdateCheckOutput.CheckStatus.Success) {
+    		if (updateCheckOutput.Status == FilePatcher.StatusType.Success) {
     				Debug.Log("Check complete, new updates = " + updateCheckOutput.UpdatesAvailable);
     				if (!updateCheckOutput.UpdatesAvailable) {
     						yield return StartCoroutine(CardPortrait.PreloadTinyTextures());
@@ -272,7 +272,7 @@ public class StartupRoot : ShellRoot
 				yield return null;
 		}
 
-		if (patchOutput.Status == FilePatcher.PatchOutput.PatchStatus.Success) {
+		if (patchOutput.Status == FilePatcher.StatusType.Success) {
 						var paramObj = new Dictionary<string, object>();
 						paramObj.Add("version", patchVersion);
 						SendAnalytic.Send("patchingDone", paramObj);

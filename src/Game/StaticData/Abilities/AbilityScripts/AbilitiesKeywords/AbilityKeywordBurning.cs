@@ -54,11 +54,11 @@ public class AbilityKeywordBurning : AbilityBase
             if (prevUnit != null)
             {
                 // Check to see if already burning, short-circuit and don't spread burn.
-                AbilityKeywordBurning existingBurning = prevUnit.GetAbility<AbilityKeywordBurning>("Burning");
+                AbilityKeywordBurning existingBurning = prevUnit.GetAbility<AbilityKeywordBurning>("Burning", 0, 0);
 
                 if (existingBurning == null)
                 {
-                    PushAbilityTriggeredDelegate(SpreadBurn(prevUnit.Id));
+                    PushAbilityTriggeredDelegate(SpreadBurn(prevUnit.Id), m_metaData.AnnounceOnFire);
                 }
             }
         }

@@ -1,0 +1,5 @@
+public class LorePopupParameters : StateParameters
+{
+	public DungeonStory dungeonStory;
+	public DungeonAct dungeonAct;
+}

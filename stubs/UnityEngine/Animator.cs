@@ -1,4 +1,7 @@
 // Stand-in for UnityEngine.Animator: parameters kept in dictionaries, the played state and speed; animates nothing.
+// What a controller's clips would call back, a prefab description gives as m_stateEvents: when a trigger is set or a
+// state played by that name, each event's function is sent to the object after its time, as an animation event is.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,6 +15,42 @@ namespace UnityEngine
 		private float m_speed = 1f;
 		private int m_stateHash;
 		private float m_stateTime;
+		private List<StateEvent> m_stateEvents = new List<StateEvent>();
+
+		[Serializable]
+		public class StateEvent
+		{
+			public string state;
+			public float time;
+			public string function;
+			public string parameter;
+		}
+
+		private void FireStateEvents(string state)
+		{
+			foreach (StateEvent e in m_stateEvents)
+			{
+				if (e.state != state)
+				{
+					continue;
+				}
+				StateEvent fired = e;
+				Engine.After(e.time / (m_speed > 0f ? m_speed : 1f), () =>
+				{
+					if (this != null && isActiveAndEnabled)
+					{
+						if (fired.parameter == null)
+						{
+							gameObject.SendMessage(fired.function, SendMessageOptions.DontRequireReceiver);
+						}
+						else
+						{
+							gameObject.SendMessage(fired.function, fired.parameter, SendMessageOptions.DontRequireReceiver);
+						}
+					}
+				});
+			}
+		}
 
 		public float speed
 		{
@@ -22,6 +61,7 @@ namespace UnityEngine
 		public void SetTrigger(string name)
 		{
 			m_triggers.Add(name);
+			FireStateEvents(name);
 		}
 
 		public void ResetTrigger(string name)

@@ -14,6 +14,7 @@ namespace UnityEngine
 		private static readonly List<GameObject> s_objects = new List<GameObject>();
 		private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
+		private static readonly List<KeyValuePair<float, Action>> s_timers = new List<KeyValuePair<float, Action>>();
 		private static readonly List<KeyValuePair<Object, float>> s_pendingDestroy = new List<KeyValuePair<Object, float>>();
 		private static readonly List<SceneLoad> s_pendingLoads = new List<SceneLoad>();
 		private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
@@ -95,6 +96,7 @@ namespace UnityEngine
 			s_objects.Clear();
 			s_coroutines.Clear();
 			s_invokes.Clear();
+			s_timers.Clear();
 			s_pendingDestroy.Clear();
 			s_pendingLoads.Clear();
 			Resources.ClearCache();
@@ -414,8 +416,21 @@ namespace UnityEngine
 			return s_invokes.Exists(e => e.Owner == (object)owner && e.Method == method);
 		}
 
+		internal static void After(float seconds, Action action)
+		{
+			s_timers.Add(new KeyValuePair<float, Action>(Time.s_time + seconds, action));
+		}
+
 		private static void RunInvokes()
 		{
+			foreach (KeyValuePair<float, Action> timer in s_timers.ToArray())
+			{
+				if (Time.s_time >= timer.Key - 0.0001f)
+				{
+					s_timers.Remove(timer);
+					timer.Value();
+				}
+			}
 			foreach (InvokeEntry e in s_invokes.ToArray())
 			{
 				if (e.Owner == null)

@@ -140,6 +140,10 @@ namespace UnityEngine
 				return copy;
 			}
 			Type type = value.GetType();
+			if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Dictionary<,>) || type.GetGenericTypeDefinition() == typeof(HashSet<>)))
+			{
+				return Activator.CreateInstance(type, value);
+			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList list = (IList)Activator.CreateInstance(type);

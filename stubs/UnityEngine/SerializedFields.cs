@@ -26,11 +26,16 @@ namespace UnityEngine
 
 		internal static void FillPlaceholders(Component c)
 		{
+			FillPlaceholders(c, null);
+		}
+
+		internal static void FillPlaceholders(Component c, HashSet<string> wired)
+		{
 			for (Type t = c.GetType(); t != null && !IsEngineType(t); t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector), false) || f.GetValue(c) != null)
+					if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector), false) || f.GetValue(c) != null || (wired != null && wired.Contains(f.Name)))
 					{
 						continue;
 					}

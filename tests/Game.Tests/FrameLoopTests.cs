@@ -7,7 +7,7 @@ public class FrameLoopTests
 {
 	public FrameLoopTests()
 	{
-		Engine.Reset();
+		GameWorld.Reset();
 	}
 
 	[Fact]

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+// Puts the engine stand-in and the game's singletons back to a fresh start, with an empty persistent data folder.
+public static class GameWorld
+{
+	public static List<string> Errors = new List<string>();
+
+	static GameWorld()
+	{
+		Debug.OnLog += (text, type) =>
+		{
+			if (type == LogType.Error || type == LogType.Exception)
+			{
+				Errors.Add(text);
+			}
+		};
+	}
+
+	public static void Reset()
+	{
+		Engine.Reset();
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		foreach (Type type in new[] { typeof(GameMaster), typeof(DataLibrary), typeof(Localization), typeof(DataStore), typeof(PopupManager), typeof(PokeMaster), typeof(PatchConfig) })
+		{
+			FieldInfo instance = type.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic);
+			if (instance != null)
+			{
+				instance.SetValue(null, null);
+			}
+		}
+		LoadableSceneContent.LoadedScenes.Clear();
+		LoadableSceneContent.s_anySceneContentLoaded = false;
+		GameUtil.ClearCachedJSONs();
+		Errors.Clear();
+	}
+
+	public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+	{
+		for (int i = 0; i < maxFrames; i++)
+		{
+			if (condition())
+			{
+				return true;
+			}
+			Engine.RunFrame();
+		}
+		return condition();
+	}
+}

@@ -55,7 +55,7 @@ public static class Program
 		return 0;
 	}
 
-	private static void Click(string path)
+	public static void Click(string path)
 	{
 		GameObject target = GameObject.Find(path);
 		if (target == null)
@@ -66,7 +66,7 @@ public static class Program
 		ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
-	private static string PrintScreen()
+	public static string PrintScreen()
 	{
 		StringBuilder sb = new StringBuilder();
 		sb.AppendLine("== " + Engine.ActiveSceneName + " ==");

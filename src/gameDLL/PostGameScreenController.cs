@@ -554,7 +554,7 @@ public static class GameConstants
 	private static Dictionary<string, DescriptorData> s_descriptorMap;
 	private static DungeonStatRewards s_dailyLoginRewards;
 	private static DungeonStatRewards s_helperRewards;
-	private static List<string> s_blockMixpanelEvents;
+	private static List<string> s_blockMixpanelEvents = new List<string>();
 
 	private static long[] s_playerExperienceFromLevel;
 	private static uint[] s_playerTeamCostFromLevel;

@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.AssetBundle: holds the bytes; an asset loaded from it is a blank placeholder of the asked type.
+// Stand-in for UnityEngine.AssetBundle: the bundle file is a JSON description of its assets, {"name": {"text": "..."}}
+// for a text asset or {"name": {"type": "Texture2D"}} for art, which loads as a blank placeholder; a "*" entry stands
+// for every other art name.
 using System;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -28,6 +31,22 @@ namespace UnityEngine
 
 		public Object Load(string name, Type type)
 		{
+			JsonElement entry;
+			JsonElement assets = m_bytes == null ? default(JsonElement) : JsonDocument.Parse(m_bytes).RootElement;
+			if (m_bytes == null || !(assets.TryGetProperty(name, out entry) || assets.TryGetProperty("*", out entry)))
+			{
+				return null;
+			}
+			JsonElement text;
+			if (entry.TryGetProperty("text", out text))
+			{
+				return new TextAsset(name, System.Text.Encoding.UTF8.GetBytes(text.GetString()));
+			}
+			JsonElement artType;
+			if (entry.TryGetProperty("type", out artType) && type.IsAssignableFrom(typeof(Texture2D)) && artType.GetString() == "Texture2D")
+			{
+				type = typeof(Texture2D);
+			}
 			if (!Resources.IsArt(type))
 			{
 				return null;

@@ -38,6 +38,13 @@ public static class GameWorld
 		Errors.Clear();
 	}
 
+	// Runs the game from its first scene through the startup (account, patching, game data) until a state is reached.
+	public static void StartGame(string stateId)
+	{
+		Engine.LoadFirstScene("GameLauncher");
+		RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId);
+	}
+
 	public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
 	{
 		for (int i = 0; i < maxFrames; i++)

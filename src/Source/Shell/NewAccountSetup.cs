@@ -62,6 +62,11 @@ public class NewAccountSetup : ShellRoot
         m_startButton.interactable = (m_slidingWindow.SelectedIndex >= 0);
     }
 
+    public override int NumScreensAtWhichBackQuits
+    {
+        get { return 0; }
+    }
+
     protected override System.Collections.IEnumerator DoTransitionAnimationMain(string transitionName)
     {
         // stubbed

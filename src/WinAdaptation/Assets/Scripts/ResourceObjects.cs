@@ -15,7 +15,7 @@ public class ResourceObjects : MonoBehaviour
 		{
 			return false;
 		}
-		GameMaster.Instance.CardLoader.RequestArt(textureName, output, bundlePrefix, bundlePrefix != null);
+		GameMaster.Instance.CardLoader.RequestArt(textureName, output, bundlePrefix, true);
 		return true;
 	}
 

@@ -1,0 +1,43 @@
+using UnityEngine;
+using Xunit;
+
+public class StateFrameworkTests
+{
+	public StateFrameworkTests()
+	{
+		GameWorld.Reset();
+		GameWorld.StartGame("newAccountSetup");
+		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+	}
+
+	static ShellRoot Menu()
+	{
+		return LoadableSceneContent.GetLoadedScene<ShellRoot>();
+	}
+
+	[Fact]
+	public void MenuRunsItsDefaultScreenThenScreensAndPopupsStackAndBackOut()
+	{
+		StateBehavior.RunState("menu");
+		Assert.True(GameWorld.RunUntil(() => Menu() != null && Menu().TopScreen != null, 300));
+		BaseShellScreen mainMenu = Menu().TopScreen;
+		Assert.Equal("mainMenu", mainMenu.StateId);
+
+		StateBehavior.RunState("inventory");
+		Engine.RunFrames(30);
+		Assert.Equal(new[] { "mainMenu", "inventory" }, Menu().ScreenStack.ConvertAll(s => s.StateId).ToArray());
+		Assert.False(mainMenu.gameObject.activeSelf);
+
+		StateBehavior.RunState("errorPopup", new ErrorPopupParameters());
+		Engine.RunFrames(30);
+		Assert.Equal("errorPopup", Menu().TopScreen.StateId);
+		Assert.True(Menu().ScreenStack[1].gameObject.activeSelf);
+
+		StateBehavior.RemoveTopState();
+		StateBehavior.RemoveTopState();
+		Engine.RunFrames(5);
+		Assert.Same(mainMenu, Menu().TopScreen);
+		Assert.True(mainMenu.gameObject.activeSelf);
+		Assert.Equal("", string.Join("\n", GameWorld.Errors));
+	}
+}

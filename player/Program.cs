@@ -19,8 +19,9 @@ public static class Program
 				case "--frames": frames = int.Parse(args[++i]); break;
 				case "--click": actions.Add(new[] { "click", args[++i] }); break;
 				case "--key": actions.Add(new[] { "key", args[++i] }); break;
+				case "--type": actions.Add(new[] { "type", args[++i] + " " + args[++i] }); break;
 				default:
-					Console.Error.WriteLine("usage: player [--scene Name] [--frames N] [--click Path/To/Button] [--key Escape] ...");
+					Console.Error.WriteLine("usage: player [--scene Name] [--frames N] [--click Path/To/Button] [--key Escape] [--type Path/To/InputField text] ...");
 					return 2;
 			}
 		}
@@ -48,6 +49,19 @@ public static class Program
 			else if (action[0] == "key")
 			{
 				Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), action[1]));
+			}
+			else if (action[0] == "type")
+			{
+				string[] pathAndText = action[1].Split(new[] { ' ' }, 2);
+				GameObject field = GameObject.Find(pathAndText[0]);
+				if (field == null || field.GetComponent<UnityEngine.UI.InputField>() == null)
+				{
+					Console.Error.WriteLine("No input field at " + pathAndText[0]);
+				}
+				else
+				{
+					field.GetComponent<UnityEngine.UI.InputField>().text = pathAndText[1];
+				}
 			}
 			Engine.RunFrames(frames);
 		}

@@ -19,7 +19,7 @@ namespace PlayerIOClient
 			{
 				if (OnMessage != null)
 				{
-					OnMessage(this, GameServer.Answer(type, (int)parameters[0]));
+					OnMessage(this, GameServer.Answer(type, (int)parameters[0], parameters.Length > 1 ? parameters[1] as string : null));
 				}
 			});
 		}

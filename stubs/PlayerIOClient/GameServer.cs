@@ -55,15 +55,24 @@ namespace PlayerIOClient
 			return null;
 		}
 
-		public static Message Answer(string type, int sequenceCode)
+		public static Message Answer(string type, int sequenceCode, string request)
 		{
 			JsonObject data = new JsonObject();
+			if (s_playerData == null)
+			{
+				s_playerData = JsonNode.Parse(Resources.Load<TextAsset>("Common/GameData/PlayerData").text);
+			}
+			if (type == "TSetDisplayName")
+			{
+				s_playerData["display"] = JsonNode.Parse(request)["displayName"].DeepClone();
+			}
+			if (type == "TChooseStarter" || type == "TFinishTutorial")
+			{
+				ApplyTutorial(type, JsonNode.Parse(request));
+				data["playerData"] = s_playerData.DeepClone();
+			}
 			if (type == "TLoginRefresh" || type == "TGetSocial")
 			{
-				if (s_playerData == null)
-				{
-					s_playerData = JsonNode.Parse(Resources.Load<TextAsset>("Common/GameData/PlayerData").text);
-				}
 				data["playerData"] = s_playerData.DeepClone();
 			}
 			if (type == "TLoginRefresh")
@@ -77,6 +86,39 @@ namespace PlayerIOClient
 				["data"] = data
 			};
 			return new Message(type, sequenceCode, response.ToJsonString());
+		}
+
+		private static void ApplyTutorial(string type, JsonNode request)
+		{
+			JsonNode tutorials = JsonNode.Parse(Resources.Load<TextAsset>("Common/tutorials").text);
+			JsonObject tutorial = s_playerData["tutorial"] as JsonObject ?? new JsonObject();
+			s_playerData["tutorial"] = tutorial;
+			if (type == "TChooseStarter")
+			{
+				string starterSet = (string)request["starterSet"];
+				JsonObject stats = s_playerData["stats"].AsObject();
+				JsonObject units = s_playerData["units"].AsObject();
+				JsonArray starterUnits = new JsonArray();
+				foreach (JsonNode unit in tutorials["starterSets"][starterSet]["units"].AsArray())
+				{
+					long id = (long)stats["lastBankId"] + 1;
+					stats["lastBankId"] = id;
+					units[id.ToString()] = new JsonObject { ["umd"] = unit.DeepClone(), ["xp"] = 0 };
+					starterUnits.Add(id);
+				}
+				tutorial["starterSet"] = starterSet;
+				tutorial["starterUnits"] = starterUnits;
+				tutorial["currTutorial"] = tutorials["firstMission"].DeepClone();
+			}
+			else if ((string)request["tutorialType"] == "menus")
+			{
+				tutorial["currMenuTutorial"] = "";
+			}
+			else
+			{
+				tutorial["currTutorial"] = "";
+				tutorial["currMenuTutorial"] = tutorials["firstMenuTutorial"].DeepClone();
+			}
 		}
 
 		public static void Later(Action action)

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Animator: parameters kept in dictionaries, the played state and speed; animates nothing.
 // What a controller's clips would call back, a prefab description gives as m_stateEvents: when a trigger is set or a
-// state played by that name, each event's function is sent to the object after its time, as an animation event is.
+// state played by that name, each event's function is sent to the object after its time, as an animation event is;
+// events of the state "Entry" (the controller's default state) are sent each time the object becomes active.
 using System;
 using System.Collections.Generic;
 
@@ -50,6 +51,11 @@ namespace UnityEngine
 					}
 				});
 			}
+		}
+
+		internal void PlayDefaultState()
+		{
+			FireStateEvents("Entry");
 		}
 
 		public float speed

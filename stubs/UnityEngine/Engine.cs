@@ -171,6 +171,11 @@ namespace UnityEngine
 			}
 			foreach (Component c in go.m_components.ToArray())
 			{
+				Animator animator = c as Animator;
+				if (animator != null && active && animator.enabled)
+				{
+					animator.PlayDefaultState();
+				}
 				MonoBehaviour mb = c as MonoBehaviour;
 				if (mb == null || mb.m_destroyed)
 				{

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: the pointer and keys that the player or a test sends in, one frame at a time.
+// Stand-in for UnityEngine.Input: the pointer, touches and keys that the player or a test sends in, one frame at a time.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,6 +12,24 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 
 		public static bool multiTouchEnabled { get; set; }
+
+		private static Touch[] s_touches = new Touch[0];
+
+		public static int touchCount
+		{
+			get { return s_touches.Length; }
+		}
+
+		public static Touch GetTouch(int index)
+		{
+			return s_touches[index];
+		}
+
+		// The fingers on the screen from now on, until set again.
+		public static void SetTouches(params Touch[] touches)
+		{
+			s_touches = touches;
+		}
 
 		public static void PressKey(KeyCode key)
 		{
@@ -44,6 +62,19 @@ namespace UnityEngine
 		{
 			return button == 0 && s_mouseHeld;
 		}
+	}
+
+	public struct Touch
+	{
+		public Vector2 position;
+		public TouchPhase phase;
+	}
+
+	public enum TouchPhase
+	{
+		Began,
+		Moved,
+		Ended
 	}
 
 	public enum KeyCode

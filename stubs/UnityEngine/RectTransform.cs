@@ -8,19 +8,6 @@ namespace UnityEngine
 		private Vector2 m_pivot = new Vector2(0.5f, 0.5f);
 		private Vector2 m_sizeDelta = new Vector2(100f, 100f);
 
-		internal override void CopyFrom(Transform other)
-		{
-			base.CopyFrom(other);
-			RectTransform rt = other as RectTransform;
-			if (rt != null)
-			{
-				m_anchorMin = rt.m_anchorMin;
-				m_anchorMax = rt.m_anchorMax;
-				m_pivot = rt.m_pivot;
-				m_sizeDelta = rt.m_sizeDelta;
-			}
-		}
-
 		internal override void CopyPose(Transform other)
 		{
 			base.CopyPose(other);

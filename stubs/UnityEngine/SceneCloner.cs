@@ -153,6 +153,18 @@ namespace UnityEngine
 				}
 				return list;
 			}
+			if (type.IsClass && type.IsSerializable && !(value is Delegate) && type.Assembly != typeof(object).Assembly)
+			{
+				object copy = Activator.CreateInstance(type, true);
+				foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					if (SerializedFields.IsSerialized(f))
+					{
+						f.SetValue(copy, Remap(f.GetValue(value), map));
+					}
+				}
+				return copy;
+			}
 			return value;
 		}
 

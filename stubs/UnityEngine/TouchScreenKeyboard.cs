@@ -8,11 +8,21 @@ namespace UnityEngine
 		public bool wasCanceled { get; private set; }
 		public bool active { get { return !done; } }
 
+		private static TouchScreenKeyboard s_open;
+
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection)
 		{
 			TouchScreenKeyboard keyboard = new TouchScreenKeyboard();
 			keyboard.text = text;
+			s_open = keyboard;
 			return keyboard;
+		}
+
+		// The person types text into the keyboard opened last and presses Done.
+		public static void Submit(string text)
+		{
+			s_open.text = text;
+			s_open.done = true;
 		}
 	}
 

@@ -13,11 +13,9 @@ namespace UnityEngine
 		private Quaternion m_localRotation = Quaternion.identity;
 		private Vector3 m_localScale = Vector3.one;
 
-		internal virtual void CopyFrom(Transform other)
+		internal void CopyFrom(Transform other)
 		{
-			m_localPosition = other.m_localPosition;
-			m_localRotation = other.m_localRotation;
-			m_localScale = other.m_localScale;
+			CopyPose(other);
 			m_parent = other.m_parent;
 			m_children.AddRange(other.m_children);
 			foreach (Transform c in m_children)

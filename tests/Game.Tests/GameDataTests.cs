@@ -15,6 +15,7 @@ public class GameDataTests
 	{
 		GameMaster.Instance.LoadGameData();
 
+		Assert.Empty(GameWorld.Errors);
 		UnitMetaData knight = DataLibrary.Instance.GetUnitMeta("100");
 		Assert.Equal("strUnitKnight", knight.StrDisplayName);
 		Assert.Equal(DamageType.Fire, knight.UnitType);
@@ -36,8 +37,6 @@ public class GameDataTests
 		Assert.Equal(5, pack.Cost.Gems);
 		Assert.Equal(new List<int> { 1, 10 }, pack.PackCounts);
 		Assert.Equal("105", pack.SpecialInfo.UnitMetaId);
-
-		Assert.Empty(GameWorld.Errors);
 	}
 
 	[Fact]

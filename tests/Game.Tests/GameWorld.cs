@@ -32,6 +32,8 @@ public static class GameWorld
 				instance.SetValue(null, null);
 			}
 		}
+		Type server = typeof(PlayerIOClient.Connection).Assembly.GetType("PlayerIOClient.GameServer");
+		server.GetField("s_playerData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		LoadableSceneContent.LoadedScenes.Clear();
 		LoadableSceneContent.s_anySceneContentLoaded = false;
 		GameUtil.ClearCachedJSONs();

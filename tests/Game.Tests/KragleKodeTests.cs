@@ -98,16 +98,23 @@ public class KragleKodeTests
 	}
 
 	[Fact]
-	public void KodeSyntaxErrorComesBackAsAnError()
+	public void KodeSyntaxErrorsComeBackAsErrors()
 	{
 		const string good = "module Calc\nnode work : Kode\n\tkode = {\n\t\tx = (1 + 2) * 3;\n\t}\n";
 		KragleModuleParser.ErrorOutput error;
-		Assert.NotNull(KragleModuleParser.ParseKragleModules(good, out error));
+		List<KragleModuleDefinition> modules = KragleModuleParser.ParseKragleModules(good, out error);
 		Assert.Null(error);
+		KragleKodeError kodeError = new KragleKodeError();
+		Assert.NotNull(modules[0].Nodes[0].KodeStatement.GenerateExecutable(kodeError));
+		Assert.False(kodeError.HasError);
 
-		Assert.Null(KragleModuleParser.ParseKragleModules(good.Replace("(1 + 2)", "(1 + )"), out error));
-		System.Console.WriteLine("MSG[" + error.Message + "]");
-		Assert.StartsWith("Generate intermediates Error! ", error.Message);
+		Assert.Null(KragleModuleParser.ParseKragleModules(good.Replace("(1 + 2)", "(1 + 2))"), out error));
+		Assert.Equal("Generate intermediates Error! Closer ) does not match opener {", error.Message);
 		Assert.Equal(1, error.Line);
+
+		modules = KragleModuleParser.ParseKragleModules(good.Replace("(1 + 2)", "(1 + )"), out error);
+		modules[0].Nodes[0].KodeStatement.GenerateExecutable(kodeError);
+		Assert.True(kodeError.HasError);
+		Assert.StartsWith("Unhandled token: +", kodeError.Message);
 	}
 }

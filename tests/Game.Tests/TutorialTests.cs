@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using TMPro;
 using Xunit;
 
 public class TutorialTests
@@ -18,7 +19,6 @@ public class TutorialTests
 	[Fact]
 	public void NewAccountSetupNamesThePlayerTakesTheChosenStarterAndStartsTheFirstBattleTutorial()
 	{
-		System.IO.Directory.CreateDirectory("/tmp/tut"); System.IO.File.Delete("/tmp/tut/log.txt"); Debug.OnLog += (t, ty) => System.IO.File.AppendAllText("/tmp/tut/log.txt", ty + ": " + t + "\n");
 		Engine.LoadFirstScene("GameLauncher");
 		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<ChangeUsernameScreen>() != null));
 		ChangeUsernameScreen nameScreen = Object.FindObjectOfType<ChangeUsernameScreen>();
@@ -28,13 +28,47 @@ public class TutorialTests
 		Assert.Equal("Hero", GameMaster.Instance.LocalPlayerData.DisplayName);
 
 		NewAccountSetup setup = Object.FindObjectOfType<NewAccountSetup>();
-		Assert.NotNull(setup);
+		GameObject carousel = setup.transform.Find("m_slidingWindow").gameObject;
+		PointerEventData tapRightCard = new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width * 0.9f, Screen.height * 0.5f) };
+		ExecuteEvents.Execute(carousel, tapRightCard, ExecuteEvents.pointerDownHandler);
+		ExecuteEvents.Execute(carousel, tapRightCard, ExecuteEvents.pointerUpHandler);
+		Engine.RunFrames(30);
 		Click(setup, "ButtonContinue");
 		Assert.True(GameWorld.RunUntil(() => Engine.ActiveSceneName == "Loading", 600));
 
+		TutorialDataDB tutorial = GameMaster.Instance.LocalPlayerData.TutorialData;
+		Assert.Equal("starterArcher", tutorial.StarterSet);
+		Assert.Equal("tutorialBattle1", tutorial.CurrentTutorial);
+		Assert.Equal("101", GameMaster.Instance.LocalPlayerData.GetUnit(tutorial.StarterUnits[0]).UnitMetaId);
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
+	public void MenuTutorialShowsItsDialogsOverTheMainMenuAndFinishes()
+	{
+		GameWorld.StartGame("newAccountSetup");
 		PlayerDataDB player = GameMaster.Instance.LocalPlayerData;
-		Assert.Equal("starterKnight", player.TutorialData.StarterSet);
-		Assert.Equal("tutorialBattle1", player.TutorialData.CurrentTutorial);
+		player.DisplayName = "Hero";
+		player.TutorialData.StarterSet = "starterKnight";
+		player.TutorialData.CurrentMenuTutorial = "menuIntro";
+
+		StateBehavior.RunState("menu");
+		TutorialDialogMenus dialog = null;
+		Assert.True(GameWorld.RunUntil(() => (dialog = Object.FindObjectOfType<TutorialDialogMenus>()) != null && dialog.gameObject.activeInHierarchy, 300));
+		ShellRoot menu = LoadableSceneContent.GetLoadedScene<ShellRoot>();
+		TMP_Text text = dialog.GetComponentInChildren<TMP_Text>(true);
+		Assert.Equal("Welcome back, hero! This is the main menu.", text.text);
+
+		Engine.RunFrames(60);
+		Click(dialog, "m_defaultButton");
+		Assert.Equal("Build your team here, then head into the story.", text.text);
+		Assert.True(menu.TutorialActive());
+
+		Engine.RunFrames(60);
+		Click(dialog, "m_defaultButton");
+		Assert.True(GameWorld.RunUntil(() => !menu.TutorialActive(), 300));
+		Assert.False(dialog.gameObject.activeSelf);
+		Assert.Equal("mainMenu", menu.TopScreen.StateId);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

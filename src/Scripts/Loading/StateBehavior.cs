@@ -158,7 +158,7 @@ public class StateBehavior : MonoBehaviour
 			return;
 		}
 		BaseShellScreen top = shellRoot.TopScreen;
-		top.DeleteSelf();
+		top.OnTransitionOutFinished(true);
 		BaseShellScreen revealed = shellRoot.TopScreen;
 		if (revealed != null && !revealed.gameObject.activeSelf)
 		{

@@ -14,7 +14,7 @@ public class StateParameters
 		m_stateJsonData = stateJsonData;
 	}
 
-	public string StateId { get; set; }
+	public string StateId { get; set; } = string.Empty;
 
 	public Dictionary<string, object> StateJsonData
 	{

@@ -53,7 +53,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
-			InvokePersistentCalls();
+			InvokePersistentCalls(arg0);
 			foreach (UnityAction<T0> call in m_listeners.ToArray())
 			{
 				call(arg0);

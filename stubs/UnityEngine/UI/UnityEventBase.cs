@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Events.UnityEventBase: the persistent calls a scene or prefab wires to an event
-// (target component, method, optional object argument); an instantiated copy points them at the copied objects.
+// (target component, method, optional object argument, else the event's own value); an instantiated copy points them at the copied objects.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -32,7 +32,7 @@ namespace UnityEngine.Events
 			return copy;
 		}
 
-		protected void InvokePersistentCalls()
+		protected void InvokePersistentCalls(object dynamicArgument = null)
 		{
 			foreach (PersistentCall call in m_persistentCalls.ToArray())
 			{
@@ -46,7 +46,7 @@ namespace UnityEngine.Events
 					Debug.LogError("No method " + call.MethodName + " on " + call.Target.GetType().Name);
 					continue;
 				}
-				method.Invoke(call.Target, method.GetParameters().Length == 0 ? null : new object[] { call.Argument });
+				method.Invoke(call.Target, method.GetParameters().Length == 0 ? null : new object[] { call.Argument ?? dynamicArgument });
 			}
 		}
 	}

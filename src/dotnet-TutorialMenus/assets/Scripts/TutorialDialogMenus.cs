@@ -215,7 +215,7 @@ public class TutorialDialogMenus : BaseShellScreen
           OnDialogDismissed(messageInstance);
         }
 
-        if (m_stateJsonData != null)
+        if (!string.IsNullOrEmpty(m_stateId))
         {
           base.ActionKey("ButtonBack");
         }

@@ -1,4 +1,4 @@
-public class PlayerFoundPopupParameters : StateParameters
+public class PlayerFoundPopupParameters : AddHelperPopupParameters
 {
 	public HelperUnitDataDB helperData;
 	public string searchId;

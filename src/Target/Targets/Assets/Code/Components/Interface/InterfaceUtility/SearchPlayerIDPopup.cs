@@ -89,6 +89,7 @@ public class SearchPlayerIDPopup : BaseShellScreen
         {
           PlayerFoundPopupParameters pfpp = new PlayerFoundPopupParameters();
           pfpp.helperData = helperData;
+          pfpp.helperId = helperData.PlayerId;
           pfpp.searchId = playerCode;
 
           PlayerDataDB pd = GameMaster.Instance.LocalPlayerData;

@@ -1,4 +1,4 @@
-// Stand-in for PlayerIOClient.Connection and Message: messages go to the in-process GameServer, its answers come back by OnMessage.
+// Stand-in for PlayerIOClient.Connection and Message: messages go to the in-process GameServer (logged as received), its answers come back by OnMessage.
 using System.Collections.Generic;
 
 namespace PlayerIOClient
@@ -15,6 +15,7 @@ namespace PlayerIOClient
 
 		public void Send(string type, params object[] parameters)
 		{
+			UnityEngine.Debug.Log("GameServer received " + new Message(type, parameters));
 			GameServer.Later(() =>
 			{
 				if (OnMessage != null)

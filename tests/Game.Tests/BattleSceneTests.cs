@@ -32,46 +32,49 @@ public class BattleSceneTests
 		return r;
 	}
 
+	private class Spy : IBattleSimulationListener
+	{
+		public IBattleSimulationListener Inner;
+		public void OnBattleSimEvent(BattleEvent e)
+		{
+			string x = "EV " + e.EventType;
+			if (e.EventType == BattleEvent.Type.UnitTookDamage) x += " " + e.UnitTookDamage_UnitId + ":" + e.UnitTookDamage_DamagePacket.Damage;
+			if (e.EventType == BattleEvent.Type.UnitAttackStarted) x += " " + e.UnitAttackStarted_AttackerId + "->" + e.UnitAttackStarted_DefenderId;
+			if (e.EventType == BattleEvent.Type.UnitComboUpdated) x += " " + e.UnitComboUpdated_TimingScore + " " + e.UnitComboUpdated_NewStreak;
+			s_log.Add(x);
+			Inner.OnBattleSimEvent(e);
+		}
+	}
 	private static int s_marked;
 	private static List<string> s_log;
 
-	// Taps ready units that face an enemy, and taps the minigame when its cursor reaches the next zone.
+	private static HashSet<Transform> s_tapped = new HashSet<Transform>();
+
+	// Taps ready units that face an enemy, and taps the minigame while its cursor is over a zone.
 	private static void Play()
 	{
 		SimulationMaster sm = Object.FindObjectOfType<SimulationMaster>();
-		GenericMinigame minigame = Object.FindObjectOfType<GenericMinigame>();
 		foreach (GenericMinigame m in Object.FindObjectsOfType<GenericMinigame>())
 		{
-			Transform button = m.transform.Find("MarkButton");
-			if (!button.gameObject.activeInHierarchy)
+			GameObject button = m.transform.Find("MarkButton").gameObject;
+			if (!button.activeInHierarchy)
 			{
 				continue;
 			}
 			Transform cursor = m.transform.Find("Holder/CursorContainer/Cursor");
-			List<Transform> zones = new List<Transform>();
 			foreach (BaseZoneController zone in m.GetComponentsInChildren<BaseZoneController>())
 			{
-				zones.Add(zone.transform);
-			}
-			zones.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-			int next = 0;
-			while (next < zones.Count && zones[next].localPosition.x < cursor.localPosition.x - 0.01f) next++;
-			if (next > s_marked) { s_marked = next; }
-			if (next < zones.Count && s_marked == next && cursor.localPosition.x >= zones[next].localPosition.x - 0.05f)
-			{
-				var bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-				var wins = (System.Collections.IList)typeof(GenericMinigame).GetField("m_criticalWindows", bf).GetValue(m);
-				object w = wins[0];
-				string ws = "";
-				foreach (var fi in w.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)) ws += fi.Name + "=" + fi.GetValue(w) + " ";
-				s_log.Add("time " + typeof(GenericMinigame).GetField("m_currentTime", bf).GetValue(m) + " total " + typeof(GenericMinigame).GetField("m_startToEndTime", bf).GetValue(m) + " state " + typeof(GenericMinigame).GetField("m_state", bf).GetValue(m) + " " + ws);
-				button.gameObject.SendMessage("OnMouseDown");
-				s_log.Add("TAP " + next + " cursor " + cursor.localPosition.x + " zones " + string.Join(",", zones.ConvertAll(z => z.localPosition.x + (z.gameObject.activeInHierarchy ? "a" : "i"))));
-				s_marked = next + 1;
+				float halfWidth = zone.transform.Find("Good").localScale.x * 0.5f;
+				if (!s_tapped.Contains(zone.transform) && Mathf.Abs(cursor.localPosition.x - zone.transform.localPosition.x) < halfWidth)
+				{
+					s_log.Add("TAP");
+					button.SendMessage("OnMouseDown");
+					s_tapped.Add(zone.transform);
+				}
 			}
 			return;
 		}
-		s_marked = 0;
+		s_tapped.Clear();
 		if (sm == null || sm.BattleSimulation == null || Time.frameCount % 10 != 0) return;
 		foreach (uint id in sm.BattleSimulation.PlayerBoard.Units)
 		{
@@ -97,6 +100,8 @@ public class BattleSceneTests
 		{
 			Engine.RunFrame();
 			Play();
+			SimulationMaster smm = Object.FindObjectOfType<SimulationMaster>();
+			if (smm != null && smm.BattleSimulation != null && !(smm.BattleSimulation.Listener is Spy)) smm.BattleSimulation.Listener = new Spy { Inner = smm };
 			if (f % 60 == 0) log.Add("F" + f + " " + Dump());
 		}
 		System.IO.File.WriteAllText("/tmp/battlehelper/log.txt", string.Join("\n", log));

@@ -52,6 +52,7 @@ public class PlayerDataTests
 		Debug.OnLog += listener;
 		try
 		{
+			// StartupRoot sends its first events before the game data (and GameConstants) is loaded.
 			SendAnalytic.Send("chapterWon", new Dictionary<string, object> { { "chapter", "mainStory_act1_chapter1" }, { "stars", 3 } });
 		}
 		finally

@@ -12,14 +12,12 @@ public class UiClickTests
 	[Fact]
 	public void ConfirmPopupOkayButtonRunsTheCallersDelegateAndClosesThePopup()
 	{
-		GameMaster.Instance.LoadGameData();
-		GameMaster.Instance.ResetPlayerData();
+		GameWorld.StartGame("newAccountSetup");
 		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
 		StateBehavior.RunState("menu");
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "mainMenu"));
 		StateBehavior menu = StateBehavior.TopState;
 		Engine.RunFrames(30);
-		GameWorld.Errors.Clear();
 
 		bool? confirmed = null;
 		GenericConfirmPopupParameters parameters = new GenericConfirmPopupParameters();

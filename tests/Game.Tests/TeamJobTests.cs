@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class TeamJobTests
+{
+	public TeamJobTests()
+	{
+		GameWorld.Reset();
+		GameWorld.StartGame("newAccountSetup");
+		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+		StateBehavior.RunState("menu");
+		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+	}
+
+	static bool IsTop(string stateId)
+	{
+		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
+	}
+
+	static Transform Find(string path)
+	{
+		return StateBehavior.TopState.transform.Find(path);
+	}
+
+	static void Click(string path)
+	{
+		ExecuteEvents.Execute(Find(path).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+	}
+
+	static void ClickThrough(string path, string nextState)
+	{
+		Click(path);
+		Assert.True(GameWorld.RunUntil(() => IsTop(nextState), 600));
+		Engine.RunFrames(30);
+	}
+
+	static Vector3 Center(Transform t)
+	{
+		RectTransform rt = (RectTransform)t;
+		return rt.localToWorldMatrix.MultiplyPoint(rt.rect.center);
+	}
+
+	static void Drag(Transform card, Vector3 to)
+	{
+		GameObject portrait = card.GetComponent<UnitCardController>().PortraitLongClick.gameObject;
+		Input.mousePosition = Center(card);
+		ExecuteEvents.Execute(portrait, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+		Engine.RunFrames(1);
+		Input.mousePosition = to;
+		Engine.RunFrames(2);
+		ExecuteEvents.Execute(portrait, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+		Engine.RunFrames(1);
+	}
+
+	static List<uint> Party
+	{
+		get { return GameMaster.Instance.LocalPlayerData.Parties[0].PartyMemberIds; }
+	}
+
+	static void OpenTeamEdit()
+	{
+		StateBehavior.RunState("teamMenu");
+		Assert.True(GameWorld.RunUntil(() => IsTop("teamMenu")));
+		Engine.RunFrames(30);
+		ClickThrough("ScrollRect/ContentPanel/EditTeam", "teamUnitSelect");
+	}
+
+	[Fact]
+	public void EditingAPartyMovesUnitsOutAndInAndSendsItToTheServer()
+	{
+		OpenTeamEdit();
+		Transform team = Find("TeamPanel");
+		Transform inventory = Find("InventoryArea/InventoryPanel");
+
+		Drag(team.GetChild(2), Center(inventory));
+		Assert.Equal(new uint[] { 1, 2 }, Party);
+		Drag(inventory.GetChild(0).GetChild(3), Center(team.GetChild(2)));
+		Assert.Equal(new uint[] { 1, 2, 4 }, Party);
+		Assert.Equal("9/12", Find("m_teamCostText").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+		Click("OkayButton");
+		Assert.True(GameWorld.RunUntil(() => IsTop("loadingServerPopup"), 60));
+		Assert.True(GameWorld.RunUntil(() => IsTop("teamUnitSelect"), 300));
+		Assert.Equal(new uint[] { 1, 2, 4 }, Party);
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
+	public void AnOverCostTeamIsNotSavedAndAnEmptyTeamCannotGoToBattle()
+	{
+		DataLibrary.Instance.GetUnitMeta("103").TeamCost = 9;
+		OpenTeamEdit();
+		Transform team = Find("TeamPanel");
+		Drag(Find("InventoryArea/InventoryPanel").GetChild(0).GetChild(3), Center(team.GetChild(2)));
+		Assert.Equal("15/12", Find("m_teamCostText").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.Equal(new uint[] { 1, 2, 3 }, Party);
+
+		ClickThrough("ButtonBack", "teamOverCostPopup");
+		Assert.Equal("Your team is 3 over its cost limit of 12.", Find("m_overCostBody").GetComponent<TMPro.TextMeshProUGUI>().text);
+		ClickThrough("OkayButton", "teamUnitSelect");
+
+		ClickThrough("ResetButton", "resetTeam");
+		ClickThrough("OkayButton", "teamUnitSelect");
+		Assert.Empty(Party);
+
+		HelperUnitDataDB helper = new HelperUnitDataDB();
+		helper.ImportFromJSON(new Dictionary<string, object> { { "playerId", "visitor1" }, { "basics", new Dictionary<string, object> { { "umd", "104" } } } });
+		TGetHelper.HelperDict["visitor1"] = helper;
+		DungeonStory story = DataLibrary.Instance.GetDungeonStory("mainStory");
+		TeamSelectParameters tsp = new TeamSelectParameters();
+		tsp.dungeonStory = story;
+		tsp.dungeonAct = story.Acts[0];
+		tsp.dungeonChapter = story.Acts[0].Chapters[0];
+		tsp.helperId = "visitor1";
+		StateBehavior.RunState("teamSelect", tsp);
+		Assert.True(GameWorld.RunUntil(() => IsTop("teamSelect")));
+		Engine.RunFrames(30);
+		ClickThrough("BattleButton", "teamEmptyConfirmPopup");
+		ClickThrough("OkayButton", "teamSelect");
+		Assert.Empty(GameWorld.Errors);
+	}
+}

@@ -1,4 +1,4 @@
-// Stand-in for the PlayerIO game server: in-process, users in a file, one player's data from PlayerData, answers on a later frame, no game rules.
+// Stand-in for the PlayerIO game server: in-process, users in a file, one player's data from PlayerData, other players' helper records from GameFS/Players.json, answers on a later frame, no game rules.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace PlayerIOClient
 		public const string PatchVersion = "1";
 
 		private static JsonNode s_playerData;
+		private static JsonObject s_players;
 
 		private static string UsersFilePath
 		{
@@ -79,6 +80,14 @@ namespace PlayerIOClient
 			{
 				data["patchData"] = new JsonObject { ["patch"] = PatchVersion };
 			}
+			if (type == "TGetHelper")
+			{
+				data = HelperRecords(AskedPlayerIds(JsonNode.Parse(request)));
+			}
+			if (type == "TRefreshVisitors")
+			{
+				data["helperData"] = HelperRecords(AskedPlayerIds(new JsonObject { ["playerIds"] = s_playerData["visitors"]?.DeepClone() }));
+			}
 			JsonObject response = new JsonObject
 			{
 				["success"] = true,
@@ -86,6 +95,47 @@ namespace PlayerIOClient
 				["data"] = data
 			};
 			return new Message(type, sequenceCode, response.ToJsonString());
+		}
+
+		private static List<string> AskedPlayerIds(JsonNode request)
+		{
+			if (s_players == null)
+			{
+				s_players = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameFS", "Players.json"))).AsObject();
+			}
+			List<string> playerIds = new List<string>();
+			foreach (JsonNode playerId in request["playerIds"]?.AsArray() ?? new JsonArray())
+			{
+				playerIds.Add((string)playerId);
+			}
+			if (request["playerId"] != null)
+			{
+				playerIds.Add((string)request["playerId"]);
+			}
+			foreach (KeyValuePair<string, JsonNode> player in s_players)
+			{
+				if ((string)player.Value["playerCode"] == (string)request["playerCode"])
+				{
+					playerIds.Add(player.Key);
+				}
+			}
+			return playerIds;
+		}
+
+		// Players without a lastActivityTime are online: their records carry the answer's time.
+		private static JsonObject HelperRecords(List<string> playerIds)
+		{
+			JsonObject records = new JsonObject();
+			foreach (string playerId in playerIds)
+			{
+				if (s_players.ContainsKey(playerId))
+				{
+					JsonNode record = s_players[playerId].DeepClone();
+					record["lastActivityTime"] = record["lastActivityTime"]?.DeepClone() ?? DateTime.UtcNow.ToBinary();
+					records[playerId] = record;
+				}
+			}
+			return records;
 		}
 
 		private static void ApplyTutorial(string type, JsonNode request)

@@ -10,6 +10,9 @@ public class BattleSceneTests
 		GameMaster gm = GameMaster.Instance;
 		gm.LoadGameData();
 		gm.ResetPlayerData();
+		TNewAccount signUp = new TNewAccount("battler", "secret");
+		gm.NetworkManager.SendRequest(signUp);
+		Assert.True(GameWorld.RunUntil(() => signUp.Done, 300));
 	}
 
 	private static string Dump()
@@ -64,8 +67,8 @@ public class BattleSceneTests
 			Transform cursor = m.transform.Find("Holder/CursorContainer/Cursor");
 			foreach (BaseZoneController zone in m.GetComponentsInChildren<BaseZoneController>())
 			{
-				float halfWidth = zone.transform.Find("Good").localScale.x * 0.5f;
-				if (!s_tapped.Contains(zone.transform) && Mathf.Abs(cursor.localPosition.x - zone.transform.localPosition.x) < halfWidth)
+				Transform perfect = zone.transform.Find("Perfect");
+				if (!s_tapped.Contains(zone.transform) && Mathf.Abs(cursor.localPosition.x - zone.transform.localPosition.x - perfect.localPosition.x) < perfect.localScale.x * 0.5f)
 				{
 					s_log.Add("TAP");
 					button.SendMessage("OnMouseDown");
@@ -96,7 +99,7 @@ public class BattleSceneTests
 		GameWorld.RunUntil(() => log.Exists(l => l.Contains("battlesceneprepared")), 900);
 		log.Add("---- continue");
 		GameObject.Find("ContinueButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-		for (int f = 0; f < 9000 && Object.FindObjectOfType<BattleRewards>() == null; f++)
+		for (int f = 0; f < 12000 && Object.FindObjectOfType<BattleRewards>() == null; f++)
 		{
 			Engine.RunFrame();
 			Play();

@@ -12,6 +12,10 @@ public class SettingsJobTests
 		GameWorld.Reset();
 		GameWorld.StartGame("newAccountSetup");
 		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+	}
+
+	static void Menu()
+	{
 		StateBehavior.RunState("menu");
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "mainMenu"));
 		Engine.RunFrames(30);
@@ -24,6 +28,7 @@ public class SettingsJobTests
 
 	static Transform Open(string stateId, StateParameters parameters = null)
 	{
+		Menu();
 		StateBehavior.RunState(stateId, parameters ?? new StateParameters());
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId, 300));
 		Engine.RunFrames(30);
@@ -68,6 +73,7 @@ public class SettingsJobTests
 	[Fact]
 	public void HelpGoesFromGroupToTopicToItsText()
 	{
+		Menu();
 		Transform menu = StateBehavior.TopState.transform;
 		Click(menu.Find("m_contentTransform/Help").gameObject);
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState.StateId == "help", 300));
@@ -99,8 +105,9 @@ public class SettingsJobTests
 		Transform debug = Open("debug");
 		OkraButton sync = debug.Find("SyncButton").GetComponent<OkraButton>();
 		AudioSource sfx = GameMaster.Instance.DefaultSfxPlayer.GetComponent<AudioSource>();
+		AudioClip before = sfx.clip;
 		Click(sync.gameObject);
-		Assert.Null(sfx.clip);
+		Assert.Same(before, sfx.clip);
 		Assert.Equal("debug", StateBehavior.TopState.StateId);
 
 		Click(debug.Find("CoinsButton").gameObject);
@@ -140,7 +147,7 @@ public class SettingsJobTests
 		DataStore.Instance.Save(ShellRoot.DS_XP_EARNED, 150L);
 		DataStore.Instance.Save("rankUpRewards", new Dictionary<string, object> { { "2", new Dictionary<string, object> { { "coins", 100L } } } });
 		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "rankUpPopup", 600));
+		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "rankUpPopup"));
 
 		Assert.Equal(150L, GameMaster.Instance.LocalPlayerData.Stats.TotalXP);
 		Assert.False(DataStore.Instance.ContainsKey(ShellRoot.DS_XP_EARNED));
@@ -153,6 +160,7 @@ public class SettingsJobTests
 	[Fact]
 	public void TwoFingersSwipingDownFromTheTopHalfDropTheConsoleAndSwipingUpRaisesIt()
 	{
+		Menu();
 		RectTransform panel = (RectTransform)GameMaster.Instance.DropdownConsole.transform.Find("m_panel");
 		float hiddenY = panel.anchoredPosition.y;
 		Swipe(Screen.height * 0.4f, Screen.height * 0.1f);

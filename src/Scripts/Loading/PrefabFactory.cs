@@ -15,7 +15,11 @@ public class PrefabFactory : MonoBehaviour
 	public GameObject GetOrCreatePrefab(string prefabName)
 	{
 		List<GameObject> stored;
-		if (m_storedPrefabs.TryGetValue(prefabName, out stored) && stored.Count > 0)
+		if (m_storedPrefabs.TryGetValue(prefabName, out stored))
+		{
+			stored.RemoveAll(instance => instance == null);
+		}
+		if (stored != null && stored.Count > 0)
 		{
 			GameObject reused = stored[stored.Count - 1];
 			stored.RemoveAt(stored.Count - 1);

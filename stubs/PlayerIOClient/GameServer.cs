@@ -80,6 +80,10 @@ namespace PlayerIOClient
 			{
 				data["patchData"] = new JsonObject { ["patch"] = PatchVersion };
 			}
+			if (type == "TFinishBattle")
+			{
+				data["rewards"] = new JsonObject { ["total"] = new JsonObject() };
+			}
 			if (type == "TGetHelper")
 			{
 				data = HelperRecords(AskedPlayerIds(JsonNode.Parse(request)));

@@ -13,12 +13,35 @@ public class AllStatesTests
 		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
 	}
 
+	static DungeonStory FirstStory()
+	{
+		return DataLibrary.Instance.GetAllDungeonStories()[0];
+	}
+
 	static StateParameters ParametersFor(string stateId)
 	{
 		PlayerDataDB player = GameMaster.Instance.LocalPlayerData;
 		InventoryUnitDataDB unit = player.GetUnit(player.HelperInventoryUnitId);
 		switch (stateId)
 		{
+			case "normalActSelect":
+				return new ActSelectParameters { storyId = FirstStory().StoryId };
+			case "teamSelect":
+				DungeonStory story = FirstStory();
+				return new TeamSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] };
+			case "levelUpChooseMaterials":
+			case "evolveChooseMaterial":
+				return new InventoryScreenParameters { selectedInventoryUnits = new List<InventoryUnitDataDB>(), invalidUnits = new List<InventoryUnitDataDB>() };
+			case "detailsCard":
+				return new DetailsCardParameters { metaData = DataLibrary.Instance.GetUnitMeta(unit.UnitMetaId) };
+			case "levelUpUnit":
+			case "levelUpUnitNoPush":
+				return new LevelUpUnitParameters { unitData = unit };
+			case "evolveUnit":
+			case "evolveUnitNoPush":
+				return new EvolveUnitScreenParameters { baseUnit = unit };
+			case "unitOptionsPopup":
+				return new UnitOptionsPopupParameters { unit = unit };
 			case "debugActPreview":
 				return new DebugActPreviewParameters { baseUnit = unit };
 			case "xpValuePopup":
@@ -46,6 +69,11 @@ public class AllStatesTests
 				scenes.Add(state.Key);
 				continue;
 			}
+			if (((Dictionary<string, object>)state.Value).ContainsKey("replace"))
+			{
+				StateBehavior.RunState("settings");
+				Engine.RunFrames(30);
+			}
 			Open(state.Key, true, failures);
 		}
 		foreach (string scene in scenes)
@@ -64,8 +92,25 @@ public class AllStatesTests
 			Engine.RunFrames(60);
 			if (close)
 			{
-				StateBehavior.RemoveTopState();
-				Engine.RunFrames(30);
+				if (StateBehavior.TopState.StateId == stateId)
+				{
+					StateBehavior.RemoveTopState();
+				}
+				GameWorld.RunUntil(() => StateBehavior.TopState.StateId == "mainMenu", 120);
+				if (StateBehavior.TopState.StateId != "mainMenu")
+				{
+					failures.Add(stateId + ": left " + StateBehavior.TopState.StateId + " on top");
+				}
+				for (int i = 0; i < 3 && StateBehavior.TopState.StateId != "mainMenu" && StateBehavior.TopState.StateId != "menu"; i++)
+				{
+					StateBehavior.RemoveTopState();
+					GameWorld.RunUntil(() => StateBehavior.TopState.StateId == "mainMenu", 120);
+				}
+				if (StateBehavior.TopState.StateId == "menu")
+				{
+					StateBehavior.RunState("mainMenu");
+					GameWorld.RunUntil(() => StateBehavior.TopState.StateId == "mainMenu", 120);
+				}
 			}
 		}
 		catch (System.Exception e)

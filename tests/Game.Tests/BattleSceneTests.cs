@@ -1,9 +1,15 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
+// The battle scene loaded through "gameLoading", played by tapping ready units and the minigame's mark button.
 public class BattleSceneTests
 {
+	private SimulationMaster m_simulationMaster;
+	private HashSet<Transform> m_tappedZones = new HashSet<Transform>();
+	private int m_minigameTaps;
+
 	public BattleSceneTests()
 	{
 		GameWorld.Reset();
@@ -13,104 +19,117 @@ public class BattleSceneTests
 		TNewAccount signUp = new TNewAccount("battler", "secret");
 		gm.NetworkManager.SendRequest(signUp);
 		Assert.True(GameWorld.RunUntil(() => signUp.Done, 300));
+
+		BattleRootParameters brp = new BattleRootParameters();
+		brp.Party = gm.LocalPlayerData.GetPartyUnits(0);
+		brp.DungeonStory = DataLibrary.Instance.GetDungeonStory("mainStory");
+		StateBehavior.RunState("gameLoading", brp);
+		Assert.True(GameWorld.RunUntil(() => GameObject.Find("ContinueButton") != null && (m_simulationMaster = Object.FindObjectOfType<SimulationMaster>()) != null && m_simulationMaster.BattleSimulation != null, 900));
+		Engine.RunFrames(30);
+		Click(GameObject.Find("ContinueButton"));
+		Assert.True(GameWorld.RunUntil(() => m_simulationMaster.CurrentState is SimulationStateBattle, 900));
 	}
 
-	private static string Dump()
+	private static void Click(GameObject go)
 	{
-		SimulationMaster sm = Object.FindObjectOfType<SimulationMaster>();
-		if (sm == null) return "no sm";
-		System.Reflection.BindingFlags bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-		var states = (System.Collections.IList)typeof(SimulationMaster).GetField("m_stateStack", bf).GetValue(sm);
-		var active = (System.Collections.IList)typeof(SimulationMaster).GetField("m_activeVisualTasks", bf).GetValue(sm);
-		var queued = (System.Collections.IList)typeof(SimulationMaster).GetField("m_queuedVisualTasks", bf).GetValue(sm);
-		string r = "states:";
-		foreach (object o in states) r += " " + o.GetType().Name;
-		r += " active:";
-		foreach (object o in active) r += " " + o.GetType().Name;
-		r += " queued:";
-		foreach (object o in queued) r += " " + o.GetType().Name;
-		if (sm.BattleSimulation != null) r += " top:" + (sm.BattleSimulation.TopTask == null ? "-" : sm.BattleSimulation.TopTask.GetType().Name);
-		if (sm.BattleSimulation != null) foreach (BattleBoard b in new[]{sm.BattleSimulation.PlayerBoard, sm.BattleSimulation.EnemyBoard}) foreach (uint id in b.Units) { UnitInstance u = sm.BattleSimulation.GetUnit(id); r += " | " + id + "@" + u.Position.x + "," + u.Position.y + " hp" + u.CurrentHealth; }
-		if (sm.BattleSimulation != null) r += " streak" + sm.BattleSimulation.GetPlayer(0).HitStreak + " board" + sm.BattleSimulation.ActiveBoardIndex;
-		return r;
+		ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
-	private class Spy : IBattleSimulationListener
+	private static bool IsTop(string stateId)
 	{
-		public IBattleSimulationListener Inner;
-		public void OnBattleSimEvent(BattleEvent e)
+		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
+	}
+
+	// Taps units that are ready and face an enemy; in a minigame, taps the mark button while the cursor is on a zone's perfect part.
+	private void Play()
+	{
+		foreach (GenericMinigame minigame in Object.FindObjectsOfType<GenericMinigame>())
 		{
-			string x = "EV " + e.EventType;
-			if (e.EventType == BattleEvent.Type.UnitTookDamage) x += " " + e.UnitTookDamage_UnitId + ":" + e.UnitTookDamage_DamagePacket.Damage;
-			if (e.EventType == BattleEvent.Type.UnitAttackStarted) x += " " + e.UnitAttackStarted_AttackerId + "->" + e.UnitAttackStarted_DefenderId;
-			if (e.EventType == BattleEvent.Type.UnitComboUpdated) x += " " + e.UnitComboUpdated_TimingScore + " " + e.UnitComboUpdated_NewStreak;
-			s_log.Add(x);
-			Inner.OnBattleSimEvent(e);
-		}
-	}
-	private static int s_marked;
-	private static List<string> s_log;
-
-	private static HashSet<Transform> s_tapped = new HashSet<Transform>();
-
-	// Taps ready units that face an enemy, and taps the minigame while its cursor is over a zone.
-	private static void Play()
-	{
-		SimulationMaster sm = Object.FindObjectOfType<SimulationMaster>();
-		foreach (GenericMinigame m in Object.FindObjectsOfType<GenericMinigame>())
-		{
-			GameObject button = m.transform.Find("MarkButton").gameObject;
-			if (!button.activeInHierarchy)
+			GameObject button = minigame.transform.Find("MarkButton").gameObject;
+			if (button.activeInHierarchy)
 			{
-				continue;
-			}
-			Transform cursor = m.transform.Find("Holder/CursorContainer/Cursor");
-			foreach (BaseZoneController zone in m.GetComponentsInChildren<BaseZoneController>())
-			{
-				Transform perfect = zone.transform.Find("Perfect");
-				if (!s_tapped.Contains(zone.transform) && Mathf.Abs(cursor.localPosition.x - zone.transform.localPosition.x - perfect.localPosition.x) < perfect.localScale.x * 0.5f)
+				Transform cursor = minigame.transform.Find("Holder/CursorContainer/Cursor");
+				foreach (BaseZoneController zone in minigame.GetComponentsInChildren<BaseZoneController>())
 				{
-					s_log.Add("TAP");
-					button.SendMessage("OnMouseDown");
-					s_tapped.Add(zone.transform);
+					Transform perfect = zone.transform.Find("Perfect");
+					if (!m_tappedZones.Contains(zone.transform) && Mathf.Abs(cursor.localPosition.x - zone.transform.localPosition.x - perfect.localPosition.x) < perfect.localScale.x * 0.5f)
+					{
+						button.SendMessage("OnMouseDown");
+						m_tappedZones.Add(zone.transform);
+						m_minigameTaps++;
+					}
 				}
+				return;
 			}
-			return;
 		}
-		s_tapped.Clear();
-		if (sm == null || sm.BattleSimulation == null || Time.frameCount % 10 != 0) return;
-		foreach (uint id in sm.BattleSimulation.PlayerBoard.Units)
+		m_tappedZones.Clear();
+		BattleSimulation sim = m_simulationMaster.BattleSimulation;
+		foreach (uint unitId in sim.PlayerBoard.Units)
 		{
-			UnitInstance u = sm.BattleSimulation.GetUnit(id);
-			if (u.AttackReady && u.HasValidAttackTarget()) sm.OnGameBoardUnitTapped(id);
+			UnitInstance unit = sim.GetUnit(unitId);
+			if (unit.AttackReady && unit.HasValidAttackTarget())
+			{
+				m_simulationMaster.OnGameBoardUnitTapped(unitId);
+			}
 		}
 	}
 
 	[Fact]
-	public void ChapterBattlePlaysFromLoadingToRewards()
+	public void ChapterBattleIsPlayedThroughItsMinigamesToTheRewards()
 	{
-		BattleRootParameters brp = new BattleRootParameters();
-		brp.Party = GameMaster.Instance.LocalPlayerData.GetPartyUnits(0);
-		brp.DungeonStory = DataLibrary.Instance.GetDungeonStory("mainStory");
-		List<string> log = new List<string>();
-		s_log = log;
-		Debug.OnLog += (text, type) => log.Add(type + ": " + text);
-		StateBehavior.RunState("gameLoading", brp);
-		GameWorld.RunUntil(() => log.Exists(l => l.Contains("battlesceneprepared")), 900);
-		log.Add("---- continue");
-		GameObject.Find("ContinueButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		BattleSimulation sim = m_simulationMaster.BattleSimulation;
+		Assert.Equal((int)(sim.PlayerBoard.UnitCount + sim.EnemyBoard.UnitCount), Object.FindObjectsOfType<UnitCard>().Length);
+		foreach (uint unitId in sim.EnemyBoard.Units)
+		{
+			Assert.NotNull(m_simulationMaster.GameBoard.GetUnitCard(unitId));
+		}
+
+		List<string> damageShown = new List<string>();
 		for (int f = 0; f < 12000 && Object.FindObjectOfType<BattleRewards>() == null; f++)
 		{
 			Engine.RunFrame();
-			Play();
-			SimulationMaster smm = Object.FindObjectOfType<SimulationMaster>();
-			if (smm != null && smm.BattleSimulation != null && !(smm.BattleSimulation.Listener is Spy)) smm.BattleSimulation.Listener = new Spy { Inner = smm };
-			if (f % 60 == 0) log.Add("F" + f + " " + Dump());
+			if (m_simulationMaster != null)
+			{
+				Play();
+			}
+			foreach (DamageNumberEffect effect in Object.FindObjectsOfType<DamageNumberEffect>())
+			{
+				damageShown.Add(effect.GetComponentInChildren<TMPro.TextMeshPro>().text);
+			}
 		}
-		System.IO.File.WriteAllText("/tmp/battlehelper/log.txt", string.Join("\n", log));
 
-		bool loaded = GameWorld.RunUntil(() => Object.FindObjectOfType<SimulationMaster>() != null, 600);
-		System.IO.File.WriteAllText("/tmp/battlehelper/scene.txt", string.Join("\n", GameWorld.Errors) + "\nTop: " + (StateBehavior.TopState == null ? "null" : StateBehavior.TopState.StateId));
-		Assert.True(loaded);
+		Assert.True(m_minigameTaps > 0);
+		Assert.Contains(damageShown, text => int.TryParse(text, out int damage) && damage > 0);
+		Assert.True(IsTop("battleRewardsVictory") || IsTop("battleRewardsDefeat"));
+		Assert.Equal(IsTop("battleRewardsVictory"), sim.ActiveBoardIndex == sim.NumBoards - 1 && sim.EnemyBoard.UnitCount == 0);
+	}
+
+	[Fact]
+	public void PauseButtonStopsTheClockAndGivingUpLeavesTheBattle()
+	{
+		BattleSimulation sim = m_simulationMaster.BattleSimulation;
+		Transform battleUI = m_simulationMaster.transform.Find("BattleUI");
+
+		Click(battleUI.Find("PauseButton").gameObject);
+		Engine.RunFrames(5);
+		UnitInstance unit = sim.GetUnit(sim.PlayerBoard.Units[0]);
+		Fx timer = unit.AttackTimer;
+		Engine.RunFrames(30);
+		Assert.True(m_simulationMaster.BattleUI.Paused);
+		Assert.True(battleUI.Find("PauseDisplay/Paused").gameObject.activeSelf);
+		Assert.Equal(timer, unit.AttackTimer);
+
+		Click(battleUI.Find("PauseButton").gameObject);
+		Engine.RunFrames(30);
+		Assert.False(m_simulationMaster.BattleUI.Paused);
+		Assert.True(unit.AttackTimer > timer);
+
+		Click(battleUI.Find("SettingsButton").gameObject);
+		Assert.True(GameWorld.RunUntil(() => IsTop("battleSettings"), 300));
+		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
+		Assert.True(GameWorld.RunUntil(() => IsTop("giveUpConfirmPopup"), 300));
+		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
+		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu"), 900));
+		Assert.Null(Object.FindObjectOfType<SimulationMaster>());
 	}
 }

@@ -1,12 +1,12 @@
-using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Friends and helpers jobs. The server stand-in keeps no other players, so a test puts the helper records the
-// real server would send for them into TGetHelper's cache (as its responses do).
+// Friends and helpers jobs. The server stand-in answers helper records from its shipped players file: friends Dee
+// (friend1, active) and Eve (friend2, inactive), inviters Ann (inviter1, also a visitor) and Bob (inviter2).
 public class SocialJobTests
 {
 	public SocialJobTests()
@@ -54,16 +54,6 @@ public class SocialJobTests
 		return StateBehavior.TopState.transform.Find(path).GetComponent<TMPro.TextMeshProUGUI>().text;
 	}
 
-	static void Helper(string playerId, string code, string name, TimeSpan sinceActive)
-	{
-		HelperUnitDataDB helper = new HelperUnitDataDB();
-		helper.PlayerId = playerId;
-		helper.PlayerCode = code;
-		helper.DisplayName = name;
-		helper.LastActivityTime = DateTime.UtcNow - sinceActive;
-		TGetHelper.HelperDict[playerId] = helper;
-	}
-
 	static List<Transform> Items(string name)
 	{
 		List<Transform> items = new List<Transform>();
@@ -75,6 +65,12 @@ public class SocialJobTests
 			}
 		}
 		return items;
+	}
+
+	static void ClickItem(string name, string friendName)
+	{
+		Transform item = Items(name).Find(i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == friendName);
+		ExecuteEvents.Execute(item.Find("m_button").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
 	[Fact]
@@ -98,7 +94,6 @@ public class SocialJobTests
 	[Fact]
 	public void OpeningFriendRequestsListsTheInvitesAndMarksThemViewedThroughTManageMessages()
 	{
-		Helper("inviter1", "200001", "Ann", TimeSpan.FromMinutes(5));
 		Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		Assert.Contains(Items("FriendRequestListItem"), item => item.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == "Ann");
@@ -114,8 +109,8 @@ public class SocialJobTests
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		ClickThrough("AcceptAllButton", "acceptAllPopup");
 		ClickThrough("OkayButton", "loadingServerPopup");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.FriendCount() == 2, 600));
-		Assert.Equal(new[] { "inviter1", "inviter2" }, Player.Friends.ToArray());
+		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.FriendCount() == 4, 600));
+		Assert.Equal(new[] { "friend1", "friend2", "inviter1", "inviter2" }, Player.Friends.ToArray());
 		Assert.Empty(Player.GetMessages(MessageTypes.FRIEND_INVITE));
 		Assert.Empty(Items("FriendRequestListItem"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
@@ -129,7 +124,7 @@ public class SocialJobTests
 		ClickThrough("RejectAllButton", "rejectAllPopup");
 		Click("OkayButton");
 		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.GetMessages(MessageTypes.FRIEND_INVITE).Count == 0, 600));
-		Assert.Equal(0, Player.FriendCount());
+		Assert.Equal(2, Player.FriendCount());
 		Assert.Empty(Items("FriendRequestListItem"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
@@ -137,30 +132,28 @@ public class SocialJobTests
 	[Fact]
 	public void SingleRequestPopupAcceptsThatInviteOnly()
 	{
-		Helper("inviter2", "200002", "Bob", TimeSpan.FromMinutes(5));
 		Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
-		Transform bob = Items("FriendRequestListItem").Find(item => item.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == "Bob");
-		ExecuteEvents.Execute(bob.Find("m_button").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		ClickItem("FriendRequestListItem", "Bob");
 		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequestSinglePopup"), 300));
 		Engine.RunFrames(30);
 		Assert.Equal("Bob", Text("m_listItem/m_friendNameText"));
 		Click("AcceptButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.FriendCount() == 1, 600));
-		Assert.Equal(new[] { "inviter2" }, Player.Friends.ToArray());
+		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.FriendCount() == 3, 600));
+		Assert.Equal(new[] { "friend1", "friend2", "inviter2" }, Player.Friends.ToArray());
 		Assert.Equal("inviter1", Player.GetMessages(MessageTypes.FRIEND_INVITE)[0].SendingPlayerId);
 		Assert.Single(Items("FriendRequestListItem"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
 	[Fact]
-	public void SearchingAPlayerByIdShowsThemAndSendsAnInvite()
+	public void SearchingAPlayerByCodeAsksTheServerShowsThemAndSendsAnInvite()
 	{
-		Helper("p9", "900009", "Cid", TimeSpan.FromMinutes(5));
+		TGetHelper.HelperDict.Clear();
 		Open("searchPlayer");
-		StateBehavior.TopState.transform.Find("m_searchIdInput").GetComponent<InputField>().text = "900009";
+		StateBehavior.TopState.transform.Find("m_searchIdInput").GetComponent<InputField>().text = "200002";
 		ClickThrough("SearchButton", "searchPlayerSuccess");
-		Assert.Equal("Cid", Text("m_friendItem/m_friendNameText"));
+		Assert.Equal("Bob", Text("m_friendItem/m_friendNameText"));
 
 		// The stand-in's answer has no "sent": the invite is reported as not sent.
 		ClickThrough("SendButton", "loadingServerPopup");
@@ -171,8 +164,6 @@ public class SocialJobTests
 	[Fact]
 	public void SearchFailsForAnUnknownIdAndForAFriend()
 	{
-		Helper("friend1", "300003", "Dee", TimeSpan.FromMinutes(5));
-		Player.AddFriend("friend1");
 		Open("searchPlayer");
 		StateBehavior.TopState.transform.Find("m_searchIdInput").GetComponent<InputField>().text = "300003";
 		ClickThrough("SearchButton", "searchPlayerFail");
@@ -188,40 +179,54 @@ public class SocialJobTests
 	[Fact]
 	public void RemovingAFriendFromTheFriendListThroughItsOptionsPopup()
 	{
-		Helper("friend1", "300003", "Dee", TimeSpan.FromMinutes(5));
-		Player.AddFriend("friend1");
 		Open("friendList");
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 1, 300));
-		Assert.Equal("Friends 1/" + Player.MaxFriendSpace, Text("m_friendLimitText"));
-		ExecuteEvents.Execute(Items("FriendListItem")[0].Find("m_button").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
+		Assert.Equal("Friends 2/" + Player.MaxFriendSpace, Text("m_friendLimitText"));
+		ClickItem("FriendListItem", "Dee");
 		Assert.True(GameWorld.RunUntil(() => IsTop("friendActivePopup"), 300));
 		Engine.RunFrames(30);
 		Assert.Equal("Dee", Text("m_friendName"));
 
 		ClickThrough("RemoveButton", "removeFriendPopup");
 		Click("RemoveButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendActivePopup") && Player.FriendCount() == 0, 600));
+		Assert.True(GameWorld.RunUntil(() => IsTop("friendActivePopup") && Player.FriendCount() == 1, 600));
+		Assert.Equal(new[] { "friend2" }, Player.Friends.ToArray());
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
 	[Fact]
 	public void PokingAnInactiveHelperSendsTPokeFriendAndStartsItsCooldown()
 	{
-		Helper("friend1", "300003", "Dee", TimeSpan.FromDays(30));
-		Player.AddFriend("friend1");
 		Open("friendList");
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 1, 300));
-		ExecuteEvents.Execute(Items("FriendListItem")[0].Find("m_button").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
+		ClickItem("FriendListItem", "Eve");
 		Assert.True(GameWorld.RunUntil(() => IsTop("friendInactivePopup"), 300));
 		Engine.RunFrames(30);
 
 		ClickThrough("ReactivateButton", "reactivateHelper");
-		Assert.Equal("Dee", Text("m_helperName"));
+		Assert.Equal("Eve", Text("m_helperName"));
 		Click("SendButton");
 		Assert.True(GameWorld.RunUntil(() => IsTop("friendInactivePopup"), 600));
-		Assert.True(PokeMaster.Instance.BlacklistTimeLeft("friend1") > TimeSpan.Zero);
+		Assert.True(PokeMaster.Instance.BlacklistTimeLeft("friend2") > System.TimeSpan.Zero);
 		Engine.RunFrames(5);
 		Assert.False(StateBehavior.TopState.transform.Find("m_requestButton").GetComponent<OkraButton>().interactable);
+		Assert.Equal("", string.Join("\n", GameWorld.Errors));
+	}
+
+	[Fact]
+	public void FriendSelectOffersTheVisitorAndFriendsAndTheChosenOneHelpsInTheBattle()
+	{
+		DungeonStory story = DataLibrary.Instance.GetDungeonStory("mainStory");
+		Open("friendSelect", new FriendSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] });
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
+		ClickItem("FriendListItem", "Dee");
+		Assert.True(GameWorld.RunUntil(() => IsTop("teamSelect"), 300));
+		Engine.RunFrames(30);
+		Click("BattleButton");
+		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState is Loading, 600));
+		BattleRootParameters brp = (BattleRootParameters)typeof(Loading).GetField("m_stateParameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(StateBehavior.TopState);
+		Assert.Equal("friend1", brp.HelperId);
+		Assert.Equal("104", brp.Party[brp.Party.Count - 1].UnitMetaId);
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 }

@@ -1,0 +1,150 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Inventory, level up and evolve, walked from their states on the frame loop against the server stand-in.
+public class InventoryJobTests
+{
+	public InventoryJobTests()
+	{
+		GameWorld.Reset();
+		GameWorld.StartGame("newAccountSetup");
+		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+		StateBehavior.RunState("menu");
+		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		Engine.RunFrames(30);
+	}
+
+	static PlayerDataDB Player
+	{
+		get { return GameMaster.Instance.LocalPlayerData; }
+	}
+
+	static bool IsTop(string stateId)
+	{
+		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
+	}
+
+	static void Click(GameObject target)
+	{
+		ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Engine.RunFrames(30);
+	}
+
+	static void ClickButton(string name)
+	{
+		Click(StateBehavior.TopState.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject);
+	}
+
+	static UnitCardController Card(uint inventoryId)
+	{
+		return StateBehavior.TopState.GetComponentsInChildren<UnitCardController>()
+			.Last(c => c.InventoryUnitData != null && c.InventoryUnitData.InventoryUnitId == inventoryId);
+	}
+
+	static void Open(string stateId)
+	{
+		StateBehavior.RunState(stateId);
+		Assert.True(GameWorld.RunUntil(() => IsTop(stateId), 300));
+		Engine.RunFrames(30);
+	}
+
+	static string Text(string path)
+	{
+		return StateBehavior.TopState.transform.Find(path).GetComponent<TMP_Text>().text;
+	}
+
+	static InventoryUnitDataDB AddUnit(uint inventoryId, string metaId)
+	{
+		InventoryUnitDataDB unit = new InventoryUnitDataDB();
+		unit.InventoryUnitId = inventoryId;
+		unit.UnitMetaId = metaId;
+		Player.SetUnit(inventoryId, unit);
+		return unit;
+	}
+
+	[Fact]
+	public void InventorySortsByCostAndSellsARareUnitAfterTheWarning()
+	{
+		AddUnit(6, "105");
+		Open("inventory");
+		Assert.NotEqual(0f, (Card(6).transform as RectTransform).anchoredPosition.x);
+		ClickButton("ButtonFilter");
+		Click(Object.FindObjectsOfType<FilterItem>().First(f => f.FilterText == "Cost").Button.gameObject);
+		Assert.Equal("Cost", Text("m_filterCurrText"));
+		Assert.Equal(Vector2.zero, (Card(6).transform as RectTransform).anchoredPosition);
+		Assert.Empty(Object.FindObjectsOfType<FilterModal>());
+
+		StateBehavior.RemoveTopState();
+		Open("sellUnitInventory");
+		OkraButton sell = StateBehavior.TopState.transform.Find("m_sellButton").GetComponent<OkraButton>();
+		Click(Card(6).Button.gameObject);
+		Assert.True(sell.interactable);
+		ClickButton("ButtonSell");
+		Assert.True(IsTop("sellWarningSmallPopup"));
+		ClickButton("OkayButton");
+		Assert.True(GameWorld.RunUntil(() => IsTop("sellUnitInventory") && !sell.interactable, 300));
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
+	public void ExpandingTheInventoryBuysTheStoreItemAndConfirms()
+	{
+		Open("inventory");
+		ClickButton("ButtonExpandInventory");
+		Assert.True(IsTop("expandInventoryPopup"));
+		Assert.Equal("Spend 1 crystal for 5 more inventory slots? You have 10 crystals.", Text("m_body"));
+		ClickButton("OkayButton");
+		Assert.True(GameWorld.RunUntil(() => IsTop("expandConfirmPopup"), 300));
+		Assert.Equal("Inventory expanded by 5 slots to 50.", Text("m_body"));
+		ClickButton("OkayButton");
+		ClickButton("CancelButton");
+		Assert.True(IsTop("inventory"));
+		Assert.Equal("4/50", Text("m_cardCountText"));
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
+	public void LevelUpFusesTheChosenMaterialIntoTheBaseUnit()
+	{
+		Open("levelUpUnitInventory");
+		Click(Card(1).Button.gameObject);
+		Assert.True(IsTop("levelUpUnit"));
+		Click(StateBehavior.TopState.transform.Find("m_materialUnitsPanel").GetChild(0).Find("m_button").gameObject);
+		Assert.True(IsTop("levelUpChooseMaterials"));
+		Click(Card(4).Button.gameObject);
+		ClickButton("ButtonOkay");
+		Assert.True(IsTop("levelUpUnit"));
+		Assert.Equal("2", Text("m_resultLevelText"));
+
+		ClickButton("FuseButton");
+		Assert.NotNull(Object.FindObjectOfType<LevelUpTestController>());
+		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<LevelUpTestController>() == null, 600));
+		Assert.Null(Player.GetUnit(4));
+		Assert.NotNull(Player.GetUnit(1));
+		Assert.True(IsTop("levelUpUnit"));
+		Assert.Equal("1", Text("m_resultLevelText"));
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
+	public void EvolvePlaysTheAnimationAndComesBackToTheEvolveScreen()
+	{
+		InventoryUnitDataDB knight = Player.GetUnit(1);
+		knight.TotalXP = DataLibrary.Instance.GetUnitMeta("100").MaxLevelXp;
+		AddUnit(5, "106");
+		Open("evolveUnitInventory");
+		Click(Card(1).Button.gameObject);
+		Assert.True(IsTop("evolveUnit"));
+		Assert.Equal("500", Text("m_coinsRequiredText"));
+
+		ClickButton("EvolveButton");
+		Assert.NotNull(Object.FindObjectOfType<EvolveTestController>());
+		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<EvolveTestController>() == null, 600));
+		Assert.True(IsTop("evolveUnit"));
+		Assert.True(StateBehavior.TopState.transform.Find("m_resultUnitCard").gameObject.activeSelf);
+		Assert.Empty(GameWorld.Errors);
+	}
+}

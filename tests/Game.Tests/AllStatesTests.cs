@@ -18,6 +18,13 @@ public class AllStatesTests
 		return DataLibrary.Instance.GetAllDungeonStories()[0];
 	}
 
+	static FriendListItemController FriendItem()
+	{
+		FriendListItemController item = GameMaster.Instance.PrefabFactory.GetOrCreatePrefab("FriendListItem").GetComponent<FriendListItemController>();
+		item.HelperData = TGetHelper.GetHelperDataFromPlayerId("friend1");
+		return item;
+	}
+
 	static StateParameters ParametersFor(string stateId)
 	{
 		PlayerDataDB player = GameMaster.Instance.LocalPlayerData;
@@ -28,12 +35,21 @@ public class AllStatesTests
 				return new ActSelectParameters { storyId = FirstStory().StoryId };
 			case "teamSelect":
 				DungeonStory story = FirstStory();
-				return new TeamSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] };
+				return new TeamSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0], helperId = "friend1" };
+			case "friendActivePopup":
+			case "friendInactivePopup":
+				return new HelperOptionsPopupParameters { friendListItem = FriendItem() };
+			case "reactivateHelper":
+				FriendListItemController friend = FriendItem();
+				return new ReactivateHelperPopupParameters { state = FriendListItemController.FriendState.Inactive, unitData = friend.InventoryUnitData, friendName = friend.FriendNameText, friendId = "friend1" };
+			case "gameLoading":
+				return new BattleRootParameters { Party = player.GetPartyUnits(0), DungeonStory = FirstStory() };
 			case "levelUpChooseMaterials":
 			case "evolveChooseMaterial":
 				return new InventoryScreenParameters { selectedInventoryUnits = new List<InventoryUnitDataDB>(), invalidUnits = new List<InventoryUnitDataDB>() };
 			case "detailsCard":
-				return new DetailsCardParameters { metaData = DataLibrary.Instance.GetUnitMeta(unit.UnitMetaId) };
+				UnitMetaData meta = DataLibrary.Instance.GetUnitMeta(unit.UnitMetaId);
+				return new DetailsCardParameters { metaData = meta, statsCard = meta.CreateStatsCardByUnitLevel(1) };
 			case "levelUpUnit":
 			case "levelUpUnitNoPush":
 				return new LevelUpUnitParameters { unitData = unit };
@@ -60,13 +76,18 @@ public class AllStatesTests
 		List<string> failures = new List<string>();
 		StateBehavior.RunState("menu");
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "mainMenu", 600));
+		GameMaster.Instance.NetworkManager.SendRequest(new TGetHelper(new[] { "friend1" }, null, null));
+		Assert.True(GameWorld.RunUntil(() => TGetHelper.GetHelperDataFromPlayerId("friend1") != null, 300));
 		Engine.RunFrames(30);
 		List<string> scenes = new List<string>();
 		foreach (KeyValuePair<string, object> state in states)
 		{
 			if (((Dictionary<string, object>)state.Value).ContainsKey("scene"))
 			{
-				scenes.Add(state.Key);
+				if (state.Key != "game")
+				{
+					scenes.Add(state.Key);
+				}
 				continue;
 			}
 			if (((Dictionary<string, object>)state.Value).ContainsKey("replace"))

@@ -148,6 +148,7 @@ public class SettingsJobTests
 		DataStore.Instance.Save("rankUpRewards", new Dictionary<string, object> { { "2", new Dictionary<string, object> { { "coins", 100L } } } });
 		StateBehavior.RunState("menu");
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "rankUpPopup"));
+		Engine.RunFrames(30);
 
 		Assert.Equal(150L, GameMaster.Instance.LocalPlayerData.Stats.TotalXP);
 		Assert.False(DataStore.Instance.ContainsKey(ShellRoot.DS_XP_EARNED));

@@ -77,7 +77,11 @@ public static class Program
 			Console.Error.WriteLine("Nothing to click at " + path);
 			return;
 		}
-		ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		PointerEventData tap = new PointerEventData(EventSystem.current);
+		tap.position = new Vector2(Screen.width * 0.5f + target.transform.position.x, Screen.height * 0.5f + target.transform.position.y);
+		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerDownHandler);
+		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerUpHandler);
+		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerClickHandler);
 	}
 
 	public static string PrintScreen()

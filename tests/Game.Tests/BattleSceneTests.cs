@@ -23,6 +23,7 @@ public class BattleSceneTests
 		BattleRootParameters brp = new BattleRootParameters();
 		brp.Party = gm.LocalPlayerData.GetPartyUnits(0);
 		brp.DungeonStory = DataLibrary.Instance.GetDungeonStory("mainStory");
+		brp.InstanceCode = 7; // as TStartBattle's answer gives it
 		StateBehavior.RunState("gameLoading", brp);
 		Assert.True(GameWorld.RunUntil(() => GameObject.Find("ContinueButton") != null && (m_simulationMaster = Object.FindObjectOfType<SimulationMaster>()) != null && m_simulationMaster.BattleSimulation != null, 900));
 		Engine.RunFrames(30);
@@ -131,5 +132,28 @@ public class BattleSceneTests
 		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
 		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu"), 900));
 		Assert.Null(Object.FindObjectOfType<SimulationMaster>());
+	}
+
+	// Not tapping loses the battle; the defeat screen offers the revive at the combat's cost.
+	[Fact]
+	public void LostBattleIsRevivedForCrystalsAndGoesOn()
+	{
+		List<string> log = new List<string>();
+		Debug.OnLog += (text, type) => log.Add(text);
+		GameMaster.Instance.LocalPlayerData.CombatSaveData.ReviveCost = 3;
+		BattleSimulation sim = m_simulationMaster.BattleSimulation;
+		uint partySize = sim.PlayerBoard.UnitCount;
+		Assert.True(GameWorld.RunUntil(() => IsTop("battleRewardsDefeat"), 6000));
+		Assert.Equal(0u, sim.PlayerBoard.UnitCount);
+		Transform rewards = StateBehavior.TopState.transform;
+		Assert.Equal("Continue the battle for 3 crystals?", rewards.Find("m_continueCostText").GetComponent<TMPro.TMP_Text>().text);
+
+		Click(rewards.Find("ButtonContinue").gameObject);
+		Assert.True(GameWorld.RunUntil(() => IsTop("game") && sim.PlayerBoard.UnitCount == partySize, 300));
+		Assert.Contains(log, line => line.StartsWith("GameServer received TReviveInBattle") && line.Contains("{\"instanceCode\":7}"));
+		UnitInstance unit = sim.GetUnit(sim.PlayerBoard.Units[0]);
+		Fx timer = unit.AttackTimer;
+		Assert.True(GameWorld.RunUntil(() => unit.AttackTimer > timer, 300));
+		Assert.DoesNotContain(GameWorld.Errors, error => !error.EndsWith("not listed anywhere")); // portraits: this setup skips patching
 	}
 }

@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using UnityEngine;
 
-// Puts the engine stand-in and the game's singletons back to a fresh start, with an empty persistent data folder.
+// Puts the engine stand-in and the game's singletons back to a fresh start, with an empty persistent data folder (or the last one kept, for a second run).
 public static class GameWorld
 {
 	public static List<string> Errors = new List<string>();
@@ -20,10 +20,13 @@ public static class GameWorld
 		};
 	}
 
-	public static void Reset()
+	public static void Reset(bool keepPersistentData = false)
 	{
 		Engine.Reset();
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		if (!keepPersistentData)
+		{
+			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		}
 		foreach (Type type in new[] { typeof(GameMaster), typeof(DataLibrary), typeof(Localization), typeof(DataStore), typeof(PopupManager), typeof(PokeMaster), typeof(PatchConfig) })
 		{
 			FieldInfo instance = type.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic);

@@ -61,4 +61,22 @@ public class NetworkRequestTests
 		Assert.True(Send(new TRemoveFriend("friend1")).Success);
 		Assert.Equal(new[] { "friend2" }, player.Friends.ToArray());
 	}
+
+	[Fact]
+	public void SecondStartSignsInWithTheSavedLoginAsTheSameUser()
+	{
+		GameWorld.StartGame("newAccountSetup");
+		string userId = GameMaster.Instance.NetworkManager.UserId;
+		string playerCode = GameMaster.Instance.LocalPlayerData.PlayerCode;
+
+		List<string> log = new List<string>();
+		Debug.OnLog += (text, type) => log.Add(text);
+		GameWorld.Reset(keepPersistentData: true);
+		GameWorld.StartGame("newAccountSetup");
+		Assert.Contains("Doing existing user flow: " + userId, log);
+		Assert.DoesNotContain(log, line => line.StartsWith("Trying to create new account"));
+		Assert.Equal(userId, GameMaster.Instance.NetworkManager.UserId);
+		Assert.Equal(playerCode, GameMaster.Instance.LocalPlayerData.PlayerCode);
+		Assert.Empty(GameWorld.Errors);
+	}
 }

@@ -16,8 +16,8 @@ public class TutorialTests
 		ExecuteEvents.Execute(parent.transform.Find(child).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
-	[Fact]
-	public void NewAccountSetupNamesThePlayerTakesTheChosenStarterAndStartsTheFirstBattleTutorial()
+	// From the first scene through the new account setup (name "Hero", the right-hand starter) to the Loading scene.
+	private static void WalkTheNewAccountSetup()
 	{
 		Engine.LoadFirstScene("GameLauncher");
 		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<ChangeUsernameScreen>() != null));
@@ -25,7 +25,6 @@ public class TutorialTests
 		nameScreen.transform.Find("m_usernameInput").GetComponent<InputField>().text = "Hero";
 		Click(nameScreen, "OkayButton");
 		Assert.True(GameWorld.RunUntil(() => nameScreen == null, 300));
-		Assert.Equal("Hero", GameMaster.Instance.LocalPlayerData.DisplayName);
 
 		NewAccountSetup setup = Object.FindObjectOfType<NewAccountSetup>();
 		GameObject carousel = setup.transform.Find("m_slidingWindow").gameObject;
@@ -35,6 +34,13 @@ public class TutorialTests
 		Engine.RunFrames(30);
 		Click(setup, "ButtonContinue");
 		Assert.True(GameWorld.RunUntil(() => Engine.ActiveSceneName == "Loading", 600));
+	}
+
+	[Fact]
+	public void NewAccountSetupNamesThePlayerTakesTheChosenStarterAndStartsTheFirstBattleTutorial()
+	{
+		WalkTheNewAccountSetup();
+		Assert.Equal("Hero", GameMaster.Instance.LocalPlayerData.DisplayName);
 
 		TutorialDataDB tutorial = GameMaster.Instance.LocalPlayerData.TutorialData;
 		Assert.Equal("starterArcher", tutorial.StarterSet);
@@ -69,6 +75,19 @@ public class TutorialTests
 		Assert.True(GameWorld.RunUntil(() => !menu.TutorialActive(), 300));
 		Assert.False(dialog.gameObject.activeSelf);
 		Assert.Equal("mainMenu", menu.TopScreen.StateId);
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
+	public void FirstBattleTutorialRunsItsScriptAndShowsItsDialogInTheBattle()
+	{
+		WalkTheNewAccountSetup();
+		Assert.True(GameWorld.RunUntil(() => GameObject.Find("ContinueButton") != null, 900));
+		Engine.RunFrames(30);
+		ExecuteEvents.Execute(GameObject.Find("ContinueButton"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		SimulationMaster battle = null;
+		Assert.True(GameWorld.RunUntil(() => (battle = Object.FindObjectOfType<SimulationMaster>()) != null && battle.TutorialManager.TutorialActive && battle.BattleUI.TutorialDialog.gameObject.activeInHierarchy, 900));
+		Assert.Equal("Your hero is ready. Tap a unit when it glows to attack!", battle.BattleUI.TutorialDialog.GetComponentInChildren<TMP_Text>(true).text);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the PlayerIO game server: in-process, users in a file, one player's data from PlayerData, other players' helper records from GameFS/Players.json, answers on a later frame, no game rules.
+// Stand-in for the PlayerIO game server: in-process, users and the one player's data in files (seeded from PlayerData), other players' helper records from GameFS/Players.json, answers on a later frame; it records the new account setup's choices and applies no other game rules.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,17 +59,20 @@ namespace PlayerIOClient
 		public static Message Answer(string type, int sequenceCode, string request)
 		{
 			JsonObject data = new JsonObject();
+			string playerDataPath = Path.Combine(Application.persistentDataPath, "PlayerIOPlayerData.json");
 			if (s_playerData == null)
 			{
-				s_playerData = JsonNode.Parse(Resources.Load<TextAsset>("Common/GameData/PlayerData").text);
+				s_playerData = JsonNode.Parse(File.Exists(playerDataPath) ? File.ReadAllText(playerDataPath) : Resources.Load<TextAsset>("Common/GameData/PlayerData").text);
 			}
 			if (type == "TSetDisplayName")
 			{
 				s_playerData["display"] = JsonNode.Parse(request)["displayName"].DeepClone();
+				File.WriteAllText(playerDataPath, s_playerData.ToJsonString());
 			}
 			if (type == "TChooseStarter" || type == "TFinishTutorial")
 			{
 				ApplyTutorial(type, JsonNode.Parse(request));
+				File.WriteAllText(playerDataPath, s_playerData.ToJsonString());
 				data["playerData"] = s_playerData.DeepClone();
 			}
 			if (type == "TLoginRefresh" || type == "TGetSocial")

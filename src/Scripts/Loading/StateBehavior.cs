@@ -7,8 +7,8 @@ using UnityEngine.UI;
 /*
  * StateBehavior
  *    Base of every scene root, shell screen and popup. A state is named in Common/states.json, which says
- *    what serves it: a scene ("scene", "class", "additive") or a shell screen ("class", "prefab", "popup",
- *    "replace"); the rest of its entry is the state's json data.
+ *    what serves it: a scene ("scene", "class", "additive"), a shell screen ("class", "prefab", "popup",
+ *    "replace") or a PopupBase popup ("class", "prefab"); the rest of its entry is the state's json data.
  */
 public class StateBehavior : MonoBehaviour
 {
@@ -120,6 +120,16 @@ public class StateBehavior : MonoBehaviour
 		}
 
 		string prefabName = JSONUtil.GetStringFromJSON(stateJson, "prefab", null);
+		if (stateType != null && typeof(PopupBase).IsAssignableFrom(stateType))
+		{
+			GameObject popupObject = GameUtil.InstantiateScale(Resources.Load<GameObject>(prefabName));
+			if (parent != null)
+			{
+				popupObject.transform.SetParent(parent, false);
+			}
+			((StateBehavior)popupObject.GetComponent(stateType)).Initialize(parameters);
+			return;
+		}
 		ShellRoot shellRoot = CurrentShellRoot;
 		if (shellRoot == null)
 		{

@@ -10,7 +10,7 @@ public class AllStatesTests
 	{
 		GameWorld.Reset();
 		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+		GameWorld.NamePlayer();
 	}
 
 	static DungeonStory FirstStory()

@@ -36,11 +36,6 @@ public class BattleSceneTests
 		ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
-	private static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
-
 	// Taps units that are ready and face an enemy; in a minigame, taps the mark button while the cursor is on a zone's perfect part.
 	private void Play()
 	{
@@ -101,8 +96,8 @@ public class BattleSceneTests
 
 		Assert.True(m_minigameTaps > 0);
 		Assert.Contains(damageShown, text => int.TryParse(text, out int damage) && damage > 0);
-		Assert.True(IsTop("battleRewardsVictory") || IsTop("battleRewardsDefeat"));
-		Assert.Equal(IsTop("battleRewardsVictory"), sim.ActiveBoardIndex == sim.NumBoards - 1 && sim.EnemyBoard.UnitCount == 0);
+		Assert.True(GameWorld.IsTop("battleRewardsVictory") || GameWorld.IsTop("battleRewardsDefeat"));
+		Assert.Equal(GameWorld.IsTop("battleRewardsVictory"), sim.ActiveBoardIndex == sim.NumBoards - 1 && sim.EnemyBoard.UnitCount == 0);
 	}
 
 	[Fact]
@@ -126,11 +121,11 @@ public class BattleSceneTests
 		Assert.True(unit.AttackTimer > timer);
 
 		Click(battleUI.Find("SettingsButton").gameObject);
-		Assert.True(GameWorld.RunUntil(() => IsTop("battleSettings"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("battleSettings"), 300));
 		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
-		Assert.True(GameWorld.RunUntil(() => IsTop("giveUpConfirmPopup"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("giveUpConfirmPopup"), 300));
 		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu"), 900));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("mainMenu"), 900));
 		Assert.Null(Object.FindObjectOfType<SimulationMaster>());
 	}
 
@@ -143,13 +138,14 @@ public class BattleSceneTests
 		GameMaster.Instance.LocalPlayerData.CombatSaveData.ReviveCost = 3;
 		BattleSimulation sim = m_simulationMaster.BattleSimulation;
 		uint partySize = sim.PlayerBoard.UnitCount;
-		Assert.True(GameWorld.RunUntil(() => IsTop("battleRewardsDefeat"), 6000));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("battleRewardsDefeat"), 6000));
 		Assert.Equal(0u, sim.PlayerBoard.UnitCount);
 		Transform rewards = StateBehavior.TopState.transform;
 		Assert.Equal("Continue the battle for 3 crystals?", rewards.Find("m_continueCostText").GetComponent<TMPro.TMP_Text>().text);
 
 		Click(rewards.Find("ButtonContinue").gameObject);
-		Assert.True(GameWorld.RunUntil(() => IsTop("game") && sim.PlayerBoard.UnitCount == partySize, 300));
+		Assert.True(GameWorld.RunUntil(() => sim.PlayerBoard.UnitCount == partySize, 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("game"), 300));
 		Assert.Contains(log, line => line.StartsWith("GameServer received TReviveInBattle") && line.Contains("{\"instanceCode\":7}"));
 		UnitInstance unit = sim.GetUnit(sim.PlayerBoard.Units[0]);
 		Fx timer = unit.AttackTimer;

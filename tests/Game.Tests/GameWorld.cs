@@ -37,6 +37,7 @@ public static class GameWorld
 		}
 		Type server = typeof(PlayerIOClient.Connection).Assembly.GetType("PlayerIOClient.GameServer");
 		server.GetField("s_playerData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		typeof(TGetSocial).GetField("s_lastSocialCheck", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, DateTime.MinValue);
 		LoadableSceneContent.LoadedScenes.Clear();
 		LoadableSceneContent.s_anySceneContentLoaded = false;
 		GameUtil.ClearCachedJSONs();
@@ -48,6 +49,37 @@ public static class GameWorld
 	{
 		Engine.LoadFirstScene("GameLauncher");
 		RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId);
+		Engine.RunFrames(60);
+	}
+
+	// Names the player Tester, locally and on the server stand-in, as the name popup does.
+	public static void NamePlayer()
+	{
+		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+		TSetDisplayName setName = new TSetDisplayName("Tester");
+		GameMaster.Instance.NetworkManager.SendRequest(setName);
+		RunUntil(() => setName.Done, 300);
+	}
+
+	// Starts the game and opens the menu for a player named Tester.
+	public static void StartAtMenu()
+	{
+		StartGame("newAccountSetup");
+		NamePlayer();
+		StateBehavior.RunState("menu");
+		Xunit.Assert.True(RunUntil(() => IsTop("mainMenu")));
+	}
+
+	public static bool IsTop(string stateId)
+	{
+		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
+	}
+
+	public static void Open(string stateId, StateParameters parameters = null)
+	{
+		StateBehavior.RunState(stateId, parameters);
+		Xunit.Assert.True(RunUntil(() => IsTop(stateId), 300));
+		Engine.RunFrames(30);
 	}
 
 	public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)

@@ -10,10 +10,7 @@ public class InventoryJobTests
 	public InventoryJobTests()
 	{
 		GameWorld.Reset();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		GameWorld.StartAtMenu();
 		Engine.RunFrames(30);
 	}
 
@@ -22,10 +19,6 @@ public class InventoryJobTests
 		get { return GameMaster.Instance.LocalPlayerData; }
 	}
 
-	static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
 
 	static void Click(GameObject target)
 	{
@@ -44,12 +37,6 @@ public class InventoryJobTests
 			.Last(c => c.InventoryUnitData != null && c.InventoryUnitData.InventoryUnitId == inventoryId);
 	}
 
-	static void Open(string stateId)
-	{
-		StateBehavior.RunState(stateId);
-		Assert.True(GameWorld.RunUntil(() => IsTop(stateId), 300));
-		Engine.RunFrames(30);
-	}
 
 	static string Text(string path)
 	{
@@ -69,7 +56,7 @@ public class InventoryJobTests
 	public void InventorySortsByCostAndSellsARareUnitAfterTheWarning()
 	{
 		AddUnit(6, "105");
-		Open("inventory");
+		GameWorld.Open("inventory");
 		Assert.NotEqual(0f, (Card(6).transform as RectTransform).anchoredPosition.x);
 		ClickButton("ButtonFilter");
 		Click(Object.FindObjectsOfType<FilterItem>().First(f => f.FilterText == "Cost").Button.gameObject);
@@ -78,30 +65,30 @@ public class InventoryJobTests
 		Assert.Empty(Object.FindObjectsOfType<FilterModal>());
 
 		StateBehavior.RemoveTopState();
-		Open("sellUnitInventory");
+		GameWorld.Open("sellUnitInventory");
 		OkraButton sell = StateBehavior.TopState.transform.Find("m_sellButton").GetComponent<OkraButton>();
 		Click(Card(6).Button.gameObject);
 		Assert.True(sell.interactable);
 		ClickButton("ButtonSell");
-		Assert.True(IsTop("sellWarningSmallPopup"));
+		Assert.True(GameWorld.IsTop("sellWarningSmallPopup"));
 		ClickButton("OkayButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("sellUnitInventory") && !sell.interactable, 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("sellUnitInventory") && !sell.interactable, 300));
 		Assert.Empty(GameWorld.Errors);
 	}
 
 	[Fact]
 	public void ExpandingTheInventoryBuysTheStoreItemAndConfirms()
 	{
-		Open("inventory");
+		GameWorld.Open("inventory");
 		ClickButton("ButtonExpandInventory");
-		Assert.True(IsTop("expandInventoryPopup"));
+		Assert.True(GameWorld.IsTop("expandInventoryPopup"));
 		Assert.Equal("Spend 1 crystal for 5 more inventory slots? You have 10 crystals.", Text("m_body"));
 		ClickButton("OkayButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("expandConfirmPopup"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("expandConfirmPopup"), 300));
 		Assert.Equal("Inventory expanded by 5 slots to 50.", Text("m_body"));
 		ClickButton("OkayButton");
 		ClickButton("CancelButton");
-		Assert.True(IsTop("inventory"));
+		Assert.True(GameWorld.IsTop("inventory"));
 		Assert.Equal("4/50", Text("m_cardCountText"));
 		Assert.Empty(GameWorld.Errors);
 	}
@@ -109,14 +96,14 @@ public class InventoryJobTests
 	[Fact]
 	public void LevelUpFusesTheChosenMaterialIntoTheBaseUnit()
 	{
-		Open("levelUpUnitInventory");
+		GameWorld.Open("levelUpUnitInventory");
 		Click(Card(1).Button.gameObject);
-		Assert.True(IsTop("levelUpUnit"));
+		Assert.True(GameWorld.IsTop("levelUpUnit"));
 		Click(StateBehavior.TopState.transform.Find("m_materialUnitsPanel").GetChild(0).Find("m_button").gameObject);
-		Assert.True(IsTop("levelUpChooseMaterials"));
+		Assert.True(GameWorld.IsTop("levelUpChooseMaterials"));
 		Click(Card(4).Button.gameObject);
 		ClickButton("ButtonOkay");
-		Assert.True(IsTop("levelUpUnit"));
+		Assert.True(GameWorld.IsTop("levelUpUnit"));
 		Assert.Equal("2", Text("m_resultLevelText"));
 
 		ClickButton("FuseButton");
@@ -124,7 +111,7 @@ public class InventoryJobTests
 		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<LevelUpTestController>() == null, 600));
 		Assert.Null(Player.GetUnit(4));
 		Assert.NotNull(Player.GetUnit(1));
-		Assert.True(IsTop("levelUpUnit"));
+		Assert.True(GameWorld.IsTop("levelUpUnit"));
 		Assert.Equal("1", Text("m_resultLevelText"));
 		Assert.Empty(GameWorld.Errors);
 	}
@@ -135,15 +122,15 @@ public class InventoryJobTests
 		InventoryUnitDataDB knight = Player.GetUnit(1);
 		knight.TotalXP = DataLibrary.Instance.GetUnitMeta("100").MaxLevelXp;
 		AddUnit(5, "106");
-		Open("evolveUnitInventory");
+		GameWorld.Open("evolveUnitInventory");
 		Click(Card(1).Button.gameObject);
-		Assert.True(IsTop("evolveUnit"));
+		Assert.True(GameWorld.IsTop("evolveUnit"));
 		Assert.Equal("500", Text("m_coinsRequiredText"));
 
 		ClickButton("EvolveButton");
 		Assert.NotNull(Object.FindObjectOfType<EvolveTestController>());
 		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<EvolveTestController>() == null, 600));
-		Assert.True(IsTop("evolveUnit"));
+		Assert.True(GameWorld.IsTop("evolveUnit"));
 		Assert.True(StateBehavior.TopState.transform.Find("m_resultUnitCard").gameObject.activeSelf);
 		Assert.Empty(GameWorld.Errors);
 	}

@@ -7,10 +7,7 @@ public class MenuWidgetTests
 	public MenuWidgetTests()
 	{
 		GameWorld.Reset();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "mainMenu"));
+		GameWorld.StartAtMenu();
 		Engine.RunFrames(30);
 	}
 

@@ -12,7 +12,6 @@ public class NetworkRequestTests
 	public NetworkRequestTests()
 	{
 		GameWorld.Reset();
-		typeof(TGetSocial).GetField("s_lastSocialCheck", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, DateTime.MinValue);
 		GameMaster.Instance.LoadGameData();
 		m_network = GameMaster.Instance.NetworkManager;
 	}

@@ -11,7 +11,7 @@ public class SettingsJobTests
 	{
 		GameWorld.Reset();
 		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+		GameWorld.NamePlayer();
 	}
 
 	static void Menu()

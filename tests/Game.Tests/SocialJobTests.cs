@@ -14,10 +14,7 @@ public class SocialJobTests
 		GameWorld.Reset();
 		TGetHelper.GetHelperDataFromPlayerId("");
 		TGetHelper.HelperDict.Clear();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		GameWorld.StartAtMenu();
 	}
 
 	static PlayerDataDB Player
@@ -25,17 +22,7 @@ public class SocialJobTests
 		get { return GameMaster.Instance.LocalPlayerData; }
 	}
 
-	static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
 
-	static void Open(string stateId, StateParameters parameters = null)
-	{
-		StateBehavior.RunState(stateId, parameters);
-		Assert.True(GameWorld.RunUntil(() => IsTop(stateId), 300));
-		Engine.RunFrames(30);
-	}
 
 	static void Click(string path)
 	{
@@ -45,7 +32,7 @@ public class SocialJobTests
 	static void ClickThrough(string path, string nextState)
 	{
 		Click(path);
-		Assert.True(GameWorld.RunUntil(() => IsTop(nextState), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop(nextState), 600));
 		Engine.RunFrames(30);
 	}
 
@@ -82,7 +69,7 @@ public class SocialJobTests
 
 		ClickThrough("m_contentTransform/messages", "messages");
 		StateBehavior.RemoveTopState();
-		Assert.True(GameWorld.RunUntil(() => IsTop("social")));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("social")));
 		Engine.RunFrames(30);
 
 		ClickThrough("m_contentTransform/friends", "friends");
@@ -94,7 +81,7 @@ public class SocialJobTests
 	[Fact]
 	public void OpeningFriendRequestsListsTheInvitesAndMarksThemViewedThroughTManageMessages()
 	{
-		Open("friendRequests");
+		GameWorld.Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		Assert.Contains(Items("FriendRequestListItem"), item => item.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == "Ann");
 		Assert.True(GameWorld.RunUntil(() => Player.GetMessages(MessageTypes.FRIEND_INVITE).TrueForAll(m => m.HasBeenViewed), 300));
@@ -105,11 +92,11 @@ public class SocialJobTests
 	[Fact]
 	public void AcceptAllMakesEveryInviterAFriendAndClearsTheRequests()
 	{
-		Open("friendRequests");
+		GameWorld.Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		ClickThrough("AcceptAllButton", "acceptAllPopup");
 		ClickThrough("OkayButton", "loadingServerPopup");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.FriendCount() == 4, 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.FriendCount() == 4, 600));
 		Assert.Equal(new[] { "friend1", "friend2", "inviter1", "inviter2" }, Player.Friends.ToArray());
 		Assert.Empty(Player.GetMessages(MessageTypes.FRIEND_INVITE));
 		Assert.Empty(Items("FriendRequestListItem"));
@@ -119,11 +106,11 @@ public class SocialJobTests
 	[Fact]
 	public void RejectAllClearsTheRequestsWithoutAddingFriends()
 	{
-		Open("friendRequests");
+		GameWorld.Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		ClickThrough("RejectAllButton", "rejectAllPopup");
 		Click("OkayButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.GetMessages(MessageTypes.FRIEND_INVITE).Count == 0, 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.GetMessages(MessageTypes.FRIEND_INVITE).Count == 0, 600));
 		Assert.Equal(2, Player.FriendCount());
 		Assert.Empty(Items("FriendRequestListItem"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
@@ -132,14 +119,14 @@ public class SocialJobTests
 	[Fact]
 	public void SingleRequestPopupAcceptsThatInviteOnly()
 	{
-		Open("friendRequests");
+		GameWorld.Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		ClickItem("FriendRequestListItem", "Bob");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequestSinglePopup"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequestSinglePopup"), 300));
 		Engine.RunFrames(30);
 		Assert.Equal("Bob", Text("m_listItem/m_friendNameText"));
 		Click("AcceptButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendRequests") && Player.FriendCount() == 3, 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.FriendCount() == 3, 600));
 		Assert.Equal(new[] { "friend1", "friend2", "inviter2" }, Player.Friends.ToArray());
 		Assert.Equal("inviter1", Player.GetMessages(MessageTypes.FRIEND_INVITE)[0].SendingPlayerId);
 		Assert.Single(Items("FriendRequestListItem"));
@@ -150,46 +137,46 @@ public class SocialJobTests
 	public void SearchingAPlayerByCodeAsksTheServerShowsThemAndSendsAnInvite()
 	{
 		TGetHelper.HelperDict.Clear();
-		Open("searchPlayer");
+		GameWorld.Open("searchPlayer");
 		StateBehavior.TopState.transform.Find("m_searchIdInput").GetComponent<InputField>().text = "200002";
 		ClickThrough("SearchButton", "searchPlayerSuccess");
 		Assert.Equal("Bob", Text("m_friendItem/m_friendNameText"));
 
 		// The stand-in's answer has no "sent": the invite is reported as not sent.
 		ClickThrough("SendButton", "loadingServerPopup");
-		Assert.True(GameWorld.RunUntil(() => IsTop("addHelperFail"), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("addHelperFail"), 600));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
 	[Fact]
 	public void SearchFailsForAnUnknownIdAndForAFriend()
 	{
-		Open("searchPlayer");
+		GameWorld.Open("searchPlayer");
 		StateBehavior.TopState.transform.Find("m_searchIdInput").GetComponent<InputField>().text = "300003";
 		ClickThrough("SearchButton", "searchPlayerFail");
 		StateBehavior.RemoveTopState();
-		Assert.True(GameWorld.RunUntil(() => IsTop("searchPlayer")));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("searchPlayer")));
 
 		StateBehavior.TopState.transform.Find("m_searchIdInput").GetComponent<InputField>().text = "777777";
 		Click("SearchButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("searchPlayerFail"), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("searchPlayerFail"), 600));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
 	[Fact]
 	public void RemovingAFriendFromTheFriendListThroughItsOptionsPopup()
 	{
-		Open("friendList");
+		GameWorld.Open("friendList");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
 		Assert.Equal("Friends 2/" + Player.MaxFriendSpace, Text("m_friendLimitText"));
 		ClickItem("FriendListItem", "Dee");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendActivePopup"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup"), 300));
 		Engine.RunFrames(30);
 		Assert.Equal("Dee", Text("m_friendName"));
 
 		ClickThrough("RemoveButton", "removeFriendPopup");
 		Click("RemoveButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendActivePopup") && Player.FriendCount() == 1, 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup") && Player.FriendCount() == 1, 600));
 		Assert.Equal(new[] { "friend2" }, Player.Friends.ToArray());
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
@@ -197,16 +184,16 @@ public class SocialJobTests
 	[Fact]
 	public void PokingAnInactiveHelperSendsTPokeFriendAndStartsItsCooldown()
 	{
-		Open("friendList");
+		GameWorld.Open("friendList");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
 		ClickItem("FriendListItem", "Eve");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendInactivePopup"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendInactivePopup"), 300));
 		Engine.RunFrames(30);
 
 		ClickThrough("ReactivateButton", "reactivateHelper");
 		Assert.Equal("Eve", Text("m_helperName"));
 		Click("SendButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("friendInactivePopup"), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendInactivePopup"), 600));
 		Assert.True(PokeMaster.Instance.BlacklistTimeLeft("friend2") > System.TimeSpan.Zero);
 		Engine.RunFrames(5);
 		Assert.False(StateBehavior.TopState.transform.Find("m_requestButton").GetComponent<OkraButton>().interactable);
@@ -217,10 +204,10 @@ public class SocialJobTests
 	public void FriendSelectOffersTheVisitorAndFriendsAndTheChosenOneHelpsInTheBattle()
 	{
 		DungeonStory story = DataLibrary.Instance.GetDungeonStory("mainStory");
-		Open("friendSelect", new FriendSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] });
+		GameWorld.Open("friendSelect", new FriendSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] });
 		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
 		ClickItem("FriendListItem", "Dee");
-		Assert.True(GameWorld.RunUntil(() => IsTop("teamSelect"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("teamSelect"), 300));
 		Engine.RunFrames(30);
 		Click("BattleButton");
 		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState is Loading, 600));

@@ -7,7 +7,7 @@ public class StateFrameworkTests
 	{
 		GameWorld.Reset();
 		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
+		GameWorld.NamePlayer();
 	}
 
 	static ShellRoot Menu()
@@ -19,7 +19,7 @@ public class StateFrameworkTests
 	public void MenuRunsItsDefaultScreenThenScreensAndPopupsStackAndBackOut()
 	{
 		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => Menu() != null && Menu().TopScreen != null, 300));
+		Assert.True(GameWorld.RunUntil(() => Menu() != null && Menu().StateId == "menu" && Menu().TopScreen != null, 300));
 		BaseShellScreen mainMenu = Menu().TopScreen;
 		Assert.Equal("mainMenu", mainMenu.StateId);
 

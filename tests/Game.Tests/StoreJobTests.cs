@@ -15,24 +15,11 @@ public class StoreJobTests
 	public StoreJobTests()
 	{
 		GameWorld.Reset();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		GameWorld.StartAtMenu();
 		Debug.OnLog += (text, type) => m_log.Add(text);
 	}
 
-	static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
 
-	static void Open(string stateId, StateParameters parameters = null)
-	{
-		StateBehavior.RunState(stateId, parameters);
-		Assert.True(GameWorld.RunUntil(() => IsTop(stateId), 300));
-		Engine.RunFrames(30);
-	}
 
 	static void Click(GameObject target)
 	{
@@ -42,7 +29,7 @@ public class StoreJobTests
 	static void ClickThrough(string path, string nextState)
 	{
 		Click(StateBehavior.TopState.transform.Find(path).gameObject);
-		Assert.True(GameWorld.RunUntil(() => IsTop(nextState), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop(nextState), 600));
 		Engine.RunFrames(30);
 	}
 
@@ -59,7 +46,7 @@ public class StoreJobTests
 	[Fact]
 	public void CoinStoreExpandsTheInventoryThroughTBuyStoreItem()
 	{
-		Open("store");
+		GameWorld.Open("store");
 		ClickThrough("m_contentTransform/ExpandInventory", "expandInventoryPopup");
 		ClickThrough("OkayButton", "expandConfirmPopup");
 
@@ -70,13 +57,13 @@ public class StoreJobTests
 	[Fact]
 	public void CrystalStorePurchaseIsCancelledByTheBillingStandInAndTheLoadingPopupClosed()
 	{
-		Open("crystalStore");
+		GameWorld.Open("crystalStore");
 		Click(GameObject.Find(CrystalItem));
-		Assert.True(GameWorld.RunUntil(() => IsTop("loadingServerPopup"), 60));
-		Assert.True(GameWorld.RunUntil(() => IsTop("crystalStore"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("loadingServerPopup"), 60));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("crystalStore"), 300));
 
 		Engine.RunFrames(31 * 30);
-		Assert.True(IsTop("crystalStore"));
+		Assert.True(GameWorld.IsTop("crystalStore"));
 		Assert.DoesNotContain(m_log, line => line.StartsWith("GameServer received TVerifyPurchaseReceipt"));
 		Assert.Empty(GameWorld.Errors);
 	}
@@ -84,10 +71,10 @@ public class StoreJobTests
 	[Fact]
 	public void CompletedCrystalPurchaseIsVerifiedOnTheServerAndShowsTheFeedbackPopup()
 	{
-		Open("crystalStore");
+		GameWorld.Open("crystalStore");
 		CompleteNextPurchase();
 		Click(GameObject.Find(CrystalItem));
-		Assert.True(GameWorld.RunUntil(() => IsTop("crystalFeedbackPopup"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("crystalFeedbackPopup"), 300));
 
 		Assert.Contains(m_log, line => line.StartsWith("GameServer received TVerifyPurchaseReceipt") && line.Contains("\"itemId\":\"gemPack0\""));
 		Assert.Equal("{}", DataStore.Instance.Get<string>("receiptsToVerify", null));
@@ -100,7 +87,7 @@ public class StoreJobTests
 		bool? purchased = null;
 		NoGemsPopupParameters parameters = new NoGemsPopupParameters();
 		parameters.purchaseFinishedCallback = done => purchased = done;
-		Open("noGemsPopup", parameters);
+		GameWorld.Open("noGemsPopup", parameters);
 		ClickThrough("ButtonContinue", "purchasePopup");
 
 		CompleteNextPurchase();
@@ -108,7 +95,7 @@ public class StoreJobTests
 		Assert.True(GameWorld.RunUntil(() => purchased.HasValue, 300));
 		Assert.True(purchased);
 		Engine.RunFrames(30);
-		Assert.True(IsTop("purchasePopup"));
+		Assert.True(GameWorld.IsTop("purchasePopup"));
 		Assert.Empty(GameWorld.Errors);
 	}
 }

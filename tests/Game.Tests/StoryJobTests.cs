@@ -12,22 +12,15 @@ public class StoryJobTests
 	public StoryJobTests()
 	{
 		GameWorld.Reset();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		GameWorld.StartAtMenu();
 		GameMaster.Instance.LocalPlayerData.Times.NextEndOfDayTime = GameMaster.Instance.NetworkManager.CurrentServerTime.AddDays(1);
 	}
 
-	static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
 
 	static void ClickThrough(string path, string nextState)
 	{
 		ExecuteEvents.Execute(StateBehavior.TopState.transform.Find(path).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-		Assert.True(GameWorld.RunUntil(() => IsTop(nextState), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop(nextState), 600));
 		Engine.RunFrames(30);
 	}
 
@@ -40,7 +33,7 @@ public class StoryJobTests
 		GameMaster.Instance.LocalPlayerData.Visitors = new List<string> { "visitor1" };
 
 		StateBehavior.RunState("storySelect");
-		Assert.True(GameWorld.RunUntil(() => IsTop("storySelect")));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("storySelect")));
 		Engine.RunFrames(30);
 		ClickThrough("ScrollArea/ContentPanel/mainStory/Header", "normalActSelect");
 		ClickThrough("ScrollArea/ContentPanel/mainStory_act1/Header", "normalActSelect");

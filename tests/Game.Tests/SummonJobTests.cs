@@ -13,29 +13,16 @@ public class SummonJobTests
 	public SummonJobTests()
 	{
 		GameWorld.Reset();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		GameWorld.StartAtMenu();
 		Debug.OnLog += (text, type) => m_log.Add(text);
 	}
 
-	static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
 
-	static void Open(string stateId, StateParameters parameters = null)
-	{
-		StateBehavior.RunState(stateId, parameters);
-		Assert.True(GameWorld.RunUntil(() => IsTop(stateId), 300));
-		Engine.RunFrames(30);
-	}
 
 	static void ClickThrough(string path, string nextState)
 	{
 		ExecuteEvents.Execute(StateBehavior.TopState.transform.Find(path).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-		Assert.True(GameWorld.RunUntil(() => IsTop(nextState), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop(nextState), 600));
 		Engine.RunFrames(30);
 	}
 
@@ -47,11 +34,11 @@ public class SummonJobTests
 	[Fact]
 	public void SummoningTenPremiumCardsRollsThePackOnTheServerAndEndsOnTheSummary()
 	{
-		Open("summon");
+		GameWorld.Open("summon");
 		Assert.Contains("Blaze Knight", StateBehavior.TopState.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 		GameMaster.Instance.LocalPlayerData.Stats.Gems = 50;
 
-		Open("boosterPackStore");
+		GameWorld.Open("boosterPackStore");
 		Assert.Equal("50 crystals", Text("PremiumParent/Multiple/Cost"));
 		ClickThrough("PremiumParent/Multiple/Button", "premiumUnitPopup");
 		ClickThrough("ButtonSummon", "summonSummaryPopup");
@@ -65,7 +52,7 @@ public class SummonJobTests
 	[Fact]
 	public void BoosterPackStoreSendsAPlayerShortOfCrystalsToTheInsufficientGemsPopup()
 	{
-		Open("boosterPackStore");
+		GameWorld.Open("boosterPackStore");
 		ClickThrough("PremiumParent/Multiple/Button", "insufficientGemsPopup");
 		Assert.Equal("Insufficient Gems", Text("Title"));
 		ClickThrough("OkayButton", "boosterPackStore");
@@ -83,13 +70,13 @@ public class SummonJobTests
 		bool finished = false;
 		parameters.summonUnitsFinished = () => finished = true;
 
-		Open("boosterCardUnveilBasic", parameters);
+		GameWorld.Open("boosterCardUnveilBasic", parameters);
 		RawImage portrait = StateBehavior.TopState.transform.Find("Portrait").GetComponent<RawImage>();
 		Assert.True(GameWorld.RunUntil(() => portrait.texture != null, 300));
 
 		Assert.True(GameWorld.RunUntil(() => finished, 300 * ids.Count));
 		Assert.Empty(parameters.unseenUnits);
-		Assert.True(IsTop("mainMenu"));
+		Assert.True(GameWorld.IsTop("mainMenu"));
 		Assert.Empty(GameWorld.Errors);
 	}
 }

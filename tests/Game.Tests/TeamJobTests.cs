@@ -8,16 +8,9 @@ public class TeamJobTests
 	public TeamJobTests()
 	{
 		GameWorld.Reset();
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("mainMenu")));
+		GameWorld.StartAtMenu();
 	}
 
-	static bool IsTop(string stateId)
-	{
-		return StateBehavior.TopState != null && StateBehavior.TopState.StateId == stateId;
-	}
 
 	static Transform Find(string path)
 	{
@@ -32,7 +25,7 @@ public class TeamJobTests
 	static void ClickThrough(string path, string nextState)
 	{
 		Click(path);
-		Assert.True(GameWorld.RunUntil(() => IsTop(nextState), 600));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop(nextState), 600));
 		Engine.RunFrames(30);
 	}
 
@@ -62,7 +55,7 @@ public class TeamJobTests
 	static void OpenTeamEdit()
 	{
 		StateBehavior.RunState("teamMenu");
-		Assert.True(GameWorld.RunUntil(() => IsTop("teamMenu")));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("teamMenu")));
 		Engine.RunFrames(30);
 		ClickThrough("ScrollRect/ContentPanel/EditTeam", "teamUnitSelect");
 	}
@@ -81,8 +74,8 @@ public class TeamJobTests
 		Assert.Equal("9/12", Find("m_teamCostText").GetComponent<TMPro.TextMeshProUGUI>().text);
 
 		Click("OkayButton");
-		Assert.True(GameWorld.RunUntil(() => IsTop("loadingServerPopup"), 60));
-		Assert.True(GameWorld.RunUntil(() => IsTop("teamUnitSelect"), 300));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("loadingServerPopup"), 60));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("teamUnitSelect"), 300));
 		Assert.Equal(new uint[] { 1, 2, 4 }, Party);
 		Assert.Empty(GameWorld.Errors);
 	}
@@ -115,7 +108,7 @@ public class TeamJobTests
 		tsp.dungeonChapter = story.Acts[0].Chapters[0];
 		tsp.helperId = "visitor1";
 		StateBehavior.RunState("teamSelect", tsp);
-		Assert.True(GameWorld.RunUntil(() => IsTop("teamSelect")));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("teamSelect")));
 		Engine.RunFrames(30);
 		ClickThrough("BattleButton", "teamEmptyConfirmPopup");
 		ClickThrough("OkayButton", "teamSelect");

@@ -12,10 +12,7 @@ public class UiClickTests
 	[Fact]
 	public void ConfirmPopupOkayButtonRunsTheCallersDelegateAndClosesThePopup()
 	{
-		GameWorld.StartGame("newAccountSetup");
-		GameMaster.Instance.LocalPlayerData.DisplayName = "Tester";
-		StateBehavior.RunState("menu");
-		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState != null && StateBehavior.TopState.StateId == "mainMenu"));
+		GameWorld.StartAtMenu();
 		StateBehavior menu = StateBehavior.TopState;
 		Engine.RunFrames(30);
 

@@ -49,7 +49,10 @@ public class BattleTaskGameEnd : AbstractBattleTask
         {
             PlayerUnitHorcrux horcrux = horcruxes[i];
             Vector2i position = new Vector2i(horcrux.LastTilePosition.x, horcrux.LastTilePosition.y);
-            m_battleSimulation.SpawnUnit(horcrux.UnitMetaData, horcrux.StatsCard, playerBoard.BoardIndex, position);
+            for (int tile = 0; !m_battleSimulation.SpawnUnit(horcrux.UnitMetaData, horcrux.StatsCard, playerBoard.BoardIndex, position) && tile < playerBoard.Width * playerBoard.Height; tile++)
+            {
+                position = new Vector2i(tile % (int)playerBoard.Width, tile / (int)playerBoard.Width);
+            }
         }
 
         m_battleSimulation.RestartRealTime(true);

@@ -39,8 +39,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static string loadedLevelName { get { return Engine.s_activeScene; } }
-
 		public static event Action OnQuit;
 
 		public static void OpenURL(string url)

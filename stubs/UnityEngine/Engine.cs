@@ -18,7 +18,6 @@ namespace UnityEngine
 		private static readonly List<KeyValuePair<Object, float>> s_pendingDestroy = new List<KeyValuePair<Object, float>>();
 		private static readonly List<SceneLoad> s_pendingLoads = new List<SceneLoad>();
 		private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
-		internal static float s_levelLoadTime;
 		internal static string s_activeScene = "";
 
 		private class InvokeEntry
@@ -565,7 +564,6 @@ namespace UnityEngine
 						}
 					}
 					s_activeScene = load.Name;
-					s_levelLoadTime = Time.s_time;
 				}
 				PrefabDescription.InstantiateScene(load.Name);
 				load.Operation.Complete();

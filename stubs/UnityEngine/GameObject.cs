@@ -59,8 +59,6 @@ namespace UnityEngine
 
 		public string tag { get; set; } = "Untagged";
 
-		public bool isStatic { get; set; }
-
 		public bool activeSelf { get { return m_activeSelf; } }
 
 		public bool activeInHierarchy
@@ -393,22 +391,5 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			return FindWithTag(tag);
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in Engine.AllSceneObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag)
-				{
-					list.Add(go);
-				}
-			}
-			return list.ToArray();
-		}
 	}
 }

@@ -36,11 +36,6 @@ namespace UnityEngine
 			s_keysQueued.Add(key);
 		}
 
-		public static void SetMouseButton(bool held)
-		{
-			s_mouseHeld = held;
-		}
-
 		internal static void BeginFrame()
 		{
 			s_keysDown.Clear();
@@ -49,11 +44,6 @@ namespace UnityEngine
 		}
 
 		public static bool GetKeyDown(KeyCode key)
-		{
-			return s_keysDown.Contains(key);
-		}
-
-		public static bool GetKeyUp(KeyCode key)
 		{
 			return s_keysDown.Contains(key);
 		}

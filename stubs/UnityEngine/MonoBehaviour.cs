@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal bool m_awoken;
 		internal bool m_started;
 
-		public bool useGUILayout { get; set; }
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (!gameObject.activeInHierarchy)
@@ -59,19 +57,9 @@ namespace UnityEngine
 			Engine.StopCoroutines(this, c => c.m_methodName == methodName);
 		}
 
-		public void StopAllCoroutines()
-		{
-			Engine.StopCoroutines(this, c => true);
-		}
-
 		public void Invoke(string methodName, float time)
 		{
 			Engine.AddInvoke(this, methodName, time, -1f);
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			Engine.AddInvoke(this, methodName, time, repeatRate);
 		}
 
 		public void CancelInvoke()

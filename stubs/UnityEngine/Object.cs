@@ -21,11 +21,6 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID()
-		{
-			return m_instanceId;
-		}
-
 		internal Object CloneAsset()
 		{
 			Object copy = (Object)MemberwiseClone();

@@ -69,12 +69,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 anchoredPosition3D
-		{
-			get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-			set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-		}
-
 		public Vector2 offsetMin
 		{
 			get { return anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot); }
@@ -113,25 +107,6 @@ namespace UnityEngine
 			{
 				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
 			}
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect pr = ParentRect;
-			if (axis == Axis.Horizontal)
-			{
-				m_sizeDelta.x = size - (m_anchorMax.x - m_anchorMin.x) * pr.width;
-			}
-			else
-			{
-				m_sizeDelta.y = size - (m_anchorMax.y - m_anchorMin.y) * pr.height;
-			}
-		}
-
-		public enum Axis
-		{
-			Horizontal,
-			Vertical
 		}
 	}
 }

@@ -135,8 +135,6 @@ namespace UnityEngine
 
 		public float progress { get { return m_isDone ? 1f : 0f; } }
 
-		public bool allowSceneActivation { get; set; } = true;
-
 		public int priority { get; set; }
 	}
 

@@ -10,12 +10,8 @@ namespace UnityEngine
 
 		public static float time { get { return s_time; } }
 		public static float deltaTime { get { return s_deltaTime; } }
-		public static float unscaledTime { get { return s_unscaledTime; } }
-		public static float unscaledDeltaTime { get { return Engine.FrameStep; } }
 		public static float realtimeSinceStartup { get { return s_unscaledTime; } }
 		public static float fixedTime { get { return s_time; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float timeSinceLevelLoad { get { return s_time - Engine.s_levelLoadTime; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get { return s_frameCount; } }
 	}

@@ -147,11 +147,6 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
 		public void SetParent(Transform p)
 		{
 			SetParent(p, true);
@@ -195,11 +190,6 @@ namespace UnityEngine
 			return m_children[index];
 		}
 
-		public int GetSiblingIndex()
-		{
-			return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent == null)
@@ -221,26 +211,6 @@ namespace UnityEngine
 			{
 				SetSiblingIndex(m_parent.m_children.Count);
 			}
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in m_children.ToArray())
-			{
-				c.SetParent(null, true);
-			}
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.m_parent)
-			{
-				if (t == p)
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		public Transform Find(string name)

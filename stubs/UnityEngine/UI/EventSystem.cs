@@ -14,11 +14,6 @@ namespace UnityEngine.EventSystems
 			get { return s_systems.Count > 0 ? s_systems[s_systems.Count - 1] : null; }
 		}
 
-		public GameObject currentSelectedGameObject
-		{
-			get { return m_currentSelected; }
-		}
-
 		public void SetSelectedGameObject(GameObject selected)
 		{
 			m_currentSelected = selected;

@@ -36,6 +36,11 @@ namespace UnityEngine
 			s_keysQueued.Add(key);
 		}
 
+		public static void SetMouseButton(bool held)
+		{
+			s_mouseHeld = held;
+		}
+
 		internal static void BeginFrame()
 		{
 			s_keysDown.Clear();

@@ -23,6 +23,7 @@ public class BattleSceneTests
 		BattleRootParameters brp = new BattleRootParameters();
 		brp.Party = gm.LocalPlayerData.GetPartyUnits(0);
 		brp.DungeonStory = DataLibrary.Instance.GetDungeonStory("mainStory");
+		brp.Chapter = 1;
 		brp.InstanceCode = 7; // as TStartBattle's answer gives it
 		StateBehavior.RunState("gameLoading", brp);
 		Assert.True(GameWorld.RunUntil(() => GameObject.Find("ContinueButton") != null && (m_simulationMaster = Object.FindObjectOfType<SimulationMaster>()) != null && m_simulationMaster.BattleSimulation != null, 900));

@@ -102,7 +102,10 @@ public class BattleSimulationTests
 						path.Add(new Vector2i(x, unit.Position.y));
 					}
 					path.Add(new Vector2i(column, unit.Position.y));
-					command = CommandTokenUtil.CreateMoveToken(unitId, path);
+					if (path.TrueForAll(tile => tile == unit.Position || sim.PlayerBoard.GetUnitIdOnTile(tile) == 0))
+					{
+						command = CommandTokenUtil.CreateMoveToken(unitId, path);
+					}
 				}
 			}
 			Run(sim, command);

@@ -78,8 +78,18 @@ public class TutorialTests
 		Assert.Empty(GameWorld.Errors);
 	}
 
+	// Taps a unit card as a finger does: the pointer goes down over the board's collider at the card and lifts a frame later.
+	private static void Tap(SimulationMaster battle, uint unitId)
+	{
+		Input.mousePosition = Camera.main.WorldToScreenPoint(battle.GameBoard.GetUnitCard(unitId).transform.position);
+		Input.SetMouseButton(true);
+		battle.GameBoard.SendMessage("OnMouseDown");
+		Engine.RunFrame();
+		Input.SetMouseButton(false);
+	}
+
 	[Fact]
-	public void FirstBattleTutorialRunsItsScriptAndShowsItsDialogInTheBattle()
+	public void FirstBattleTutorialHoldsEachStrikeForTheTapAndEndsOnTheMenu()
 	{
 		WalkTheNewAccountSetup();
 		Assert.True(GameWorld.RunUntil(() => GameObject.Find("ContinueButton") != null, 900));
@@ -87,7 +97,36 @@ public class TutorialTests
 		ExecuteEvents.Execute(GameObject.Find("ContinueButton"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		SimulationMaster battle = null;
 		Assert.True(GameWorld.RunUntil(() => (battle = Object.FindObjectOfType<SimulationMaster>()) != null && battle.TutorialManager.TutorialActive && battle.BattleUI.TutorialDialog.gameObject.activeInHierarchy, 900));
-		Assert.Equal("Your hero is ready. Tap a unit when it glows to attack!", battle.BattleUI.TutorialDialog.GetComponentInChildren<TMP_Text>(true).text);
+		TutorialDialog dialog = battle.BattleUI.TutorialDialog;
+		TMP_Text text = dialog.GetComponentInChildren<TMP_Text>(true);
+		Assert.Equal("Your hero is ready. Tap a unit when it glows to attack!", text.text);
+		Click(dialog, "DefaultButton");
+
+		BattleSimulation sim = battle.BattleSimulation;
+		uint hero = sim.PlayerBoard.Units[0];
+		int strikes = 0;
+		for (int f = 0; f < 20000 && Object.FindObjectOfType<BattleRewards>() == null; f++)
+		{
+			Engine.RunFrame();
+			GenericMinigame minigame = battle.MinigameManager.CurrentMinigame as GenericMinigame;
+			if (dialog.gameObject.activeInHierarchy && text.text == "Now! Tap to strike the enemy.")
+			{
+				Assert.True(minigame.FreezeTime);
+				Click(dialog, "DefaultButton");
+				strikes++;
+			}
+			else if (sim.GetUnit(hero).AttackReady && sim.GetUnit(hero).HasValidAttackTarget())
+			{
+				Tap(battle, hero);
+			}
+		}
+		Assert.True(strikes >= 2);
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("battleRewardsVictory"), 600));
+		Assert.Equal("", GameMaster.Instance.LocalPlayerData.TutorialData.CurrentTutorial);
+
+		Click(StateBehavior.TopState, "BossVictoryBG");
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("mainMenu"), 900));
+		Assert.Equal("menuIntro", GameMaster.Instance.LocalPlayerData.TutorialData.CurrentMenuTutorial);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

@@ -77,6 +77,21 @@ public class InventoryJobTests
 	}
 
 	[Fact]
+	public void InventoryCardOpensItsOptionsThenItsDetailsCard()
+	{
+		GameWorld.Open("inventory");
+		Click(Card(2).Button.gameObject);
+		Assert.True(GameWorld.IsTop("unitOptionsPopup"));
+		ClickButton("DetailsButton");
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("detailsCard"), 300));
+		TMP_Text[] labels = StateBehavior.TopState.GetComponentsInChildren<TMP_Text>();
+		Assert.Equal("Tide Archer", labels.First(t => t.name == "m_unitNameText").text);
+		Assert.Equal("Level 1/30", labels.First(t => t.name == "m_unitLevelText").text);
+		Assert.Equal("Arc Shot", labels.First(t => t.name == "m_primaryAbilityNameLabel").text);
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
 	public void ExpandingTheInventoryBuysTheStoreItemAndConfirms()
 	{
 		GameWorld.Open("inventory");

@@ -83,16 +83,7 @@ public static class Program
 		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerUpHandler);
 		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerClickHandler);
 
-		Collider collider = target.GetComponentInParent<Collider>();
-		if (collider != null && Camera.main != null)
-		{
-			Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
-			Input.SetMouseButton(true);
-			collider.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
-			Engine.RunFrame();
-			Input.SetMouseButton(false);
-			collider.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
-		}
+		Input.Tap(target);
 	}
 
 	public static string PrintScreen()

@@ -36,9 +36,22 @@ namespace UnityEngine
 			s_keysQueued.Add(key);
 		}
 
-		public static void SetMouseButton(bool held)
+		// A tap on a world object: the pointer goes down at its screen point over the collider in its parents, which gets
+		// OnMouseDown, stays held for one frame, and lifts with OnMouseUp. False when no collider or camera is there.
+		public static bool Tap(GameObject target)
 		{
-			s_mouseHeld = held;
+			Collider collider = target.GetComponentInParent<Collider>();
+			if (collider == null || Camera.main == null)
+			{
+				return false;
+			}
+			mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
+			s_mouseHeld = true;
+			collider.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+			Engine.RunFrame();
+			s_mouseHeld = false;
+			collider.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+			return true;
 		}
 
 		internal static void BeginFrame()

@@ -78,16 +78,6 @@ public class TutorialTests
 		Assert.Empty(GameWorld.Errors);
 	}
 
-	// Taps a unit card as a finger does: the pointer goes down over the board's collider at the card and lifts a frame later.
-	private static void Tap(SimulationMaster battle, uint unitId)
-	{
-		Input.mousePosition = Camera.main.WorldToScreenPoint(battle.GameBoard.GetUnitCard(unitId).transform.position);
-		Input.SetMouseButton(true);
-		battle.GameBoard.SendMessage("OnMouseDown");
-		Engine.RunFrame();
-		Input.SetMouseButton(false);
-	}
-
 	[Fact]
 	public void FirstBattleTutorialHoldsEachStrikeForTheTapAndEndsOnTheMenu()
 	{
@@ -117,7 +107,7 @@ public class TutorialTests
 			}
 			else if (sim.GetUnit(hero).AttackReady && sim.GetUnit(hero).HasValidAttackTarget())
 			{
-				Tap(battle, hero);
+				Assert.True(Input.Tap(battle.GameBoard.GetUnitCard(hero).gameObject));
 			}
 		}
 		Assert.True(strikes >= 2);

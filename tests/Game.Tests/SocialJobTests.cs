@@ -64,8 +64,8 @@ public class SocialJobTests
 	public void SocialScreenCountsNewRequestsAndMessagesAndLeadsToFriendsAndMessages()
 	{
 		ClickThrough("m_contentTransform/Social", "social");
-		Assert.Equal("2 new", Text("m_contentTransform/friends/m_newText"));
-		Assert.Equal("1 new", Text("m_contentTransform/messages/m_newText"));
+		Assert.Equal("2 new", Text("m_contentTransform/friends/m_eventStatusNew/m_newText"));
+		Assert.Equal("1 new", Text("m_contentTransform/messages/m_eventStatusNew/m_newText"));
 
 		ClickThrough("m_contentTransform/messages", "messages");
 		StateBehavior.RemoveTopState();
@@ -73,8 +73,25 @@ public class SocialJobTests
 		Engine.RunFrames(30);
 
 		ClickThrough("m_contentTransform/friends", "friends");
-		Assert.Equal("2 new", Text("m_contentTransform/friendRequests/m_newText"));
+		Assert.Equal("2 new", Text("m_contentTransform/friendRequests/m_eventStatusNew/m_newText"));
 		ClickThrough("m_contentTransform/friendRequests", "friendRequests");
+		Assert.Equal("", string.Join("\n", GameWorld.Errors));
+	}
+
+	[Fact]
+	public void GoingBackRestoresTheUncoveredScreensWithTheirCountsUpdated()
+	{
+		ClickThrough("m_contentTransform/Social", "social");
+		ClickThrough("m_contentTransform/friends", "friends");
+		ClickThrough("m_contentTransform/friendRequests", "friendRequests");
+		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
+		ExecuteEvents.Execute(Items("FriendRequestListItem")[0].Find("RejectButton").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Items("FriendRequestListItem").Count == 1, 600));
+
+		ClickThrough("ButtonBack", "friends");
+		Assert.Equal("1 new", Text("m_contentTransform/friendRequests/m_eventStatusNew/m_newText"));
+		ClickThrough("ButtonBack", "social");
+		Assert.False(StateBehavior.TopState.transform.Find("m_contentTransform/friends/m_eventStatusNew").gameObject.activeSelf);
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 

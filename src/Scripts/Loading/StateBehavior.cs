@@ -168,12 +168,15 @@ public class StateBehavior : MonoBehaviour
 			return;
 		}
 		BaseShellScreen top = shellRoot.TopScreen;
+		top.StartTransition(BaseTransition.TransitionNameOutroDelete);
 		top.OnTransitionOutFinished(true);
 		BaseShellScreen revealed = shellRoot.TopScreen;
-		if (revealed != null && !revealed.gameObject.activeSelf)
+		if (revealed != null)
 		{
 			revealed.gameObject.SetActive(true);
+			revealed.StartTransition(BaseTransition.TransitionNameIntroRestore);
 		}
+		shellRoot.CreateTransition<ShellScreenTransition>().StartTransition(revealed, top, BaseTransition.TransitionBehavior.Pop, true);
 	}
 
 	protected virtual void Awake()

@@ -1,4 +1,4 @@
-// Stand-in for the PlayerIO game server: in-process, users and the one player's data in files (seeded from PlayerData), other players' helper records from GameFS/Players.json, answers on a later frame; it records the new account setup's choices and applies no other game rules.
+// Stand-in for the PlayerIO game server: in-process, users and the one player's data in files (seeded from PlayerData), other players' helper records from GameFS/Players.json, answers on a later frame; it records the new account setup's choices and applies no other game rules: each answer has the fields its request reads, with nothing changed (no xp, units, rewards or currency), positive acknowledgements and a new instance code for each battle.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +15,7 @@ namespace PlayerIOClient
 
 		private static JsonNode s_playerData;
 		private static JsonObject s_players;
+		private static uint s_lastInstanceCode;
 
 		private static string UsersFilePath
 		{
@@ -83,9 +84,32 @@ namespace PlayerIOClient
 			{
 				data["patchData"] = new JsonObject { ["patch"] = PatchVersion };
 			}
+			if (type == "TStartBattle")
+			{
+				data["instanceCode"] = ++s_lastInstanceCode;
+			}
 			if (type == "TFinishBattle")
 			{
 				data["rewards"] = new JsonObject { ["total"] = new JsonObject() };
+			}
+			if (type == "TFuseUnits")
+			{
+				JsonNode baseUnit = s_playerData["units"][JsonNode.Parse(request)["targetUnitId"].ToString()];
+				data["fuseXp"] = 0;
+				data["fuseBonus"] = 0;
+				data["finalXp"] = baseUnit?["xp"]?.DeepClone() ?? 0;
+			}
+			if (type == "TRollBoosterPack")
+			{
+				data["unitIds"] = new JsonArray();
+			}
+			if (type == "TAnswerInvite")
+			{
+				data["failed"] = new JsonArray();
+			}
+			if (type == "TSendInvite")
+			{
+				data["sent"] = true;
 			}
 			if (type == "TGetHelper")
 			{

@@ -142,9 +142,10 @@ public class SocialJobTests
 		ClickThrough("SearchButton", "searchPlayerSuccess");
 		Assert.Equal("Bob", Text("m_friendItem/m_friendNameText"));
 
-		// The stand-in's answer has no "sent": the invite is reported as not sent.
 		ClickThrough("SendButton", "loadingServerPopup");
-		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("addHelperFail"), 600));
+		Assert.True(GameWorld.RunUntil(() => !GameWorld.IsTop("loadingServerPopup"), 600));
+		Engine.RunFrames(30);
+		Assert.True(GameWorld.IsTop("searchPlayerSuccess"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 

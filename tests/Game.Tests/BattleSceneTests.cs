@@ -130,6 +130,21 @@ public class BattleSceneTests
 		Assert.Null(Object.FindObjectOfType<SimulationMaster>());
 	}
 
+	// The druid's ability, the one its ability menu offers, is Kode-scripted: cast in the battle, it heals the druid.
+	[Fact]
+	public void DruidsMenuAbilityRunsItsKodeInTheBattle()
+	{
+		BattleSimulation sim = m_simulationMaster.BattleSimulation;
+		UnitInstance druid = sim.GetUnit(sim.PlayerBoard.Units.Find(id => sim.GetUnit(id).MetaData.MetaId == "102"));
+		AbilityBase ability = druid.ActiveAbility;
+		Assert.IsType<AbilityKragleScript>(ability);
+		Assert.True(GameWorld.RunUntil(() => { Play(); return ability.IsChargeReady && druid.Owner.SuperPoints >= Fx.FromInt((int)ability.MetaData.ActionPointCost); }, 6000));
+		druid.CurrentHealth = 1;
+		m_simulationMaster.OnGameBoardUnitAbility(druid.Id, ability.AbilityInstanceId);
+		Assert.True(GameWorld.RunUntil(() => druid.CurrentHealth > 1, 600));
+		Assert.DoesNotContain(GameWorld.Errors, error => !error.EndsWith("not listed anywhere"));
+	}
+
 	// Not tapping loses the battle; the defeat screen offers the revive at the combat's cost.
 	[Fact]
 	public void LostBattleIsRevivedForCrystalsAndGoesOn()

@@ -35,10 +35,10 @@ public class SummonJobTests
 	public void SummoningTenPremiumCardsRollsThePackOnTheServerAndEndsOnTheSummary()
 	{
 		GameWorld.Open("summon");
-		Assert.Contains("Blaze Knight", StateBehavior.TopState.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+		Assert.Contains("Blaze Knight", Text("m_premiumSpecialText"));
 		GameMaster.Instance.LocalPlayerData.Stats.Gems = 50;
 
-		GameWorld.Open("boosterPackStore");
+		ClickThrough("ButtonSummon", "boosterPackStore");
 		Assert.Equal("50 crystals", Text("PremiumParent/Multiple/Cost"));
 		ClickThrough("PremiumParent/Multiple/Button", "premiumUnitPopup");
 		ClickThrough("ButtonSummon", "summonSummaryPopup");

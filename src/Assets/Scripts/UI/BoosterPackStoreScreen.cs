@@ -227,9 +227,13 @@ public class BoosterPackStoreScreen : BaseShellScreen
     if (key == "ButtonNormalSummonSwitch") {
       m_premiumParent.SetActive(false);
       m_normalParent.SetActive(true);
+      m_activePackType = "standardPack";
+      ReInitPricing();
     } else if (key == "ButtonPremiumSummonSwitch") {
       m_premiumParent.SetActive(true);
       m_normalParent.SetActive(false);
+      m_activePackType = "premiumPack";
+      ReInitPricing();
     }
 
     base.ActionKey(key);

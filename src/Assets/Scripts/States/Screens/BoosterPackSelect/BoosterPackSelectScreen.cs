@@ -82,6 +82,10 @@ public class BoosterPackSelectScreen : BaseShellScreen
 	
 	public override void ActionKey(string key)
 	{
+		if(key == "ButtonSummon")
+		{
+			StateBehavior.RunState("boosterPackStore");
+		}
 		base.ActionKey(key);
 	}
 

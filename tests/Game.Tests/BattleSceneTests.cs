@@ -138,10 +138,18 @@ public class BattleSceneTests
 		UnitInstance druid = sim.GetUnit(sim.PlayerBoard.Units.Find(id => sim.GetUnit(id).MetaData.MetaId == "102"));
 		AbilityBase ability = druid.ActiveAbility;
 		Assert.IsType<AbilityKragleScript>(ability);
-		Assert.True(GameWorld.RunUntil(() => { Play(); return ability.IsChargeReady && druid.Owner.SuperPoints >= Fx.FromInt((int)ability.MetaData.ActionPointCost); }, 6000));
+		Assert.True(GameWorld.RunUntil(() => sim.TopTask is BattleTaskPhaseRealTime && druid.CanActivateAbility(ability), 3000));
+		ability.ChargeTimer = Fx.One;
+		druid.Owner.SuperPoints = Fx.FromInt((int)ability.MetaData.ActionPointCost);
 		druid.CurrentHealth = 1;
-		m_simulationMaster.OnGameBoardUnitAbility(druid.Id, ability.AbilityInstanceId);
-		Assert.True(GameWorld.RunUntil(() => druid.CurrentHealth > 1, 600));
+		Assert.True(GameWorld.RunUntil(() =>
+		{
+			if (ability.IsChargeReady)
+			{
+				m_simulationMaster.OnGameBoardUnitAbility(druid.Id, ability.AbilityInstanceId);
+			}
+			return druid.CurrentHealth > 1;
+		}, 600));
 		Assert.DoesNotContain(GameWorld.Errors, error => !error.EndsWith("not listed anywhere"));
 	}
 

@@ -61,6 +61,7 @@ public static class Program
 				else
 				{
 					field.GetComponent<UnityEngine.UI.InputField>().text = pathAndText[1];
+					field.GetComponent<UnityEngine.UI.InputField>().DeactivateInputField();
 				}
 			}
 			Engine.RunFrames(frames);

@@ -1,22 +1,39 @@
-// Stand-in for UnityEngine.UI.InputField: the edited text, cut to characterLimit.
+// Stand-in for UnityEngine.UI.InputField: the edited text, cut to characterLimit; reports each change, and the text when editing ends.
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
 	public class InputField : Selectable
 	{
+		public class OnChangeEvent : UnityEvent<string>
+		{
+		}
+
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
 		private string m_text = "";
 		private int m_characterLimit;
+
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+		public SubmitEvent onEndEdit = new SubmitEvent();
 
 		public string text
 		{
 			get { return m_text; }
 			set
 			{
+				string old = m_text;
 				m_text = value ?? "";
 				if (m_characterLimit > 0 && m_text.Length > m_characterLimit)
 				{
 					m_text = m_text.Substring(0, m_characterLimit);
+				}
+				if (m_text != old)
+				{
+					onValueChanged.Invoke(m_text);
 				}
 			}
 		}
@@ -33,6 +50,11 @@ namespace UnityEngine.UI
 			{
 				EventSystem.current.SetSelectedGameObject(gameObject);
 			}
+		}
+
+		public void DeactivateInputField()
+		{
+			onEndEdit.Invoke(m_text);
 		}
 	}
 }

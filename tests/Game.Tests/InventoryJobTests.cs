@@ -57,6 +57,7 @@ public class InventoryJobTests
 	{
 		AddUnit(6, "105");
 		GameWorld.Open("inventory");
+		Assert.False(StateBehavior.TopState.transform.Find("ButtonSell").gameObject.activeSelf);
 		Assert.NotEqual(0f, (Card(6).transform as RectTransform).anchoredPosition.x);
 		ClickButton("ButtonFilter");
 		Click(Object.FindObjectsOfType<FilterItem>().First(f => f.FilterText == "Cost").Button.gameObject);
@@ -66,7 +67,7 @@ public class InventoryJobTests
 
 		StateBehavior.RemoveTopState();
 		GameWorld.Open("sellUnitInventory");
-		OkraButton sell = StateBehavior.TopState.transform.Find("m_sellButton").GetComponent<OkraButton>();
+		OkraButton sell = StateBehavior.TopState.transform.Find("ButtonSell").GetComponent<OkraButton>();
 		Click(Card(6).Button.gameObject);
 		Assert.True(sell.interactable);
 		ClickButton("ButtonSell");
@@ -81,6 +82,8 @@ public class InventoryJobTests
 	{
 		GameWorld.Open("inventory");
 		Click(Card(2).Button.gameObject);
+		Assert.True(GameWorld.IsTop("unitOptionsPopup"));
+		ClickButton("EvolveButton");
 		Assert.True(GameWorld.IsTop("unitOptionsPopup"));
 		ClickButton("DetailsButton");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("detailsCard"), 300));
@@ -109,11 +112,14 @@ public class InventoryJobTests
 	}
 
 	[Fact]
-	public void LevelUpFusesTheChosenMaterialIntoTheBaseUnit()
+	public void LevelUpFusesNothingWithoutAMaterialThenTheChosenOneIntoTheBaseUnit()
 	{
 		GameWorld.Open("levelUpUnitInventory");
 		Click(Card(1).Button.gameObject);
 		Assert.True(GameWorld.IsTop("levelUpUnit"));
+		ClickButton("FuseButton");
+		Assert.True(GameWorld.IsTop("levelUpUnit"));
+		Assert.Null(Object.FindObjectOfType<LevelUpTestController>());
 		Click(StateBehavior.TopState.transform.Find("m_materialUnitsPanel").GetChild(0).Find("m_button").gameObject);
 		Assert.True(GameWorld.IsTop("levelUpChooseMaterials"));
 		Click(Card(4).Button.gameObject);
@@ -132,12 +138,16 @@ public class InventoryJobTests
 	}
 
 	[Fact]
-	public void EvolvePlaysTheAnimationAndComesBackToTheEvolveScreen()
+	public void EvolveIsOffWithoutItsMaterialThenPlaysTheAnimationAndComesBack()
 	{
 		InventoryUnitDataDB knight = Player.GetUnit(1);
 		knight.TotalXP = DataLibrary.Instance.GetUnitMeta("100").MaxLevelXp;
-		AddUnit(5, "106");
 		GameWorld.Open("evolveUnitInventory");
+		Click(Card(1).Button.gameObject);
+		ClickButton("EvolveButton");
+		Assert.True(GameWorld.IsTop("evolveUnit"));
+		ClickButton("ButtonBack");
+		AddUnit(5, "106");
 		Click(Card(1).Button.gameObject);
 		Assert.True(GameWorld.IsTop("evolveUnit"));
 		Assert.Equal("500", Text("m_coinsRequiredText"));

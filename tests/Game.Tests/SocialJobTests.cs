@@ -100,6 +100,9 @@ public class SocialJobTests
 		Assert.Equal(new[] { "friend1", "friend2", "inviter1", "inviter2" }, Player.Friends.ToArray());
 		Assert.Empty(Player.GetMessages(MessageTypes.FRIEND_INVITE));
 		Assert.Empty(Items("FriendRequestListItem"));
+		Click("AcceptAllButton");
+		Engine.RunFrames(30);
+		Assert.True(GameWorld.IsTop("friendRequests"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
@@ -182,7 +185,7 @@ public class SocialJobTests
 	}
 
 	[Fact]
-	public void PokingAnInactiveHelperSendsTPokeFriendAndStartsItsCooldown()
+	public void PokingAnInactiveHelperSendsOneTPokeFriendPerCooldown()
 	{
 		GameWorld.Open("friendList");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
@@ -196,7 +199,18 @@ public class SocialJobTests
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendInactivePopup"), 600));
 		Assert.True(PokeMaster.Instance.BlacklistTimeLeft("friend2") > System.TimeSpan.Zero);
 		Engine.RunFrames(5);
-		Assert.False(StateBehavior.TopState.transform.Find("m_requestButton").GetComponent<OkraButton>().interactable);
+		Click("ReactivateButton");
+		Engine.RunFrames(30);
+		Assert.True(GameWorld.IsTop("friendInactivePopup"));
+
+		DungeonStory story = DataLibrary.Instance.GetDungeonStory("mainStory");
+		GameWorld.Open("friendSelect", new FriendSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] });
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
+		ClickItem("FriendListItem", "Eve");
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("reactivateHelper"), 300));
+		Click("SendButton");
+		Engine.RunFrames(30);
+		Assert.True(GameWorld.IsTop("reactivateHelper"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 

@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 public static class Program
 {
+	private const int DragFrames = 10;
+	private const string PointPattern = @"-?[\d.]+,-?[\d.]+$";
+
 	public static int Main(string[] args)
 	{
 		string scene = "GameLauncher";
@@ -20,8 +26,11 @@ public static class Program
 				case "--click": actions.Add(new[] { "click", args[++i] }); break;
 				case "--key": actions.Add(new[] { "key", args[++i] }); break;
 				case "--type": actions.Add(new[] { "type", args[++i] + " " + args[++i] }); break;
+				case "--drag": actions.Add(new[] { "drag", args[++i] + " " + args[++i] }); break;
+				case "--swipe": actions.Add(new[] { "swipe", args[++i] + " " + args[++i] }); break;
+				case "--gui": actions.Add(new[] { "gui", args[++i] }); break;
 				default:
-					Console.Error.WriteLine("usage: player [--scene Name] [--frames N] [--click Path/To/Button] [--key Escape] [--type Path/To/InputField text] ...");
+					Console.Error.WriteLine("usage: player [--scene Name] [--frames N] [--click Path/To/Button[ x,y]] [--key Escape] [--type Path/To/InputField text] [--drag Path/To/Object x,y|Path/To/Target] [--swipe x,y x,y] [--gui Label] ...");
 					return 2;
 			}
 		}
@@ -44,7 +53,36 @@ public static class Program
 		{
 			if (action[0] == "click")
 			{
-				Click(action[1]);
+				Match at = Regex.Match(action[1], " " + PointPattern);
+				GameObject target = Find(at.Success ? action[1].Substring(0, at.Index) : action[1], "Nothing to click at ");
+				if (target != null)
+				{
+					Click(target, at.Success ? Point(at.Value) : (Vector2)target.transform.position);
+				}
+			}
+			else if (action[0] == "drag")
+			{
+				int split = action[1].LastIndexOf(' ');
+				string to = action[1].Substring(split + 1);
+				GameObject target = Find(action[1].Substring(0, Math.Max(split, 0)), "Nothing to drag at ");
+				GameObject onto = Regex.IsMatch(to, "^" + PointPattern) ? target : Find(to, "Nothing to drag onto at ");
+				if (target != null && onto != null)
+				{
+					Drag(target, onto == target ? Point(to) : (Vector2)onto.transform.position);
+				}
+			}
+			else if (action[0] == "swipe")
+			{
+				string[] points = action[1].Split(' ');
+				Swipe(Point(points[0]), Point(points[1]));
+			}
+			else if (action[0] == "gui")
+			{
+				if (!GUILayout.Drawn.Exists(control => control.EndsWith("]") ? control == "[" + action[1] + "]" : control.Substring(4) == action[1]))
+				{
+					Console.Error.WriteLine("No OnGUI control " + action[1]);
+				}
+				GUILayout.Press(action[1]);
 			}
 			else if (action[0] == "key")
 			{
@@ -53,14 +91,16 @@ public static class Program
 			else if (action[0] == "type")
 			{
 				string[] pathAndText = action[1].Split(new[] { ' ' }, 2);
-				GameObject field = GameObject.Find(pathAndText[0]);
-				if (field == null || field.GetComponent<UnityEngine.UI.InputField>() == null)
+				GameObject field = Find(pathAndText[0], "Nothing to type into at ");
+				if (field != null && field.GetComponent<UnityEngine.UI.InputField>() == null)
 				{
 					Console.Error.WriteLine("No input field at " + pathAndText[0]);
 				}
-				else
+				else if (field != null)
 				{
+					field.GetComponent<UnityEngine.UI.InputField>().ActivateInputField();
 					field.GetComponent<UnityEngine.UI.InputField>().text = pathAndText[1];
+					field.GetComponent<UnityEngine.UI.InputField>().DeactivateInputField();
 				}
 			}
 			Engine.RunFrames(frames);
@@ -69,21 +109,93 @@ public static class Program
 		return 0;
 	}
 
-	public static void Click(string path)
+	// An active object by its path; a name may take [n] for the n-th active sibling of that name. A lone name is looked up as GameObject.Find does.
+	public static GameObject Find(string path, string missing)
 	{
-		GameObject target = GameObject.Find(path);
+		bool loneName = !path.Contains("/") && !path.EndsWith("]");
+		Transform found = loneName ? null : Find(Engine.RootObjects().Select(go => go.transform), path.Trim('/').Split('/'), 0);
+		GameObject target = loneName ? GameObject.Find(path) : found != null ? found.gameObject : null;
 		if (target == null)
 		{
-			Console.Error.WriteLine("Nothing to click at " + path);
-			return;
+			Console.Error.WriteLine(missing + path);
 		}
+		return target;
+	}
+
+	private static Transform Find(IEnumerable<Transform> candidates, string[] names, int depth)
+	{
+		Match indexed = Regex.Match(names[depth], @"^(.*)\[(\d+)\]$");
+		string name = indexed.Success ? indexed.Groups[1].Value : names[depth];
+		int skip = indexed.Success ? int.Parse(indexed.Groups[2].Value) - 1 : 0;
+		foreach (Transform t in candidates)
+		{
+			if (t.name != name || !t.gameObject.activeSelf || skip-- > 0)
+			{
+				continue;
+			}
+			Transform found = depth == names.Length - 1 ? t : Find(t.Cast<Transform>(), names, depth + 1);
+			if (found != null || indexed.Success)
+			{
+				return found;
+			}
+		}
+		return null;
+	}
+
+	private static Vector2 Point(string xy)
+	{
+		string[] parts = xy.Split(',');
+		return new Vector2(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture));
+	}
+
+	// A tap at a point of the screen on the object: the pointer goes down, up and clicks there; a world object's collider is tapped too.
+	public static void Click(GameObject target, Vector2 at)
+	{
 		PointerEventData tap = new PointerEventData(EventSystem.current);
-		tap.position = new Vector2(Screen.width * 0.5f + target.transform.position.x, Screen.height * 0.5f + target.transform.position.y);
+		tap.position = at;
+		Input.mousePosition = at;
 		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerDownHandler);
 		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerUpHandler);
 		ExecuteEvents.Execute(target, tap, ExecuteEvents.pointerClickHandler);
 
 		Input.Tap(target);
+	}
+
+	// A drag from the object's point to another point: down there, then a begin and a move a frame over DragFrames frames, the mouse
+	// following; then the drag ends and the pointer goes up.
+	public static void Drag(GameObject target, Vector2 to)
+	{
+		PointerEventData pointer = new PointerEventData(EventSystem.current);
+		Vector2 from = target.transform.position;
+		pointer.position = from;
+		Input.mousePosition = from;
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
+		Engine.RunFrame();
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.beginDragHandler);
+		for (int i = 1; i <= DragFrames; i++)
+		{
+			Vector2 at = Vector3.Lerp(from, to, (float)i / DragFrames);
+			pointer.delta = at - pointer.position;
+			pointer.position = at;
+			Input.mousePosition = at;
+			ExecuteEvents.Execute(target, pointer, ExecuteEvents.dragHandler);
+			Engine.RunFrame();
+		}
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.endDragHandler);
+		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
+	}
+
+	// Two fingers side by side, their middle going from one point to another over DragFrames frames, then lifted.
+	public static void Swipe(Vector2 from, Vector2 to)
+	{
+		for (int i = 0; i <= DragFrames; i++)
+		{
+			Vector2 at = Vector3.Lerp(from, to, (float)i / DragFrames);
+			TouchPhase phase = i == 0 ? TouchPhase.Began : i == DragFrames ? TouchPhase.Ended : TouchPhase.Moved;
+			Input.SetTouches(new Touch { position = at - new Vector2(100f, 0f), phase = phase }, new Touch { position = at + new Vector2(100f, 0f), phase = phase });
+			Engine.RunFrame();
+		}
+		Input.SetTouches();
 	}
 
 	public static string PrintScreen()
@@ -93,6 +205,11 @@ public static class Program
 		foreach (GameObject go in Engine.RootObjects())
 		{
 			Print(go.transform, 0, sb);
+		}
+		if (GUILayout.Drawn.Count > 0)
+		{
+			sb.AppendLine("OnGUI");
+			GUILayout.Drawn.ForEach(control => sb.AppendLine("  " + control));
 		}
 		return sb.ToString();
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop: the scene's objects, the lifecycle calls, coroutines, invokes,
+// Stand-in for the Unity player loop: the scene's objects, the lifecycle calls (OnGUI once a frame), coroutines, invokes,
 // deferred destruction and scene loads, run one fixed time step per frame by RunFrames.
 using System;
 using System.Collections;
@@ -78,6 +78,15 @@ namespace UnityEngine
 					Call(mb, "LateUpdate");
 				}
 			}
+			GUILayout.BeginPass();
+			foreach (MonoBehaviour mb in LiveBehaviours())
+			{
+				if (mb.m_started && mb.isActiveAndEnabled)
+				{
+					Call(mb, "OnGUI");
+				}
+			}
+			GUILayout.EndPass();
 			ResumeCoroutines(true);
 			RunPendingDestroys();
 			RunPendingLoads();

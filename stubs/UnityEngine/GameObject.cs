@@ -360,10 +360,10 @@ namespace UnityEngine
 					string trimmed = name.TrimStart('/');
 					if (go.transform.parent == null && trimmed.StartsWith(go.name + "/"))
 					{
-						Transform t = go.transform.Find(trimmed.Substring(go.name.Length + 1));
-						if (t != null && t.gameObject.activeInHierarchy)
+						GameObject found = FindActive(go.transform, trimmed.Substring(go.name.Length + 1).Split('/'), 0);
+						if (found != null)
 						{
-							return t.gameObject;
+							return found;
 						}
 					}
 					else if (go.transform.parent == null && trimmed == go.name)
@@ -374,6 +374,23 @@ namespace UnityEngine
 				else if (go.name == name)
 				{
 					return go;
+				}
+			}
+			return null;
+		}
+
+		private static GameObject FindActive(Transform t, string[] names, int depth)
+		{
+			if (depth == names.Length)
+			{
+				return t.gameObject;
+			}
+			foreach (Transform child in t.m_children)
+			{
+				GameObject found = child.name == names[depth] && child.gameObject.activeSelf ? FindActive(child, names, depth + 1) : null;
+				if (found != null)
+				{
+					return found;
 				}
 			}
 			return null;

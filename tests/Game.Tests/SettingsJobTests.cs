@@ -173,6 +173,18 @@ public class SettingsJobTests
 		Assert.Equal(hiddenY, panel.anchoredPosition.y);
 	}
 
+	[Fact]
+	public void ALineTypedIntoTheConsoleIsShownInIt()
+	{
+		Menu();
+		InputField input = GameMaster.Instance.DropdownConsole.transform.Find("m_panel/Input").GetComponent<InputField>();
+		input.ActivateInputField();
+		input.text = "hello";
+		input.DeactivateInputField();
+		Engine.RunFrames(2);
+		Assert.Equal(">hello\n", GameMaster.Instance.DropdownConsole.transform.Find("m_text").GetComponent<TMP_Text>().text);
+	}
+
 	static void Swipe(float fromY, float toY)
 	{
 		Input.SetTouches(new Touch { position = new Vector2(200, fromY), phase = TouchPhase.Began }, new Touch { position = new Vector2(400, fromY), phase = TouchPhase.Began });

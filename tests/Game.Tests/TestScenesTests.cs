@@ -1,4 +1,7 @@
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class TestScenesTests
@@ -15,5 +18,46 @@ public class TestScenesTests
 			Assert.True(Engine.RootObjects().Length > 0, scene);
 			Assert.True(GameWorld.Errors.Count == 0, scene + ": " + string.Join("\n", GameWorld.Errors));
 		}
+	}
+
+	static void Click(string path)
+	{
+		ExecuteEvents.Execute(GameObject.Find(path), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Engine.RunFrames(2);
+	}
+
+	static void Load(string scene)
+	{
+		GameWorld.Reset();
+		Engine.LoadFirstScene(scene);
+		Engine.RunFrames(30);
+	}
+
+	[Fact]
+	public void TheTestScenesControlsRunTheirControllersHandlers()
+	{
+		Load("DamageNumberTest");
+		Click("DamageNumberTest/Hit2");
+		Click("DamageNumberTest/Hit3");
+		Assert.Equal("415", GameObject.Find("DamageNumberTest/DamageLabel").GetComponent<TextMeshPro>().text);
+		Click("DamageNumberTest/Reset");
+		Click("DamageNumberTest/Hit1");
+		Assert.Equal("120", GameObject.Find("DamageNumberTest/DamageLabel").GetComponent<TextMeshPro>().text);
+
+		Load("LevelUpTest");
+		Click("LevelUpTest/StartLevelUp");
+		Assert.False(GameObject.Find("LevelUpTest").GetComponent<Animator>().enabled);
+
+		Load("PrismaticTest");
+		Click("PrismaticTest/Crit1");
+		Click("PrismaticTest/Skins/Skin2");
+		Assert.True(GameObject.Find("PrismaticTest/Crit1").GetComponent<Toggle>().isOn);
+		Assert.False(GameObject.Find("PrismaticTest/Skins/Skin1").GetComponent<Toggle>().isOn);
+
+		Load("MoveTest");
+		GUILayout.Press("Units move while dragging");
+		Engine.RunFrames(2);
+		Assert.Equal(new[] { "[Move Unit]", "[x] Units move while dragging", "[ ] Ghosted units move while dragging", "[ ] Alert before stepping on trap" }, GUILayout.Drawn);
+		Assert.Empty(GameWorld.Errors);
 	}
 }

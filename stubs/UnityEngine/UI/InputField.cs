@@ -1,12 +1,19 @@
-// Stand-in for UnityEngine.UI.InputField: the edited text, cut to characterLimit.
+// Stand-in for UnityEngine.UI.InputField: the edited text, cut to characterLimit, sent to onEndEdit when editing ends.
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
 	public class InputField : Selectable
 	{
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
 		private string m_text = "";
 		private int m_characterLimit;
+
+		public SubmitEvent onEndEdit = new SubmitEvent();
 
 		public string text
 		{
@@ -33,6 +40,11 @@ namespace UnityEngine.UI
 			{
 				EventSystem.current.SetSelectedGameObject(gameObject);
 			}
+		}
+
+		public void DeactivateInputField()
+		{
+			onEndEdit.Invoke(m_text);
 		}
 	}
 }

@@ -1,9 +1,11 @@
-// Stand-in for UnityEngine.UI.Slider: a value kept within minValue..maxValue, reported to listeners on change.
+// Stand-in for UnityEngine.UI.Slider: a value kept within minValue..maxValue, reported to listeners on change;
+// a press or drag sets it from the pointer's place along the slider's rect.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Slider : Selectable
+	public class Slider : Selectable, IPointerDownHandler, IDragHandler
 	{
 		public class SliderEvent : UnityEvent<float>
 		{
@@ -31,6 +33,22 @@ namespace UnityEngine.UI
 		{
 			get { return m_value; }
 			set { Set(value); }
+		}
+
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+			OnDrag(eventData);
+		}
+
+		public virtual void OnDrag(PointerEventData eventData)
+		{
+			RectTransform area = transform as RectTransform;
+			Vector3 world;
+			if (IsActive() && IsInteractable() && area != null && RectTransformUtility.ScreenPointToWorldPointInRectangle(area, eventData.position, null, out world))
+			{
+				Rect r = area.rect;
+				value = Mathf.Lerp(m_minValue, m_maxValue, (area.InverseTransformPoint(world).x - r.x) / r.width);
+			}
 		}
 
 		private void Set(float input)

@@ -1,9 +1,10 @@
-// Stand-in for UnityEngine.UI.Toggle: an on/off state that reports changes to its listeners and its ToggleGroup.
+// Stand-in for UnityEngine.UI.Toggle: an on/off state, flipped by a click, that reports changes to its listeners and its ToggleGroup.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Toggle : Selectable
+	public class Toggle : Selectable, IPointerClickHandler
 	{
 		public class ToggleEvent : UnityEvent<bool>
 		{
@@ -54,6 +55,14 @@ namespace UnityEngine.UI
 				{
 					onValueChanged.Invoke(m_isOn);
 				}
+			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (IsActive() && IsInteractable())
+			{
+				isOn = !isOn;
 			}
 		}
 

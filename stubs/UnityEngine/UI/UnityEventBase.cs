@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Events.UnityEventBase: the persistent calls a scene or prefab wires to an event
-// (target component, method, optional object argument, else the event's own value); an instantiated copy points them at the copied objects.
+// (target component, method, optional object or number argument, else the event's own value); an instantiated copy points them at the copied objects.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,10 +14,10 @@ namespace UnityEngine.Events
 		{
 			public Object Target;
 			public string MethodName;
-			public Object Argument;
+			public object Argument;
 		}
 
-		internal void AddPersistentCall(Object target, string methodName, Object argument)
+		internal void AddPersistentCall(Object target, string methodName, object argument)
 		{
 			m_persistentCalls.Add(new PersistentCall { Target = target, MethodName = methodName, Argument = argument });
 		}
@@ -27,7 +27,7 @@ namespace UnityEngine.Events
 			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
 			foreach (PersistentCall call in m_persistentCalls)
 			{
-				copy.AddPersistentCall(remap(call.Target), call.MethodName, call.Argument == null ? null : remap(call.Argument));
+				copy.AddPersistentCall(remap(call.Target), call.MethodName, call.Argument is Object ? remap((Object)call.Argument) : call.Argument);
 			}
 			return copy;
 		}
@@ -40,7 +40,8 @@ namespace UnityEngine.Events
 				{
 					continue;
 				}
-				MethodInfo method = call.Target.GetType().GetMethod(call.MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				MethodInfo method = Array.Find(call.Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
+					m => m.Name == call.MethodName && (call.Argument == null || m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(call.Argument)));
 				if (method == null)
 				{
 					Debug.LogError("No method " + call.MethodName + " on " + call.Target.GetType().Name);

@@ -27,6 +27,12 @@ public static class GameWorld
 		{
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		}
+		// A dropped DataStore's finalizer clears DataStore.Instance, which would lose the next test's unsaved values.
+		object store = typeof(DataStore).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		if (store != null)
+		{
+			GC.SuppressFinalize(store);
+		}
 		foreach (Type type in new[] { typeof(GameMaster), typeof(DataLibrary), typeof(Localization), typeof(DataStore), typeof(PopupManager), typeof(PokeMaster), typeof(PatchConfig) })
 		{
 			FieldInfo instance = type.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic);

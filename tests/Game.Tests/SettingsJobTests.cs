@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -51,8 +52,10 @@ public class SettingsJobTests
 		Assert.Equal(0f, GameMaster.Instance.DefaultMusicPlayer.MasterVolume);
 		StateBehavior.RemoveTopState();
 		Engine.RunFrames(30);
-		Assert.Equal(0.25f, new DataStore("GameData").Get<float>(GameSettingsScreen.DS_SFX_VOLUME, 1f));
-		Assert.Equal(0f, new DataStore("GameData").Get<float>(GameSettingsScreen.DS_MUSIC_VOLUME, 1f));
+		DataStore saved = new DataStore("GameData");
+		GC.SuppressFinalize(saved);
+		Assert.Equal(0.25f, saved.Get<float>(GameSettingsScreen.DS_SFX_VOLUME, 1f));
+		Assert.Equal(0f, saved.Get<float>(GameSettingsScreen.DS_MUSIC_VOLUME, 1f));
 		Assert.Empty(GameWorld.Errors);
 	}
 

@@ -109,12 +109,12 @@ public static class Program
 		return 0;
 	}
 
-	// An active object by its path; a name may take [n] for the n-th active sibling of that name. A lone name is looked up as GameObject.Find does.
+	// An active object by its path; a name may take [n] for the n-th active sibling of that name. A path without [n] is looked up as GameObject.Find does.
 	public static GameObject Find(string path, string missing)
 	{
-		bool loneName = !path.Contains("/") && !path.EndsWith("]");
-		Transform found = loneName ? null : Find(Engine.RootObjects().Select(go => go.transform), path.Trim('/').Split('/'), 0);
-		GameObject target = loneName ? GameObject.Find(path) : found != null ? found.gameObject : null;
+		bool indexed = Regex.IsMatch(path, @"\[\d+\](/|$)");
+		Transform found = indexed ? Find(Engine.RootObjects().Select(go => go.transform), path.Trim('/').Split('/'), 0) : null;
+		GameObject target = !indexed ? GameObject.Find(path) : found != null ? found.gameObject : null;
 		if (target == null)
 		{
 			Console.Error.WriteLine(missing + path);

@@ -163,9 +163,9 @@ public class SocialJobTests
 		Assert.Equal("Bob", Text("m_friendItem/m_friendNameText"));
 
 		ClickThrough("SendButton", "loadingServerPopup");
-		Assert.True(GameWorld.RunUntil(() => !GameWorld.IsTop("loadingServerPopup"), 600));
-		Engine.RunFrames(30);
-		Assert.True(GameWorld.IsTop("searchPlayerSuccess"));
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("errorPopup"), 600));
+		Assert.Equal("Your friend request to 200002 was sent.", Text("m_failReasonText"));
+		ClickThrough("OkayButton", "searchPlayer");
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 

@@ -74,6 +74,9 @@ public class AddHelperPopup : BaseShellScreen
         if (sendInvite.Success && sendInvite.Sent)
         {
             // go back to FriendInviteSuccessful
+            yield return StartCoroutine(SimplePopup.CreateAndShowOkPopup(Localization.Instance.Get("strAddHelperPopupSentTitle"),
+                String.Format(Localization.Instance.Get("strAddHelperPopupSentBody"), m_helperCode), null));
+            StateBehavior.RemoveTopState();
             m_shellRoot.GoToNextState();
         }
         else

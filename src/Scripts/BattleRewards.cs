@@ -43,6 +43,7 @@ public class BattleRewards : BaseShellScreen
 	public override void Initialize(StateParameters parameters)
 	{
 		base.Initialize(parameters);
+		SetNoBack(true);
 
 		m_disableQuit = false;
 

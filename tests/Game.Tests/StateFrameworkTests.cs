@@ -40,4 +40,25 @@ public class StateFrameworkTests
 		Assert.True(mainMenu.gameObject.activeSelf);
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
+
+	[Fact]
+	public void AConfirmPopupConfirmsAndFinishesOnceAsItCloses()
+	{
+		StateBehavior.RunState("menu");
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("mainMenu"), 300));
+		int confirmed = 0;
+		int finished = 0;
+		GenericConfirmPopupParameters parameters = new GenericConfirmPopupParameters();
+		parameters.confirmDelegate = confirm => confirmed++;
+		parameters.transitionOutFinishedDelegate = ignore => finished++;
+		StateBehavior.RunState("acceptAllPopup", parameters);
+		Engine.RunFrames(30);
+
+		StateBehavior.TopState.ActionKey("OkayButton");
+		Engine.RunFrames(30);
+		Assert.Equal(1, confirmed);
+		Assert.Equal(1, finished);
+		Assert.True(GameWorld.IsTop("mainMenu"));
+		Assert.Equal("", string.Join("\n", GameWorld.Errors));
+	}
 }

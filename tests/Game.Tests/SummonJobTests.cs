@@ -50,6 +50,19 @@ public class SummonJobTests
 	}
 
 	[Fact]
+	public void ASingleSummonFinishesItsCardOnceAndEndsOnTheStore()
+	{
+		GameWorld.Open("boosterPackStore");
+		ClickThrough("PremiumParent/Single/Button", "premiumUnitPopup");
+		ClickThrough("ButtonSummon", "boosterPackStore");
+		Engine.RunFrames(60);
+
+		Assert.True(GameWorld.IsTop("boosterPackStore"));
+		Assert.Single(m_log, line => line.StartsWith("CardUnveil OnTransitionOutFinished"));
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
 	public void BoosterPackStoreSendsAPlayerShortOfCrystalsToTheInsufficientGemsPopup()
 	{
 		GameWorld.Open("boosterPackStore");

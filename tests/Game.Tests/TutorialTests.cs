@@ -114,6 +114,10 @@ public class TutorialTests
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("battleRewardsVictory"), 600));
 		Assert.Equal("", GameMaster.Instance.LocalPlayerData.TutorialData.CurrentTutorial);
 
+		Assert.True(GameWorld.RunUntil(() => GameMaster.Instance.KeyDetector.enabled, 300));
+		Input.PressKey(KeyCode.Escape);
+		Engine.RunFrames(30);
+		Assert.True(GameWorld.IsTop("battleRewardsVictory"));
 		Click(StateBehavior.TopState, "BossVictoryBG");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("mainMenu"), 900));
 		Assert.Equal("menuIntro", GameMaster.Instance.LocalPlayerData.TutorialData.CurrentMenuTutorial);

@@ -176,7 +176,7 @@ public class StateBehavior : MonoBehaviour
 			revealed.gameObject.SetActive(true);
 			revealed.StartTransition(BaseTransition.TransitionNameIntroRestore);
 		}
-		shellRoot.CreateTransition<ShellScreenTransition>().StartTransition(revealed, top, BaseTransition.TransitionBehavior.Pop, true);
+		shellRoot.CreateTransition<ShellScreenTransition>().StartTransition(revealed, null, BaseTransition.TransitionBehavior.Pop, true);
 	}
 
 	protected virtual void Awake()

@@ -65,10 +65,11 @@ public static class Program
 				int split = action[1].LastIndexOf(' ');
 				string to = action[1].Substring(split + 1);
 				GameObject target = Find(action[1].Substring(0, Math.Max(split, 0)), "Nothing to drag at ");
-				GameObject onto = Regex.IsMatch(to, "^" + PointPattern) ? target : Find(to, "Nothing to drag onto at ");
-				if (target != null && onto != null)
+				bool toPoint = Regex.IsMatch(to, "^" + PointPattern);
+				GameObject onto = toPoint ? null : Find(to, "Nothing to drag onto at ");
+				if (target != null && (toPoint || onto != null))
 				{
-					Drag(target, onto == target ? Point(to) : (Vector2)onto.transform.position);
+					Drag(target, onto, toPoint ? Point(to) : Vector2.zero);
 				}
 			}
 			else if (action[0] == "swipe")
@@ -92,7 +93,11 @@ public static class Program
 			{
 				string[] pathAndText = action[1].Split(new[] { ' ' }, 2);
 				GameObject field = Find(pathAndText[0], "Nothing to type into at ");
-				if (field != null && field.GetComponent<UnityEngine.UI.InputField>() == null)
+				if (field != null && field.GetComponent<UnityEngine.UI.InputField>() == null && TouchScreenKeyboard.visible)
+				{
+					TouchScreenKeyboard.Submit(pathAndText[1]);
+				}
+				else if (field != null && field.GetComponent<UnityEngine.UI.InputField>() == null)
 				{
 					Console.Error.WriteLine("No input field at " + pathAndText[0]);
 				}
@@ -161,16 +166,30 @@ public static class Program
 		Input.Tap(target);
 	}
 
-	// A drag from the object's point to another point: down there, then a begin and a move a frame over DragFrames frames, the mouse
-	// following; then the drag ends and the pointer goes up.
-	public static void Drag(GameObject target, Vector2 to)
+	// Where an object stands on the screen: a UI object's position is in screen pixels, a world object's (one under a collider) goes through the camera.
+	private static Vector2 ScreenPoint(GameObject go)
+	{
+		bool world = go.GetComponentInParent<Collider>() != null && Camera.main != null;
+		return world ? (Vector2)Camera.main.WorldToScreenPoint(go.transform.position) : (Vector2)go.transform.position;
+	}
+
+	// A drag from the object's point to another point, or onto another object where it stands when the move begins: down there,
+	// then a begin and a move a frame over DragFrames frames, the mouse following; then the drag ends and the pointer goes up. On a
+	// world object the mouse button is pressed there (OnMouseDown) and held in place for DragFrames frames, a press and hold, before
+	// it moves; it is let go at the end.
+	public static void Drag(GameObject target, GameObject onto, Vector2 to)
 	{
 		PointerEventData pointer = new PointerEventData(EventSystem.current);
-		Vector2 from = target.transform.position;
+		Vector2 from = ScreenPoint(target);
 		pointer.position = from;
 		Input.mousePosition = from;
 		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
-		Engine.RunFrame();
+		bool held = Input.Press(target);
+		Engine.RunFrames(held ? DragFrames + 1 : 1);
+		if (onto != null)
+		{
+			to = ScreenPoint(onto);
+		}
 		ExecuteEvents.Execute(target, pointer, ExecuteEvents.beginDragHandler);
 		for (int i = 1; i <= DragFrames; i++)
 		{
@@ -183,6 +202,10 @@ public static class Program
 		}
 		ExecuteEvents.Execute(target, pointer, ExecuteEvents.endDragHandler);
 		ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
+		if (held)
+		{
+			Input.Release();
+		}
 	}
 
 	// Two fingers side by side, their middle going from one point to another over DragFrames frames, then lifted.

@@ -8,6 +8,7 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> s_keysQueued = new HashSet<KeyCode>();
 		private static bool s_mouseHeld;
+		private static Collider s_pressed;
 
 		public static Vector3 mousePosition { get; set; }
 
@@ -36,9 +37,9 @@ namespace UnityEngine
 			s_keysQueued.Add(key);
 		}
 
-		// A tap on a world object: the pointer goes down at its screen point over the collider in its parents, which gets
-		// OnMouseDown, stays held for one frame, and lifts with OnMouseUp. False when no collider or camera is there.
-		public static bool Tap(GameObject target)
+		// A press on a world object: the pointer goes down at its screen point over the collider in its parents, which gets
+		// OnMouseDown, and stays held, following mousePosition, until Release. False when no collider or camera is there.
+		public static bool Press(GameObject target)
 		{
 			Collider collider = target.GetComponentInParent<Collider>();
 			if (collider == null || Camera.main == null)
@@ -47,10 +48,31 @@ namespace UnityEngine
 			}
 			mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
 			s_mouseHeld = true;
+			s_pressed = collider;
 			collider.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
-			Engine.RunFrame();
+			return true;
+		}
+
+		// The held pointer lifts; the collider it went down on gets OnMouseUp.
+		public static void Release()
+		{
 			s_mouseHeld = false;
-			collider.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+			if (s_pressed != null)
+			{
+				s_pressed.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+			}
+			s_pressed = null;
+		}
+
+		// A tap on a world object: a press held for one frame, then released.
+		public static bool Tap(GameObject target)
+		{
+			if (!Press(target))
+			{
+				return false;
+			}
+			Engine.RunFrame();
+			Release();
 			return true;
 		}
 

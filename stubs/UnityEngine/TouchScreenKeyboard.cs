@@ -10,6 +10,11 @@ namespace UnityEngine
 
 		private static TouchScreenKeyboard s_open;
 
+		public static bool visible
+		{
+			get { return s_open != null && s_open.active; }
+		}
+
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection)
 		{
 			TouchScreenKeyboard keyboard = new TouchScreenKeyboard();

@@ -130,7 +130,7 @@ public class BattleSceneTests
 		Assert.Null(Object.FindObjectOfType<SimulationMaster>());
 	}
 
-	// The druid's ability, the one its ability menu offers, is Kode-scripted: cast in the battle, it heals the druid.
+	// The druid's ability, cast from its ability menu, is Kode-scripted: it heals the druid.
 	[Fact]
 	public void DruidsMenuAbilityRunsItsKodeInTheBattle()
 	{
@@ -142,14 +142,15 @@ public class BattleSceneTests
 		ability.ChargeTimer = Fx.One;
 		druid.Owner.SuperPoints = Fx.FromInt((int)ability.MetaData.ActionPointCost);
 		druid.CurrentHealth = 1;
-		Assert.True(GameWorld.RunUntil(() =>
-		{
-			if (ability.IsChargeReady)
-			{
-				m_simulationMaster.OnGameBoardUnitAbility(druid.Id, ability.AbilityInstanceId);
-			}
-			return druid.CurrentHealth > 1;
-		}, 600));
+		Assert.True(GameWorld.RunUntil(() => ability.IsChargeReady && !m_simulationMaster.IsTaskBlocked(), 600));
+
+		Assert.True(Input.Press(m_simulationMaster.GameBoard.GetUnitCard(druid.Id).gameObject));
+		Vector3 druidPoint = Input.mousePosition;
+		Engine.RunFrames(10);
+		Input.mousePosition = druidPoint + new Vector3(0f, 60f, 0f);
+		Engine.RunFrame();
+		Input.Release();
+		Assert.True(GameWorld.RunUntil(() => druid.CurrentHealth > 1, 600));
 		Assert.DoesNotContain(GameWorld.Errors, error => !error.EndsWith("not listed anywhere"));
 	}
 

@@ -125,6 +125,7 @@ public class BattleSceneTests
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("battleSettings"), 300));
 		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("giveUpConfirmPopup"), 300));
+		Assert.Equal("Give up this battle and go back to the menu?", StateBehavior.TopState.transform.Find("Body").GetComponent<TMPro.TextMeshProUGUI>().text);
 		Click(StateBehavior.TopState.transform.Find("ButtonCancel").gameObject);
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("mainMenu"), 900));
 		Assert.Null(Object.FindObjectOfType<SimulationMaster>());

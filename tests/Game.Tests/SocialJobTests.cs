@@ -196,6 +196,7 @@ public class SocialJobTests
 		Assert.Equal("Dee", Text("m_friendName"));
 
 		ClickThrough("RemoveButton", "removeFriendPopup");
+		Assert.Equal("Remove this friend from your friend list?", Text("Body"));
 		Click("RemoveButton");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup") && Player.FriendCount() == 1, 600));
 		Assert.Equal(new[] { "friend2" }, Player.Friends.ToArray());

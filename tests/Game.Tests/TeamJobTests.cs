@@ -112,6 +112,11 @@ public class TeamJobTests
 		Engine.RunFrames(30);
 		ClickThrough("BattleButton", "teamEmptyConfirmPopup");
 		ClickThrough("OkayButton", "teamSelect");
+
+		Party.AddRange(new uint[] { 4, 1, 2 });
+		GameWorld.Open("teamSelect", tsp);
+		Assert.True(Find("m_teamOverCostMessage").gameObject.activeSelf);
+		Assert.Equal("This team is over its cost limit. Edit the team to battle with it.", Find("m_teamOverCostMessage").GetComponent<TMPro.TextMeshProUGUI>().text);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

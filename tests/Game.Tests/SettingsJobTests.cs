@@ -56,6 +56,11 @@ public class SettingsJobTests
 		GC.SuppressFinalize(saved);
 		Assert.Equal(0.25f, saved.Get<float>(GameSettingsScreen.DS_SFX_VOLUME, 1f));
 		Assert.Equal(0f, saved.Get<float>(GameSettingsScreen.DS_MUSIC_VOLUME, 1f));
+
+		settings = Open("settings");
+		Assert.True(settings.Find("m_iconMusicOff").gameObject.activeSelf);
+		Assert.False(settings.Find("m_iconMusicOn").gameObject.activeSelf);
+		Assert.Equal("On", Text(settings, "m_fxOnText"));
 		Assert.Empty(GameWorld.Errors);
 	}
 

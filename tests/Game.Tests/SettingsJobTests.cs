@@ -145,6 +145,10 @@ public class SettingsJobTests
 		Transform actItem = StateBehavior.TopState.transform.Find("m_parent/" + act.ActId);
 		Assert.NotNull(actItem);
 		Assert.Equal(act.Chapters.Count, actItem.GetComponentsInChildren<ChapterItemController>().Length);
+
+		Click(actItem.Find("LoreButton").gameObject);
+		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState.StateId == "lorePopup", 300));
+		Assert.Equal("Goblins and slimes roam the forest, and beyond its edge a dragon waits in its lair.", Text(StateBehavior.TopState.transform, "m_actDescription"));
 		Assert.Empty(GameWorld.Errors);
 	}
 

@@ -126,6 +126,7 @@ public class InventoryJobTests
 		ClickButton("ButtonOkay");
 		Assert.True(GameWorld.IsTop("levelUpUnit"));
 		Assert.Equal("2", Text("m_resultLevelText"));
+		Assert.Equal("+0.0", Text("m_diffDpsText"));
 
 		ClickButton("FuseButton");
 		Assert.NotNull(Object.FindObjectOfType<LevelUpTestController>());

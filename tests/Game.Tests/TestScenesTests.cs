@@ -58,6 +58,8 @@ public class TestScenesTests
 		GUILayout.Press("Units move while dragging");
 		Engine.RunFrames(2);
 		Assert.Equal(new[] { "[Move Unit]", "[x] Units move while dragging", "[ ] Ghosted units move while dragging", "[ ] Alert before stepping on trap" }, GUILayout.Drawn);
+		GUILayout.Press("Move Unit");
+		Engine.RunFrames(240);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

@@ -56,6 +56,11 @@ public class SettingsJobTests
 		GC.SuppressFinalize(saved);
 		Assert.Equal(0.25f, saved.Get<float>(GameSettingsScreen.DS_SFX_VOLUME, 1f));
 		Assert.Equal(0f, saved.Get<float>(GameSettingsScreen.DS_MUSIC_VOLUME, 1f));
+
+		settings = Open("settings");
+		Assert.True(settings.Find("m_iconMusicOff").gameObject.activeSelf);
+		Assert.False(settings.Find("m_iconMusicOn").gameObject.activeSelf);
+		Assert.Equal("On", Text(settings, "m_fxOnText"));
 		Assert.Empty(GameWorld.Errors);
 	}
 
@@ -140,6 +145,10 @@ public class SettingsJobTests
 		Transform actItem = StateBehavior.TopState.transform.Find("m_parent/" + act.ActId);
 		Assert.NotNull(actItem);
 		Assert.Equal(act.Chapters.Count, actItem.GetComponentsInChildren<ChapterItemController>().Length);
+
+		Click(actItem.Find("LoreButton").gameObject);
+		Assert.True(GameWorld.RunUntil(() => StateBehavior.TopState.StateId == "lorePopup", 300));
+		Assert.Equal("Goblins and slimes roam the forest, and beyond its edge a dragon waits in its lair.", Text(StateBehavior.TopState.transform, "m_actDescription"));
 		Assert.Empty(GameWorld.Errors);
 	}
 

@@ -93,19 +93,20 @@ public static class Program
 			{
 				string[] pathAndText = action[1].Split(new[] { ' ' }, 2);
 				GameObject field = Find(pathAndText[0], "Nothing to type into at ");
-				if (field != null && field.GetComponent<UnityEngine.UI.InputField>() == null && TouchScreenKeyboard.visible)
+				UnityEngine.UI.InputField input = field != null ? field.GetComponent<UnityEngine.UI.InputField>() : null;
+				if (input != null)
+				{
+					input.ActivateInputField();
+					input.text = pathAndText[1];
+					input.DeactivateInputField();
+				}
+				else if (field != null && TouchScreenKeyboard.visible)
 				{
 					TouchScreenKeyboard.Submit(pathAndText[1]);
 				}
-				else if (field != null && field.GetComponent<UnityEngine.UI.InputField>() == null)
-				{
-					Console.Error.WriteLine("No input field at " + pathAndText[0]);
-				}
 				else if (field != null)
 				{
-					field.GetComponent<UnityEngine.UI.InputField>().ActivateInputField();
-					field.GetComponent<UnityEngine.UI.InputField>().text = pathAndText[1];
-					field.GetComponent<UnityEngine.UI.InputField>().DeactivateInputField();
+					Console.Error.WriteLine("No input field at " + pathAndText[0]);
 				}
 			}
 			Engine.RunFrames(frames);

@@ -51,6 +51,11 @@ public static class Program
 		Engine.RunFrames(frames);
 		foreach (string[] action in actions)
 		{
+			if (action[0] == "frames")
+			{
+				frames = int.Parse(action[1]);
+				continue;
+			}
 			if (action[0] == "click")
 			{
 				Match at = Regex.Match(action[1], " " + PointPattern);

@@ -2,8 +2,11 @@
 // What a controller's clips would call back, a prefab description gives as m_stateEvents: when a trigger is set or a
 // state played by that name, each event's function is sent to the object after its time, as an animation event is;
 // events of the state "Entry" (the controller's default state) are sent each time the object becomes active.
+// What the clips animate, it gives as m_stateCurves: when the state plays, each curve sets a float field of the named
+// component every frame from its keys (times in seconds, values), straight between them and holding the last.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -17,6 +20,7 @@ namespace UnityEngine
 		private int m_stateHash;
 		private float m_stateTime;
 		private List<StateEvent> m_stateEvents = new List<StateEvent>();
+		private List<StateCurve> m_stateCurves = new List<StateCurve>();
 
 		[Serializable]
 		public class StateEvent
@@ -27,8 +31,44 @@ namespace UnityEngine
 			public string parameter;
 		}
 
+		[Serializable]
+		public class StateCurve
+		{
+			public string state;
+			public string component;
+			public string field;
+			public float[] times;
+			public float[] values;
+		}
+
+		private void PlayCurve(StateCurve curve)
+		{
+			Component target = GetComponent(curve.component);
+			FieldInfo field = target != null ? target.GetType().GetField(curve.field) : null;
+			float start = Time.time;
+			Action step = null;
+			step = () =>
+			{
+				if (this == null || field == null)
+				{
+					return;
+				}
+				float t = (Time.time - start) * (m_speed > 0f ? m_speed : 1f);
+				int i = Array.FindLastIndex(curve.times, key => key <= t);
+				bool last = i == curve.times.Length - 1;
+				field.SetValue(target, i < 0 ? curve.values[0] : last ? curve.values[i]
+					: Mathf.Lerp(curve.values[i], curve.values[i + 1], (t - curve.times[i]) / (curve.times[i + 1] - curve.times[i])));
+				if (!last)
+				{
+					Engine.After(0f, step);
+				}
+			};
+			step();
+		}
+
 		private void FireStateEvents(string state)
 		{
+			m_stateCurves.FindAll(curve => curve.state == state).ForEach(PlayCurve);
 			foreach (StateEvent e in m_stateEvents)
 			{
 				if (e.state != state)

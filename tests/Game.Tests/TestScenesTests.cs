@@ -55,11 +55,15 @@ public class TestScenesTests
 		Assert.False(GameObject.Find("PrismaticTest/Skins/Skin1").GetComponent<Toggle>().isOn);
 
 		Load("MoveTest");
+		Transform mainUnit = GameObject.Find("MoveTest/MainUnit").transform, unit1 = GameObject.Find("MoveTest/Unit1").transform;
+		GUILayout.Press("Move Unit");
+		Engine.RunFrames(60);
+		Assert.True(mainUnit.position.x > 0.5f && unit1.position.x < 0.5f, mainUnit.position.x + " " + unit1.position.x);
+		Engine.RunFrames(60);
+		Assert.Equal(new[] { 0f, 1f }, new[] { mainUnit.position.x, unit1.position.x });
 		GUILayout.Press("Units move while dragging");
 		Engine.RunFrames(2);
 		Assert.Equal(new[] { "[Move Unit]", "[x] Units move while dragging", "[ ] Ghosted units move while dragging", "[ ] Alert before stepping on trap" }, GUILayout.Drawn);
-		GUILayout.Press("Move Unit");
-		Engine.RunFrames(240);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

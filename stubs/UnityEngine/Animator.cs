@@ -45,11 +45,15 @@ namespace UnityEngine
 		{
 			Component target = GetComponent(curve.component);
 			FieldInfo field = target != null ? target.GetType().GetField(curve.field) : null;
+			if (field == null)
+			{
+				return;
+			}
 			float start = Time.time;
 			Action step = null;
 			step = () =>
 			{
-				if (this == null || field == null)
+				if (this == null)
 				{
 					return;
 				}

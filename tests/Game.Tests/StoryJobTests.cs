@@ -51,4 +51,25 @@ public class StoryJobTests
 		Assert.Equal(new[] { "100", "101", "102", "104" }, brp.Party.ConvertAll(u => u.UnitMetaId).ToArray());
 		Assert.Empty(GameWorld.Errors);
 	}
+
+	[Fact]
+	public void BackOnTheCapacityPopupLeavesStorySelectWithoutShowingItAgain()
+	{
+		PlayerDataDB player = GameMaster.Instance.LocalPlayerData;
+		while (!player.OverInventoryCapacity())
+		{
+			InventoryUnitDataDB unit = new InventoryUnitDataDB();
+			unit.UnitMetaId = "101";
+			unit.InventoryUnitId = player.Stats.CreateNewInventoryUnitId();
+			player.SetUnit(unit.InventoryUnitId, unit);
+		}
+		StateBehavior.RunState("storySelect");
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("capacityReachedPopup")));
+		Engine.RunFrames(30);
+
+		Input.PressKey(KeyCode.Escape);
+		Engine.RunFrames(60);
+		Assert.True(GameWorld.IsTop("storySelect"));
+		Assert.Empty(GameWorld.Errors);
+	}
 }

@@ -50,6 +50,18 @@ public class SummonJobTests
 	}
 
 	[Fact]
+	public void BackOnTheInsufficientGemsPopupClosesThePopupOnly()
+	{
+		GameWorld.Open("boosterPackStore");
+		ClickThrough("PremiumParent/Multiple/Button", "insufficientGemsPopup");
+
+		Input.PressKey(KeyCode.Escape);
+		Engine.RunFrames(60);
+		Assert.True(GameWorld.IsTop("boosterPackStore"));
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
 	public void ASingleSummonFinishesItsCardOnceAndEndsOnTheStore()
 	{
 		GameWorld.Open("boosterPackStore");

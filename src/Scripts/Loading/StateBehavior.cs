@@ -170,6 +170,10 @@ public class StateBehavior : MonoBehaviour
 		BaseShellScreen top = shellRoot.TopScreen;
 		top.StartTransition(BaseTransition.TransitionNameOutroDelete);
 		top.OnTransitionOutFinished(true);
+		if (JSONUtil.GetBoolFromJSON(top.m_stateJsonData, "popup", false))
+		{
+			return;
+		}
 		BaseShellScreen revealed = shellRoot.TopScreen;
 		if (revealed != null)
 		{
@@ -235,7 +239,7 @@ public class StateBehavior : MonoBehaviour
 		{
 			Application.Quit();
 		}
-		else
+		else if (shellRoot.TopScreen == this || !(this is BaseShellScreen))
 		{
 			RemoveTopState();
 		}

@@ -51,6 +51,10 @@ public static class Program
 		Engine.RunFrames(frames);
 		foreach (string[] action in actions)
 		{
+			if (Engine.HasQuit)
+			{
+				break;
+			}
 			if (action[0] == "frames")
 			{
 				frames = int.Parse(action[1]);
@@ -116,7 +120,8 @@ public static class Program
 			}
 			Engine.RunFrames(frames);
 		}
-		Console.WriteLine(PrintScreen());
+		Console.WriteLine(Engine.HasQuit ? "The game quit." : PrintScreen());
+		Engine.Quit();
 		return 0;
 	}
 

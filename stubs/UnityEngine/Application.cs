@@ -39,8 +39,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static event Action OnQuit;
-
 		public static void OpenURL(string url)
 		{
 			Debug.Log("OpenURL " + url);
@@ -48,10 +46,7 @@ namespace UnityEngine
 
 		public static void Quit()
 		{
-			if (OnQuit != null)
-			{
-				OnQuit();
-			}
+			Engine.RequestQuit();
 		}
 
 		public static void LoadLevel(string name)

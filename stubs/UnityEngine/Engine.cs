@@ -19,6 +19,8 @@ namespace UnityEngine
 		private static readonly List<SceneLoad> s_pendingLoads = new List<SceneLoad>();
 		private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
 		internal static string s_activeScene = "";
+		private static bool s_quitRequested;
+		private static bool s_hasQuit;
 
 		private class InvokeEntry
 		{
@@ -37,9 +39,11 @@ namespace UnityEngine
 
 		public static string ActiveSceneName { get { return s_activeScene; } }
 
+		public static bool HasQuit { get { return s_hasQuit; } }
+
 		public static void RunFrames(int count)
 		{
-			for (int i = 0; i < count; i++)
+			for (int i = 0; i < count && !s_hasQuit; i++)
 			{
 				RunFrame();
 			}
@@ -90,6 +94,39 @@ namespace UnityEngine
 			ResumeCoroutines(true);
 			RunPendingDestroys();
 			RunPendingLoads();
+			if (s_quitRequested)
+			{
+				Quit();
+			}
+		}
+
+		internal static void RequestQuit()
+		{
+			s_quitRequested = true;
+		}
+
+		// As the player quits: OnApplicationQuit to every active behaviour, then each object is destroyed (OnDisable, OnDestroy).
+		public static void Quit()
+		{
+			if (s_hasQuit)
+			{
+				return;
+			}
+			s_hasQuit = true;
+			foreach (MonoBehaviour mb in LiveBehaviours())
+			{
+				if (mb.isActiveAndEnabled)
+				{
+					Call(mb, "OnApplicationQuit");
+				}
+			}
+			foreach (GameObject go in RootObjects())
+			{
+				if (!go.m_destroyed)
+				{
+					DestroyNow(go);
+				}
+			}
 		}
 
 		public static void Reset()
@@ -109,6 +146,8 @@ namespace UnityEngine
 			s_pendingLoads.Clear();
 			Resources.ClearCache();
 			s_activeScene = "";
+			s_quitRequested = false;
+			s_hasQuit = false;
 			Time.timeScale = 1f;
 		}
 

@@ -65,6 +65,19 @@ public class SettingsJobTests
 	}
 
 	[Fact]
+	public void MusicSetOnTheSettingsScreenIsSavedWhenTheGameQuitsThere()
+	{
+		Transform settings = Open("settings");
+		settings.Find("m_musicSlider").GetComponent<Slider>().value = 0f;
+		Application.Quit();
+		Engine.RunFrames(1);
+
+		DataStore saved = new DataStore("GameData");
+		GC.SuppressFinalize(saved);
+		Assert.Equal(0f, saved.Get<float>(GameSettingsScreen.DS_MUSIC_VOLUME, 1f));
+	}
+
+	[Fact]
 	public void ChangingTheNameSendsItAndGoesBack()
 	{
 		Transform screen = Open("changeUsername");

@@ -89,7 +89,7 @@ public class SocialJobTests
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Items("FriendRequestListItem").Count == 1, 600));
 
 		ClickThrough("ButtonBack", "friends");
-		Assert.Equal("1 new", Text("m_contentTransform/friendRequests/m_eventStatusNew/m_newText"));
+		Assert.False(StateBehavior.TopState.transform.Find("m_contentTransform/friendRequests/m_eventStatusNew").gameObject.activeSelf);
 		ClickThrough("ButtonBack", "social");
 		Assert.False(StateBehavior.TopState.transform.Find("m_contentTransform/friends/m_eventStatusNew").gameObject.activeSelf);
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
@@ -200,6 +200,28 @@ public class SocialJobTests
 		Click("RemoveButton");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup") && Player.FriendCount() == 1, 600));
 		Assert.Equal(new[] { "friend2" }, Player.Friends.ToArray());
+		Assert.Equal("", string.Join("\n", GameWorld.Errors));
+	}
+
+	[Fact]
+	public void TheFriendListShowsTheFriendsInItsAreaAndADragOnItBringsTheRest()
+	{
+		Player.Friends = new List<string>();
+		for (int i = 0; i < 12; i++)
+		{
+			HelperUnitDataDB helper = new HelperUnitDataDB();
+			helper.ImportFromJSON(new Dictionary<string, object> { { "playerId", "f" + i }, { "display", "F" + i }, { "inventoryId", 1L }, { "basics", new Dictionary<string, object> { { "umd", "104" } } } });
+			TGetHelper.HelperDict["f" + i] = helper;
+			Player.Friends.Add("f" + i);
+		}
+		GameWorld.Open("friendList");
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 10, 300));
+
+		PointerEventData drag = new PointerEventData(EventSystem.current);
+		drag.delta = new Vector2(0f, 300f);
+		ExecuteEvents.Execute(StateBehavior.TopState.transform.Find("m_scrollRect").gameObject, drag, ExecuteEvents.dragHandler);
+		List<string> shown = Items("FriendListItem").ConvertAll(i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.Equal(new[] { "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11" }, shown.ToArray());
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 

@@ -56,14 +56,18 @@ public class TestScenesTests
 
 		Load("MoveTest");
 		Transform mainUnit = GameObject.Find("MoveTest/MainUnit").transform, unit1 = GameObject.Find("MoveTest/Unit1").transform;
+		GUILayout.Press("Alert before stepping on trap");
+		Engine.RunFrames(2);
 		GUILayout.Press("Move Unit");
-		Engine.RunFrames(60);
+		Engine.RunFrames(20);
+		Assert.NotNull(GameObject.Find("MoveTest/Alert"));
+		Engine.RunFrames(40);
 		Assert.True(mainUnit.position.x > 0.5f && unit1.position.x < 0.5f, mainUnit.position.x + " " + unit1.position.x);
 		Engine.RunFrames(60);
 		Assert.Equal(new[] { 0f, 1f }, new[] { mainUnit.position.x, unit1.position.x });
 		GUILayout.Press("Units move while dragging");
 		Engine.RunFrames(2);
-		Assert.Equal(new[] { "[Move Unit]", "[x] Units move while dragging", "[ ] Ghosted units move while dragging", "[ ] Alert before stepping on trap" }, GUILayout.Drawn);
+		Assert.Equal(new[] { "[Move Unit]", "[x] Units move while dragging", "[ ] Ghosted units move while dragging", "[x] Alert before stepping on trap" }, GUILayout.Drawn);
 		Assert.Empty(GameWorld.Errors);
 	}
 }

@@ -1,10 +1,11 @@
-// Stand-in for UnityEngine.UI.ScrollRect: scroll position of a content rect inside a viewport, as normalized positions.
+// Stand-in for UnityEngine.UI.ScrollRect: scroll position of a content rect inside a viewport, as normalized positions;
+// a drag moves the content with the pointer, kept within the viewport (Clamped).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class ScrollRect : UIBehaviour
+	public class ScrollRect : UIBehaviour, IDragHandler
 	{
 		public class ScrollRectEvent : UnityEvent<Vector2>
 		{
@@ -65,6 +66,42 @@ namespace UnityEngine.UI
 			}
 			contentMin = min;
 			contentSize = max - min;
+		}
+
+		public virtual void OnDrag(PointerEventData eventData)
+		{
+			if (content == null || !IsActive())
+			{
+				return;
+			}
+			Vector2 position = content.anchoredPosition;
+			for (int axis = 0; axis < 2; axis++)
+			{
+				if (axis == 0 ? !m_horizontal : !m_vertical)
+				{
+					continue;
+				}
+				float viewMin, viewSize, contentMin, contentSize;
+				GetBounds(axis, out viewMin, out viewSize, out contentMin, out contentSize);
+				if (contentSize <= viewSize)
+				{
+					continue;
+				}
+				float move = Mathf.Clamp(contentMin + (axis == 0 ? eventData.delta.x : eventData.delta.y), viewMin + viewSize - contentSize, viewMin) - contentMin;
+				if (axis == 0)
+				{
+					position.x += move;
+				}
+				else
+				{
+					position.y += move;
+				}
+			}
+			if (position.x != content.anchoredPosition.x || position.y != content.anchoredPosition.y)
+			{
+				content.anchoredPosition = position;
+				onValueChanged.Invoke(new Vector2(GetNormalizedPosition(0), GetNormalizedPosition(1)));
+			}
 		}
 
 		private float GetNormalizedPosition(int axis)

@@ -21,7 +21,7 @@ public class FriendsScreen : GenericMenuScreen
 
     private void UpdateFriendCount()
     {
-        int friendRequests = GameMaster.Instance.LocalPlayerData.MessageCount(MessageTypes.FRIEND_INVITE, false);
+        int friendRequests = GameMaster.Instance.LocalPlayerData.MessageCount(MessageTypes.FRIEND_INVITE, true);
         Transform friendRequestTransform = ContentTransform.FindChild("friendRequests");
         if (friendRequestTransform != null)
         {

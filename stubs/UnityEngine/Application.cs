@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Application: the player's settings, and level loads through Engine's scene loader.
-using System;
+// Stand-in for UnityEngine.Application: the player's settings, and level loads and Quit through Engine.
 using System.IO;
 
 namespace UnityEngine

@@ -120,6 +120,11 @@ namespace UnityEngine
 					Call(mb, "OnApplicationQuit");
 				}
 			}
+			DestroyRoots();
+		}
+
+		private static void DestroyRoots()
+		{
 			foreach (GameObject go in RootObjects())
 			{
 				if (!go.m_destroyed)
@@ -131,13 +136,7 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in s_objects.ToArray())
-			{
-				if (go.transform.parent == null)
-				{
-					DestroyNow(go);
-				}
-			}
+			DestroyRoots();
 			s_objects.Clear();
 			s_coroutines.Clear();
 			s_invokes.Clear();

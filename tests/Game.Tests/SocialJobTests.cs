@@ -6,7 +6,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // Friends and helpers jobs. The server stand-in answers helper records from its shipped players file: friends Dee
-// (friend1, active) and Eve (friend2, inactive), inviters Ann (inviter1, also a visitor) and Bob (inviter2).
+// (friend1, active), Eve (friend2, inactive) and Fay (friend3, active), inviters Ann (inviter1, also a visitor) and Bob
+// (inviter2).
 public class SocialJobTests
 {
 	public SocialJobTests()
@@ -113,8 +114,8 @@ public class SocialJobTests
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
 		ClickThrough("AcceptAllButton", "acceptAllPopup");
 		ClickThrough("OkayButton", "loadingServerPopup");
-		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.FriendCount() == 4, 600));
-		Assert.Equal(new[] { "friend1", "friend2", "inviter1", "inviter2" }, Player.Friends.ToArray());
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.FriendCount() == 5, 600));
+		Assert.Equal(new[] { "friend1", "friend2", "friend3", "inviter1", "inviter2" }, Player.Friends.ToArray());
 		Assert.Empty(Player.GetMessages(MessageTypes.FRIEND_INVITE));
 		Assert.Empty(Items("FriendRequestListItem"));
 		Click("AcceptAllButton");
@@ -131,7 +132,7 @@ public class SocialJobTests
 		ClickThrough("RejectAllButton", "rejectAllPopup");
 		Click("OkayButton");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.GetMessages(MessageTypes.FRIEND_INVITE).Count == 0, 600));
-		Assert.Equal(2, Player.FriendCount());
+		Assert.Equal(3, Player.FriendCount());
 		Assert.Empty(Items("FriendRequestListItem"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
@@ -146,8 +147,8 @@ public class SocialJobTests
 		Engine.RunFrames(30);
 		Assert.Equal("Bob", Text("m_listItem/m_friendNameText"));
 		Click("AcceptButton");
-		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.FriendCount() == 3, 600));
-		Assert.Equal(new[] { "friend1", "friend2", "inviter2" }, Player.Friends.ToArray());
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendRequests") && Player.FriendCount() == 4, 600));
+		Assert.Equal(new[] { "friend1", "friend2", "friend3", "inviter2" }, Player.Friends.ToArray());
 		Assert.Equal("inviter1", Player.GetMessages(MessageTypes.FRIEND_INVITE)[0].SendingPlayerId);
 		Assert.Single(Items("FriendRequestListItem"));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
@@ -188,8 +189,8 @@ public class SocialJobTests
 	public void RemovingAFriendFromTheFriendListThroughItsOptionsPopup()
 	{
 		GameWorld.Open("friendList");
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
-		Assert.Equal("Friends 2/" + Player.MaxFriendSpace, Text("m_friendLimitText"));
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
+		Assert.Equal("Friends 3/" + Player.MaxFriendSpace, Text("m_friendLimitText"));
 		ClickItem("FriendListItem", "Dee");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup"), 300));
 		Engine.RunFrames(30);
@@ -198,30 +199,24 @@ public class SocialJobTests
 		ClickThrough("RemoveButton", "removeFriendPopup");
 		Assert.Equal("Remove this friend from your friend list?", Text("Body"));
 		Click("RemoveButton");
-		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup") && Player.FriendCount() == 1, 600));
-		Assert.Equal(new[] { "friend2" }, Player.Friends.ToArray());
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendActivePopup") && Player.FriendCount() == 2, 600));
+		Assert.Equal(new[] { "friend2", "friend3" }, Player.Friends.ToArray());
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
 	[Fact]
-	public void TheFriendListShowsTheFriendsInItsAreaAndADragOnItBringsTheRest()
+	public void TheFriendListShowsFourFriendsInItsAreaAndADragOnItBringsTheFifth()
 	{
-		Player.Friends = new List<string>();
-		for (int i = 0; i < 12; i++)
-		{
-			HelperUnitDataDB helper = new HelperUnitDataDB();
-			helper.ImportFromJSON(new Dictionary<string, object> { { "playerId", "f" + i }, { "display", "F" + i }, { "inventoryId", 1L }, { "basics", new Dictionary<string, object> { { "umd", "104" } } } });
-			TGetHelper.HelperDict["f" + i] = helper;
-			Player.Friends.Add("f" + i);
-		}
+		Player.Friends.AddRange(new[] { "inviter1", "inviter2" });
 		GameWorld.Open("friendList");
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 10, 300));
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 4, 300));
+		Assert.DoesNotContain(Items("FriendListItem"), i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == "Eve");
 
 		PointerEventData drag = new PointerEventData(EventSystem.current);
-		drag.delta = new Vector2(0f, 300f);
+		drag.delta = new Vector2(0f, 400f);
 		ExecuteEvents.Execute(StateBehavior.TopState.transform.Find("m_scrollRect").gameObject, drag, ExecuteEvents.dragHandler);
 		List<string> shown = Items("FriendListItem").ConvertAll(i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text);
-		Assert.Equal(new[] { "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11" }, shown.ToArray());
+		Assert.Equal(new[] { "Fay", "Ann", "Bob", "Eve" }, shown.ToArray());
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 
@@ -229,7 +224,7 @@ public class SocialJobTests
 	public void PokingAnInactiveHelperSendsOneTPokeFriendPerCooldown()
 	{
 		GameWorld.Open("friendList");
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 2, 300));
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
 		ClickItem("FriendListItem", "Eve");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("friendInactivePopup"), 300));
 		Engine.RunFrames(30);
@@ -246,7 +241,7 @@ public class SocialJobTests
 
 		DungeonStory story = DataLibrary.Instance.GetDungeonStory("mainStory");
 		GameWorld.Open("friendSelect", new FriendSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] });
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 4, 300));
 		ClickItem("FriendListItem", "Eve");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("reactivateHelper"), 300));
 		Click("SendButton");
@@ -260,7 +255,7 @@ public class SocialJobTests
 	{
 		DungeonStory story = DataLibrary.Instance.GetDungeonStory("mainStory");
 		GameWorld.Open("friendSelect", new FriendSelectParameters { dungeonStory = story, dungeonAct = story.Acts[0], dungeonChapter = story.Acts[0].Chapters[0] });
-		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 3, 300));
+		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 4, 300));
 		ClickItem("FriendListItem", "Dee");
 		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("teamSelect"), 300));
 		Engine.RunFrames(30);

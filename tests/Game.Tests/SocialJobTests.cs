@@ -55,9 +55,14 @@ public class SocialJobTests
 		return items;
 	}
 
+	static List<string> FriendNames(string name)
+	{
+		return Items(name).ConvertAll(i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text);
+	}
+
 	static void ClickItem(string name, string friendName)
 	{
-		Transform item = Items(name).Find(i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == friendName);
+		Transform item = Items(name)[FriendNames(name).IndexOf(friendName)];
 		ExecuteEvents.Execute(item.Find("m_button").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
@@ -101,7 +106,7 @@ public class SocialJobTests
 	{
 		GameWorld.Open("friendRequests");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendRequestListItem").Count == 2, 300));
-		Assert.Contains(Items("FriendRequestListItem"), item => item.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == "Ann");
+		Assert.Contains("Ann", FriendNames("FriendRequestListItem"));
 		Assert.True(GameWorld.RunUntil(() => Player.GetMessages(MessageTypes.FRIEND_INVITE).TrueForAll(m => m.HasBeenViewed), 300));
 		Assert.Equal(0, Player.MessageCount(MessageTypes.FRIEND_INVITE, true));
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
@@ -210,13 +215,12 @@ public class SocialJobTests
 		Player.Friends.AddRange(new[] { "inviter1", "inviter2" });
 		GameWorld.Open("friendList");
 		Assert.True(GameWorld.RunUntil(() => Items("FriendListItem").Count == 4, 300));
-		Assert.DoesNotContain(Items("FriendListItem"), i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text == "Eve");
+		Assert.DoesNotContain("Eve", FriendNames("FriendListItem"));
 
 		PointerEventData drag = new PointerEventData(EventSystem.current);
 		drag.delta = new Vector2(0f, 400f);
 		ExecuteEvents.Execute(StateBehavior.TopState.transform.Find("m_scrollRect").gameObject, drag, ExecuteEvents.dragHandler);
-		List<string> shown = Items("FriendListItem").ConvertAll(i => i.Find("m_friendNameText").GetComponent<TMPro.TextMeshProUGUI>().text);
-		Assert.Equal(new[] { "Fay", "Ann", "Bob", "Eve" }, shown.ToArray());
+		Assert.Equal(new[] { "Fay", "Ann", "Bob", "Eve" }, FriendNames("FriendListItem").ToArray());
 		Assert.Equal("", string.Join("\n", GameWorld.Errors));
 	}
 

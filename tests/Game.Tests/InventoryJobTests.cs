@@ -139,6 +139,28 @@ public class InventoryJobTests
 	}
 
 	[Fact]
+	public void ClosingTheOptionsPopupAfterALevelUpShowsTheInventoryWithoutTheFusedMaterial()
+	{
+		GameWorld.Open("inventory");
+		Click(Card(1).Button.gameObject);
+		ClickButton("LevelUpButton");
+		Assert.True(GameWorld.IsTop("levelUpUnit"));
+		Click(StateBehavior.TopState.transform.Find("m_materialUnitsPanel").GetChild(0).Find("m_button").gameObject);
+		Click(Card(4).Button.gameObject);
+		ClickButton("ButtonOkay");
+		ClickButton("FuseButton");
+		Assert.True(GameWorld.RunUntil(() => Object.FindObjectOfType<LevelUpTestController>() == null, 600));
+		ClickButton("ButtonBack");
+		Assert.True(GameWorld.IsTop("unitOptionsPopup"));
+		ClickButton("CancelButton");
+		Assert.True(GameWorld.IsTop("inventory"));
+		Assert.Equal("3/50", Text("m_cardCountText"));
+		Assert.DoesNotContain(StateBehavior.TopState.GetComponentsInChildren<UnitCardController>(),
+			c => c.InventoryUnitData != null && c.InventoryUnitData.InventoryUnitId == 4);
+		Assert.Empty(GameWorld.Errors);
+	}
+
+	[Fact]
 	public void EvolveIsOffWithoutItsMaterialThenPlaysTheAnimationAndComesBack()
 	{
 		InventoryUnitDataDB knight = Player.GetUnit(1);

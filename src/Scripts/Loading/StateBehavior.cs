@@ -170,15 +170,15 @@ public class StateBehavior : MonoBehaviour
 		BaseShellScreen top = shellRoot.TopScreen;
 		top.StartTransition(BaseTransition.TransitionNameOutroDelete);
 		top.OnTransitionOutFinished(true);
-		if (JSONUtil.GetBoolFromJSON(top.m_stateJsonData, "popup", false))
-		{
-			return;
-		}
 		BaseShellScreen revealed = shellRoot.TopScreen;
 		if (revealed != null)
 		{
 			revealed.gameObject.SetActive(true);
 			revealed.StartTransition(BaseTransition.TransitionNameIntroRestore);
+		}
+		if (JSONUtil.GetBoolFromJSON(top.m_stateJsonData, "popup", false))
+		{
+			return;
 		}
 		shellRoot.CreateTransition<ShellScreenTransition>().StartTransition(revealed, null, BaseTransition.TransitionBehavior.Pop, true);
 	}

@@ -101,17 +101,18 @@ public static class Program
 			else if (action[0] == "type")
 			{
 				string[] pathAndText = action[1].Split(new[] { ' ' }, 2);
+				string text = pathAndText.Length > 1 ? pathAndText[1] : string.Empty;
 				GameObject field = Find(pathAndText[0], "Nothing to type into at ");
 				UnityEngine.UI.InputField input = field != null ? field.GetComponent<UnityEngine.UI.InputField>() : null;
 				if (input != null)
 				{
 					input.ActivateInputField();
-					input.text = pathAndText[1];
+					input.text = text;
 					input.DeactivateInputField();
 				}
 				else if (field != null && TouchScreenKeyboard.visible)
 				{
-					TouchScreenKeyboard.Submit(pathAndText[1]);
+					TouchScreenKeyboard.Submit(text);
 				}
 				else if (field != null)
 				{

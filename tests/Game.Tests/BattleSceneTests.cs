@@ -101,6 +101,29 @@ public class BattleSceneTests
 		Assert.Equal(GameWorld.IsTop("battleRewardsVictory"), sim.ActiveBoardIndex == sim.NumBoards - 1 && sim.EnemyBoard.UnitCount == 0);
 	}
 
+	// With the enemies at one health the party wins; the boss victory screen offers no revive or give up, only its tap on.
+	[Fact]
+	public void WonBattlesRewardsOfferOnlyTheTapThatLeadsToTheMenu()
+	{
+		BattleSimulation sim = m_simulationMaster.BattleSimulation;
+		for (int f = 0; f < 12000 && Object.FindObjectOfType<BattleRewards>() == null; f++)
+		{
+			foreach (uint unitId in sim.EnemyBoard.Units)
+			{
+				sim.GetUnit(unitId).CurrentHealth = System.Math.Min(sim.GetUnit(unitId).CurrentHealth, 1);
+			}
+			Engine.RunFrame();
+			Play();
+		}
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("battleRewardsVictoryBoss"), 600));
+		Transform rewards = StateBehavior.TopState.transform;
+		Assert.Null(rewards.Find("ButtonContinue"));
+		Assert.Null(rewards.Find("ButtonCancel"));
+		Engine.RunFrames(30);
+		Click(rewards.Find("BossVictoryBG").gameObject);
+		Assert.True(GameWorld.RunUntil(() => GameWorld.IsTop("mainMenu"), 900));
+	}
+
 	[Fact]
 	public void PauseButtonStopsTheClockAndGivingUpLeavesTheBattle()
 	{

@@ -155,6 +155,7 @@ public class HelperUnitDataDB {
         jsonObject.Add(DBKeyDisplayName, DisplayName);
         jsonObject.Add(DBKeyInventoryId, InventoryId);
         jsonObject.Add(DBKeyIsFake, IsFake);
+        jsonObject.Add(DBKeyTimeZoneOffsetMinutes, TimeZoneOffsetMinutes);
         jsonObject.Add(DBKeyPlayerXP, PlayerXP);
 
         BasicUnitDataDB basicData = BasicUnitData;

@@ -254,6 +254,13 @@ public class KragleExecutableBinaryOperator : KragleExecutableBase
 					returnValue = intLeft >> intRight;
 					break;
 				case Operator.Mod:
+					if (intRight == 0)
+					{
+						Debug.LogError("Cannot use operator " + m_operator + " with a zero right operand");
+						returnValue = VoidReturnValue;
+						stackTask = StackTask.Error;
+						return false;
+					}
 					returnValue = intLeft % intRight;
 					break;
 				default:
@@ -337,6 +344,13 @@ public class KragleExecutableBinaryOperator : KragleExecutableBase
 			{
 				if (isIntLeft && isIntRight)
 				{
+					if (intRight == 0)
+					{
+						Debug.LogError("Cannot use operator " + m_operator + " with a zero right operand");
+						returnValue = VoidReturnValue;
+						stackTask = StackTask.Error;
+						return false;
+					}
 					returnValue = intLeft / intRight;
 				}
 				else

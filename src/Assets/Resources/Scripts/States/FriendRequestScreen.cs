@@ -386,6 +386,7 @@ public class FriendRequestScreen : GenericMenuFilterScreen {
 						epp.title = Localization.Instance.Get("strErrorFriendRequestAcceptFailTitle");
 						epp.failReason = string.Format(Localization.Instance.Get("strErrorFriendRequestAcceptFailBody"), 
 						                        	   answerInvite.ErrorCodeString);
+						epp.retryFunction = ConfirmPopupFinished;
 						StateBehavior.RunState("errorPopup", epp);
 					}
 					m_waitForPopupTransition = true;

@@ -36,7 +36,7 @@ public class FriendRequestSinglePopup : GenericConfirmPopup {
 
             m_inventoryUnitData = m_listItem.InventoryUnitData;
 
-            Debug.Log("iud: " + frspp.listItem.HelperData);
+            Debug.Log("iud: " + m_listItem.HelperData);
             if (m_inventoryUnitData != null) {
                 m_umd = DataLibrary.Instance.GetUnitMeta(m_inventoryUnitData.UnitMetaId);
         

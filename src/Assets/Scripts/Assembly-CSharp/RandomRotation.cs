@@ -54,15 +54,15 @@ public class RandomRotation : MonoBehaviour {
 		Vector3 newAngle = transform.localEulerAngles;
 		
 		if (m_controlX) {
-			newAngle.x = Mathf.Lerp(newAngle.x, m_targetAngle.x, tween);
+			newAngle.x = Mathf.LerpAngle(newAngle.x, m_targetAngle.x, tween);
 		}
 		
 		if (m_controlY) {
-			newAngle.y = Mathf.Lerp(newAngle.y, m_targetAngle.y, tween);
+			newAngle.y = Mathf.LerpAngle(newAngle.y, m_targetAngle.y, tween);
 		}
 		
 		if (m_controlZ) {
-			newAngle.z = Mathf.Lerp(newAngle.z, m_targetAngle.z, tween);
+			newAngle.z = Mathf.LerpAngle(newAngle.z, m_targetAngle.z, tween);
 		}
 		
 		transform.localEulerAngles = newAngle;

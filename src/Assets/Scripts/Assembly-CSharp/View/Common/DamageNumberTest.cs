@@ -19,6 +19,8 @@ public class DamageNumberTest : MonoBehaviour {
 	
 	public void Reset() {
 		m_totalDamage = 0;
+		m_damageStartNumber = 0;
+		m_damageEndNumber = 0;
 		m_damageLabel.text = string.Empty + m_totalDamage;
 	}
 	

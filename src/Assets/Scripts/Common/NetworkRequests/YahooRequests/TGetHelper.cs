@@ -142,9 +142,10 @@ public class TGetHelper : YahooRequest {
 		if(HelperNeedsUpdate(playerId)) {
 			if(s_helpersToUpdate.Count == 0) {
 				ShellRoot shell = LoadableSceneContent.GetLoadedScene<ShellRoot>();
-				if(shell != null) {
-					shell.StartCoroutine(DoUpdateHelper());
+				if(shell == null) {
+					return;
 				}
+				shell.StartCoroutine(DoUpdateHelper());
 			}
 			Debug.Log("add playerId to helperUpdate: "+playerId);
 			s_helpersToUpdate.Add(playerId);

@@ -5,6 +5,8 @@ public class FrameRateLimiter : MonoBehaviour
 	[SerializeField]
 	private int m_desiredFPS = 60;
 
+	private long m_lastTicks = 0;
+
 	void Awake()
 	{
 		DontDestroyOnLoad (gameObject);
@@ -15,7 +17,7 @@ public class FrameRateLimiter : MonoBehaviour
 
 	void Update()
 	{
-		long startTicks = System.DateTime.Now.Ticks;
+		long startTicks = m_lastTicks != 0 ? m_lastTicks : System.DateTime.Now.Ticks;
         long endTicks = startTicks;
 
 		float goalDelta = 1.0f / (float)m_desiredFPS;
@@ -32,6 +34,7 @@ public class FrameRateLimiter : MonoBehaviour
 			float actualDelta = (float)(System.TimeSpan.FromTicks(endTicks - startTicks).TotalSeconds);	
 
 			if(actualDelta >= goalDelta) {
+				m_lastTicks = endTicks;
 				break;
 			}
 		}

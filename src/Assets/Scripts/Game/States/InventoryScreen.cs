@@ -105,7 +105,7 @@ public class InventoryScreen : BaseShellScreen {
 			m_currFilter = s_lastUsedFilters[m_stateForFilter];
 		}
 		m_isp = parameters as InventoryScreenParameters;
-		m_inventoryMode = GameUtil.ParseEnum<InventoryMode>(JSONUtil.GetStringFromJSON(parameters.StateJsonData, "mode", "Standard"), InventoryMode.Standard);
+		m_inventoryMode = (parameters != null) ? GameUtil.ParseEnum<InventoryMode>(JSONUtil.GetStringFromJSON(parameters.StateJsonData, "mode", "Standard"), InventoryMode.Standard) : InventoryMode.Standard;
 
 		m_pageSwipe.OnPageSwipeStateChange += ChangePageStarted;
 		m_pageSwipe.OnPageSwipe += ChangePage;
@@ -356,7 +356,7 @@ public class InventoryScreen : BaseShellScreen {
 		}
 		
 		//connect actions and find the page to show from last alter
-		int startPage = 0;
+		int startPage = m_currPage;
 		InventoryUnitDataDB unit = null;
 		if (m_isp != null)
 		{
@@ -387,7 +387,7 @@ public class InventoryScreen : BaseShellScreen {
 				unit = null;
 			}
 		}
-		ChangePage (startPage);		
+		ChangePage (startPage - m_currPage);		
 	}
 	
 	public void InventoryUnitClicked(UnitCardController view)

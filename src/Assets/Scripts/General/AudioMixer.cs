@@ -233,6 +233,7 @@ public class AudioMixer : MonoBehaviour
 		}
 
 		AudioGroup ag = new AudioGroup(name);
+		ag.Parent = parentGroup;
 		parentGroup.SubGroups.Add(ag);
 		this.m_groupMap.Add(name, ag);
 		this.MarkDirty();

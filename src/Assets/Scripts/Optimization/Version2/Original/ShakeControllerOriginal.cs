@@ -73,10 +73,15 @@ public class ShakeController : MonoBehaviour
 		trigger = false;
 		m_previousTrigger = false;
 		
-		if( worldSpace )
-			transform.position = m_originalPosition;
-		else
-			transform.localPosition = m_originalPosition;
+		if( m_currentlyShaking )
+		{
+			StopCoroutine( "Shaking" );
+			
+			if( worldSpace )
+				transform.position = m_originalPosition;
+			else
+				transform.localPosition = m_originalPosition;
+		}
 		
 		m_currentlyShaking = false;
 	}}

@@ -302,7 +302,7 @@ public class AbilityTableParser
     private static Fx parseFloat(string value, Fx defaultValue)
     {
         float val;
-        if (float.TryParse(value, out val))
+        if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
         {
             return Fx.FromFloat(val);
         }

@@ -362,7 +362,7 @@ public class ActSelectScreen : StoryActController
 
 		// set target pos to the position of the item
 		Vector2 targetPos = -itemCenterPos;
-		targetPos.x = m_contentTransform.position.x;
+		targetPos.x = m_contentTransform.anchoredPosition.x;
 
 		Debug.Log("New Pos: " + targetPos);
 

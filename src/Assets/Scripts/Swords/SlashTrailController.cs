@@ -434,7 +434,7 @@ public class SlashTrailController : MonoBehaviour
                                 
                                 current += dist;
 
-                                float train = Mathf.Clamp01(1f - (current / totalDist));
+                                float train = totalDist > 0f ? Mathf.Clamp01(1f - (current / totalDist)) : 0f;
 
                                 m_coordsA[i] = MovePoint(m_coordsA[i], last, -m_expandAmount * train);
                                 m_coordsB[i] = MovePoint(m_coordsB[i], last, -m_expandAmount * train);

@@ -280,7 +280,7 @@ public class HeroSelectCarousel : MonoBehaviour
     float degPer = 360.0f / m_itemCount;
     float slidingIndex = wouldHaveArrivedRotation / degPer;
     int floorIndex = (int)slidingIndex;
-    int ceilIndex = floorIndex + ( floorIndex < 0 ? -1 : 1 );
+    int ceilIndex = floorIndex + ( slidingIndex < 0 ? -1 : 1 );
     float aDeg = degPer * floorIndex;
     float bDeg = degPer * ceilIndex;
     float slidingInterpolation = ( wouldHaveArrivedRotation - bDeg ) / ( aDeg - bDeg );

@@ -100,9 +100,6 @@ public class VisualTaskAbilityBase : AbstractVisualTask
 				--i;
 			}
 		}
-
-		if(m_capturedDamageEvents.Count > 0)
-			m_capturedDamageEvents.Clear();
 	}
 	
 	protected void ShowAllCapturedDamage(bool playGenericRecoil)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -31,18 +32,20 @@ public static class BackgroundDownloader
 
     private static void download(int generation, string url, string filePath)
     {
-        using (WWW request = new WWW(url))
+        using (WebClient client = new WebClient())
         {
-            while (!request.isDone)
+            Task<byte[]> request = client.DownloadDataTaskAsync(url);
+            while (!request.IsCompleted)
             {
                 if (generation != s_generation)
                 {
+                    client.CancelAsync();
                     return;
                 }
                 Thread.Sleep(PollMilliseconds);
             }
 
-            if (generation != s_generation || !string.IsNullOrEmpty(request.error))
+            if (generation != s_generation || request.Status != TaskStatus.RanToCompletion)
             {
                 return;
             }
@@ -50,7 +53,7 @@ public static class BackgroundDownloader
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                File.WriteAllBytes(filePath, request.bytes);
+                File.WriteAllBytes(filePath, request.Result);
             }
             catch (IOException e)
             {

@@ -686,6 +686,11 @@ public class FilePatcher : MonoBehaviour
                 break;
             }
             
+            if (workingData.TodoServerFiles.Count == 0)
+            {
+                continue;
+            }
+
             // Remove file to patch from server list so that other pipelines are working simultaneously
             string todoServerFile = workingData.TodoServerFiles[workingData.TodoServerFiles.Count - 1];
             workingData.TodoServerFiles.RemoveAt(workingData.TodoServerFiles.Count - 1);
@@ -1186,8 +1191,12 @@ public class FilePatcher : MonoBehaviour
 
     private IEnumerator CheckBgDownloadedFiles(bool doPatchRoutineAfter, PatchOutput output)
     {
-        foreach (DownloadItem di in m_bgDownloadItems)
+        foreach (DownloadItem di in new List<DownloadItem>(m_bgDownloadItems))
         {
+            if (!m_bgDownloadItemMap.ContainsKey(di))
+            {
+                continue;
+            }
             string currFile = di.TempFilePath;
             string fullPath = Path.Combine(LocalContentPath, currFile);
             
@@ -1237,10 +1246,9 @@ public class FilePatcher : MonoBehaviour
                 // either the file didn't exist, or failed the check, so re-add as active download
                 m_workingData.TodoServerFiles.Add(m_bgDownloadItemMap[di]);
             }
+            m_bgDownloadItems.Remove(di);
+            m_bgDownloadItemMap.Remove(di);
         }
-
-        m_bgDownloadItems.Clear();
-        m_bgDownloadItemMap.Clear();
 
         if (doPatchRoutineAfter)
         {

@@ -557,7 +557,7 @@ private void GoToShell() {
 			}
 			else{
 				Debug.LogError("Could not find tutorial mission " + pd.TutorialData.CurrentTutorial);
-				return;
+				StateBehavior.RunState("menu", parameters);
 			}
 		}
 		else {

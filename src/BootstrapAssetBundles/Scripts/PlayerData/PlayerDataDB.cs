@@ -824,11 +824,11 @@ public class PlayerDataDB {
 		}
 		List<MessageDataDB> messages = AllMessages;
 		if (messages != null) {
-			List<Dictionary<string, object>> serializedMessages = new List<Dictionary<string, object>>();
+			List<object> serializedMessages = new List<object>();
 			foreach (MessageDataDB message in messages) {
 				serializedMessages.Add(message.ExportToJSON());
 			}
-			jsonDict.Add(DBKeyMessages, Json.Serialize(serializedMessages));
+			jsonDict.Add(DBKeyMessages, serializedMessages);
 		}
 		List<string> visitors = Visitors;
 		if (visitors != null) {

@@ -22,7 +22,7 @@ public class HeaderValueUpdatePopup : BaseShellScreen {
 
   IEnumerator WaitForAnimation() {
 
-    while( !m_transitionFinished && !m_animationFinished ) {
+    while( !m_transitionFinished || !m_animationFinished ) {
       yield return null;
     }
 

@@ -53,6 +53,7 @@ public class DragonBuilder : MonoBehaviour
         {
             if (m_joints[j] == null)
             {
+                m_crossSections = null;
                 return;
             }
 

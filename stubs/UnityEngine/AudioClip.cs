@@ -4,5 +4,7 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		internal AudioClip() { }
+
+		public float length { get { return 0f; } }
 	}
 }

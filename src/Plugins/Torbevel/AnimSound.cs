@@ -17,6 +17,7 @@ public class AnimSound : UnityEngine.MonoBehaviour
 			audioSource.volume = 1f;
 			audioSource.priority = 10000;
 			audioSource.Play();
+			UnityEngine.Object.Destroy(gameObject, audioSource.clip != null ? audioSource.clip.length : 0f);
 		}
 		else
 		{

@@ -158,7 +158,7 @@ public class PrismaticTestController : MonoBehaviour
         var textMeshPros = FindObjectsOfType<TextMeshPro>();
         foreach (var tmp in textMeshPros)
         {
-            if (!tmp.transform.parent.parent.name.Contains("_DIRTY"))
+            if (!tmp.name.Contains("_DIRTY"))
             {
                 tmp.name += "_DIRTY";
                 StartCoroutine("AnimateDamageNumber", tmp);

@@ -55,7 +55,6 @@ public class TextWave : MonoBehaviour {
 		TMPro.TMP_TextInfo textInfo = m_TextMeshProUGUI.textInfo;
 		UnityEngine.CanvasRenderer cr = m_TextMeshProUGUI.canvasRenderer;
 		
-		if(m_originalUiVertices == null)
 		m_originalUiVertices = textInfo.meshInfo.uiVertices;
 			
 		UIVertex[] uiVertices =  new UIVertex[m_originalUiVertices.Length];

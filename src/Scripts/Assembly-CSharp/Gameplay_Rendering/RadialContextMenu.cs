@@ -155,6 +155,11 @@ public class RadialContextMenu : MonoBehaviour
 				optionVisual.UnselectedIcon = this.GetDefaultIconForAction(action);
 				icon = optionVisual.UnselectedIcon;
 			}
+			else
+			{
+				optionVisual.SelectedIcon = icon;
+				optionVisual.UnselectedIcon = icon;
+			}
 			optionVisual.IconRenderer.sprite = enabled ? icon : null;
 			m_optionFunctions[option] = new OptionFunction() { Action = action, CustomParameter = customParameter };
 		}

@@ -5,6 +5,7 @@ public class AbilityAuraSourceBase<AuraEffect> : AbilityBase, IAbilityAuraSource
     protected List<AuraEffect> m_tiedAuraBuffs;
     protected bool m_affectsAllies;
     protected bool m_affectsEnemies;
+    private List<AuraEffect> m_staleAuraBuffs;
 
     public AbilityAuraSourceBase() : base()
     {
@@ -30,8 +31,16 @@ public class AbilityAuraSourceBase<AuraEffect> : AbilityBase, IAbilityAuraSource
 
     public void RefreshAura()
     {
+        var stale = new List<AuraEffect>(m_tiedAuraBuffs);
+        m_staleAuraBuffs = stale;
         RefreshAuraOnBoard(UnitInstance.Board);
         RefreshAuraOnBoard(UnitInstance.Board.BattleSimulation.GetOpposingBoard(UnitInstance.Board.BoardIndex));
+        m_staleAuraBuffs = null;
+        foreach (var itr in stale)
+        {
+            itr.UnitInstance.RemoveAbility(itr);
+            m_tiedAuraBuffs.Remove(itr);
+        }
     }
 
     public void ClearAura()
@@ -126,7 +135,12 @@ public class AbilityAuraSourceBase<AuraEffect> : AbilityBase, IAbilityAuraSource
                 break;
             }
         }
-        if (effectBuff == null && ShouldApplyAura(target))
+        bool shouldApply = ShouldApplyAura(target);
+        if (effectBuff != null && shouldApply && m_staleAuraBuffs != null)
+        {
+            m_staleAuraBuffs.Remove(effectBuff);
+        }
+        if (effectBuff == null && shouldApply)
         {
             effectBuff = new AuraEffect();
             effectBuff.AuraSource = this;

@@ -96,28 +96,38 @@ public class EventsSchedule
                 if (JSONUtil.TryGetStringFromJSON(jsonData, "year", out rawString))
                 {
                     m_year = ParseIntIntervals(rawString);
+                    result &= m_year != null;
+                    m_year = m_year ?? new List<KeyValuePair<int, int>>();
                 }
 
                 if (JSONUtil.TryGetStringFromJSON(jsonData, "month", out rawString))
                 {
                     m_month = ParseIntIntervals(rawString);
+                    result &= m_month != null;
+                    m_month = m_month ?? new List<KeyValuePair<int, int>>();
                 }
 
                 if (JSONUtil.TryGetStringFromJSON(jsonData, "dayOfMonth", out rawString))
                 {
                     m_dayOfMonth = ParseIntIntervals(rawString);
+                    result &= m_dayOfMonth != null;
+                    m_dayOfMonth = m_dayOfMonth ?? new List<KeyValuePair<int, int>>();
                 }
 
                 if (JSONUtil.TryGetStringFromJSON(jsonData, "dayOfWeek", out rawString))
                 {
                     // Defined as [0-6]
                     m_dayOfWeek = ParseIntIntervals(rawString);
+                    result &= m_dayOfWeek != null;
+                    m_dayOfWeek = m_dayOfWeek ?? new List<KeyValuePair<int, int>>();
                 }
 
                 if (JSONUtil.TryGetStringFromJSON(jsonData, "timeOfDay", out rawString))
                 {
                     // Defined as [ hh:mm:ss ]
                     m_timeOfDay = ParseTimeSpanIntervals(rawString);
+                    result &= m_timeOfDay != null;
+                    m_timeOfDay = m_timeOfDay ?? new List<KeyValuePair<TimeSpan, TimeSpan>>();
                 }
             }
 

@@ -210,8 +210,9 @@ public class KragleKodeTokenizer
             }
             else if (mode == TokenMode.BlockComment)
             {
-                if (c== '*' && currentToken.Token == string.Empty)
+                if (c== '*')
                 {
+                    currentToken.Token = string.Empty;
                 }
                 else if (c == '/' && currentToken.Token == "*")
                 {
@@ -227,7 +228,7 @@ public class KragleKodeTokenizer
                 }
             }
 
-            if (terminateToken && currentToken.Token != string.Empty)
+            if (terminateToken && (currentToken.Token != string.Empty || currentToken.Type == KragleKodeTokenType.String))
             {
                 tokens.Add(currentToken);
                 currentToken.Token = string.Empty;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -224,7 +225,7 @@ public class KragleNode
                 value = (T)socketObj;
                 return true;
             } else {
-                Debug.LogError ("Found obj " + name + " but it was of wrong type. Expected " + typeof(T) + " but got " + socketObj.GetType ());
+                Debug.LogError ("Found obj " + name + " but it was of wrong type. Expected " + typeof(T) + " but got " + (socketObj == null ? "null" : socketObj.GetType ().ToString ()));
             }
         }
 
@@ -251,7 +252,7 @@ public class KragleNode
     {
         string strValue;
         if (m_properties.TryGetValue (name, out strValue)) {
-            return float.TryParse (strValue, out value);
+            return float.TryParse (strValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
         }
         value = 0;
         return false;

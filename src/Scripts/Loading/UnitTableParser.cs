@@ -366,7 +366,7 @@ public class UnitTableParser
     private static Fx parseFloat(string value, Fx defaultValue)
     {
         float returnVar = 0.0f;
-        if (float.TryParse(value, out returnVar))
+        if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out returnVar))
         {
             return Fx.FromFloat(returnVar);
         }

@@ -24,6 +24,7 @@ public class AbilityTemporary : AbilityBase
     {
         base.OnAdd();
         m_damagePerSecond = (uint)(m_metaData.HealthRatio * m_unitInstance.MaxHealthFinal);
+        m_doubleUpTimer = m_metaData.GetFloatVariable("DoubleTimeInSecs");
     }
 
     public override void Tick(Fx deltaTimeInSeconds)

@@ -27,10 +27,10 @@ public class RoomAnimator : MonoBehaviour {
         }
 
         if (isNext) {
-            MathUtil.ChangeY(transform.position, m_offset);
+            transform.position = MathUtil.ChangeY(transform.position, m_offset);
             scroll = 1.0f;
         } else {
-            MathUtil.ChangeY(transform.position, 0.0f);
+            transform.position = MathUtil.ChangeY(transform.position, 0.0f);
             scroll = 0.0f;
         }
     }

@@ -23,7 +23,7 @@ public class WaveAnimator : MonoBehaviour {
 
 	void Update () {
 		if (animation == animationType.oscillate) {
-			vector = new Vector2 (ampX * Mathf.Cos (frequency * frameCount * Time.deltaTime), ampy * Mathf.Cos (frequency * frameCount * Time.deltaTime));
+			vector = new Vector2 (ampX * Mathf.Cos (frequency * Time.time), ampy * Mathf.Cos (frequency * Time.time));
 			wps.velocity = vector;
 		}
 		frameCount++;

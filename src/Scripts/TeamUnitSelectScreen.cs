@@ -166,6 +166,10 @@ public class TeamUnitSelectScreen : BaseShellScreen
 			
 			unitCard.SetChangeCardDelegate(ChangeCard, m_inventoryCardItems, i);
 			unitCard.SetAllowPageSwipe(true);
+			unitCard.OnPageSwipe -= ChangePage;
+			unitCard.OnPageSwipeStateChange -= ChangePageStarted;
+			unitCard.OnPageSwipeCanceled -= PageDragCanceled;
+			unitCard.OnPageSwipeUpdate -= PageDragUpdate;
 			unitCard.OnPageSwipe += ChangePage;
 			unitCard.OnPageSwipeStateChange += ChangePageStarted;
 			unitCard.OnPageSwipeCanceled += PageDragCanceled;
@@ -492,7 +496,7 @@ public class TeamUnitSelectScreen : BaseShellScreen
 	private void TeamUnitClicked(int unitIndex)
 	{
 		Debug.Log("TeamUnitClicked " + unitIndex);
-		if(unitIndex >= m_partyUnits.Count)
+		if(unitIndex >= m_partyUnits.Count || m_partyUnits[unitIndex] == null)
 		{
 			return;
 		}

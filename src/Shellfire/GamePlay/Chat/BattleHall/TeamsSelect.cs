@@ -209,7 +209,7 @@ public class UnitCardController : MonoBehaviour
                 }
             }               
 
-            if (m_elementTypeIcon != null && m_elementTypeIconPrefix != null && oldval != value)
+            if (m_elementTypeIcon != null && m_elementTypeIconPrefix != null)
             {
                 m_elementTypeIcon.gameObject.SetActive(true);
                 string spriteName = m_elementTypeIconPrefix + damageType;
@@ -453,7 +453,7 @@ public class UnitCardController : MonoBehaviour
 
         if (m_overCost != null)
         {
-            m_overCost.SetActive(false);
+            m_overCost.SetActive(overCost);
         }
 
         if (m_sellCounterBase != null)
@@ -589,6 +589,7 @@ public class UnitCardController : MonoBehaviour
         {
             m_cardPortrait.Dispose();
             m_cardPortrait = null;
+            m_alreadyAsyncLoading = false;
         }
 
         m_unitMetaData = umd;
@@ -622,6 +623,7 @@ public class UnitCardController : MonoBehaviour
         if(m_cardPortrait != null) { return; }
 
         m_alreadyAsyncLoading = true;
+        UnitMetaData requested = m_unitMetaData;
 
         // default to the loaded scene
         if (target == null)
@@ -644,7 +646,7 @@ public class UnitCardController : MonoBehaviour
             target,
             cp => {
 
-                if (cp == null)
+                if (cp == null || m_unitMetaData != requested)
                 {
                     return;
                 }                    
@@ -690,7 +692,7 @@ public class UnitCardController : MonoBehaviour
         // long click means show the detail card
         if (isLong) 
         {
-            if (m_sortableUnit == null) { return; }
+            if (m_sortableUnit == null || m_unitMetaData == null) { return; }
 
             if(m_longTouchDisabled) { return; }
 

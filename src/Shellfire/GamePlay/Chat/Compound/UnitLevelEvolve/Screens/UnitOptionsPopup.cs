@@ -103,6 +103,7 @@ public class UnitOptionsPopup : BaseShellScreen
             if (ucc != null)
             {
                 m_unit = ucc.InventoryUnitData;
+                m_unitScreenIndex = index;
                 UpdateUnitDetails();
             }
 

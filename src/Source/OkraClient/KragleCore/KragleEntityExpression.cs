@@ -103,6 +103,12 @@ public class KragleEntityExpression : KragleEntityBase
 			}
 		}
 
+		// Unmatched opener
+		if(tokenGroupStack.Count > 0) {
+			errorLog.ReportError("Unmatched opener "+tokenGroupStack[tokenGroupStack.Count - 1]);
+			return this;
+		}
+
 		// Context passes
 		// Processes operators
 		m_elements = intermediates;

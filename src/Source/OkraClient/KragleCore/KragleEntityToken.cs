@@ -54,7 +54,7 @@ public class KragleEntityToken : KragleEntityBase
 				}
 			} else if((m_tags & 0x100u) != 0x0) {
 				float res;
-				if(float.TryParse(m_token, out res)) {
+				if(float.TryParse(m_token, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out res)) {
 					return new KragleExecutableConst((System.Object)(Fx)res);
 				} else {
 					errorLog.ReportError("Could not parse float "+m_token);

@@ -93,6 +93,7 @@ public class DetailsCard : BaseShellScreen {
     private RectTransform m_aiHPTargetTransform;
 
     private CardPortrait m_cardPortrait;
+    private int m_portraitRequestId;
 
     // Delegates
     public delegate void ChangeCardDelegate(List<SortableUnit> changeCardList, int index);
@@ -249,7 +250,14 @@ public class DetailsCard : BaseShellScreen {
             m_currFadeCoroutine = StartCoroutine(this.FadeAlpha(m_unitTextureImage, 0f, 0.3f));
         }
 
+        int requestId = ++m_portraitRequestId;
         CardPortrait.CreateAsync(dcp.metaData.MetaId, dcp.statsCard.Shiny, true, true, this, (loadedImg) => {
+            if (requestId != m_portraitRequestId) {
+                if (loadedImg != null) {
+                    loadedImg.Dispose();
+                }
+                return;
+            }
             if (m_cardPortrait != null) {
                 m_cardPortrait.Dispose();
                 m_cardPortrait = null;
@@ -745,6 +753,7 @@ public class DetailsCard : BaseShellScreen {
         this.OnChangeCard = null;
         this.OnDetailsCardClosed = null;
 
+        m_portraitRequestId++;
         if (m_cardPortrait != null) {
             m_cardPortrait.Dispose();
             m_cardPortrait = null;

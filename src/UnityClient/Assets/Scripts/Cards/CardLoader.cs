@@ -436,7 +436,7 @@ public class CardLoader : MonoBehaviour
         string extendedBundleName = PatchConfig.Instance.PlatformCode + "/" + PatchConfig.Instance.ResolutionCode + "/" + bundleRequest.BundleName;
 
         string path = GameMaster.Instance.FilePatcher.FindAssetBundlePath(extendedBundleName);
-        if ( !string.IsNullOrEmpty(path) )
+        if ( !string.IsNullOrEmpty(path) && File.Exists(path) )
         {
             if ( File.Exists(path) )
             {

@@ -100,6 +100,12 @@ public class WormBody : MonoBehaviour
             }
         }
 
+        int keepCount = Mathf.Max(positionIndex + 1, m_segments.Length + 1);
+        if (m_positions.Count > keepCount)
+        {
+            m_positions.RemoveRange(keepCount, m_positions.Count - keepCount);
+        }
+
         if (m_segments.Length > 1 && m_positions.Count > m_segments.Length)
         {
             float totalStep = m_length / m_segments.Length;
@@ -118,7 +124,7 @@ public class WormBody : MonoBehaviour
                     {
                         Vector3 endPosition = m_positions[j];
                         Vector3 startPosition = m_positions[j - 1];
-                        float lerpValue = (step - oldDistance) / (newDistance - oldDistance);
+                        float lerpValue = newDistance > oldDistance ? (step - oldDistance) / (newDistance - oldDistance) : 0f;
                         t.position = Vector3.Lerp(startPosition, endPosition, lerpValue);
                         translated = true;
                         break;

@@ -364,7 +364,7 @@ public class YahooNetworkManager : MonoBehaviour
 				dest[d] = digitChar;
 			}
 
-			val /= 10;
+			val /= 36;
 		}
 	}
 

@@ -34,9 +34,13 @@ public class SharedMusicPlayer : MonoBehaviour
         {
             m_masterVolumeGet = Mathf.Clamp01(value);
             m_masterVolume = Mathf.Pow(Mathf.Clamp01(value), Loudness.Exponents.Set); //< lower precision, artificial curve
-            if (m_audioSource != null || m_audioLeaf != null)
+            if (m_audioLeaf != null)
             {
-                Volume = m_currentVolume;
+                m_audioLeaf.Volume = m_currentVolume * m_masterVolume;
+            }
+            else if (m_audioSource != null)
+            {
+                m_audioSource.volume = m_currentVolume * m_masterVolume;
             }
         }
     }
@@ -199,6 +203,11 @@ public class SharedMusicPlayer : MonoBehaviour
             if (clip == m_currentAudioClip)
             {                                                
                 // if current clip is the same as desired clip, perform a simple volume transition
+                if (m_state == State.Transitioning)
+                {
+                    m_queuedAudioClip = null;
+                    m_state = State.Playing;
+                }
                 TargetVolume = targetVolume;
             }
             else

@@ -16,7 +16,7 @@ public class AnimatorParameterTriggerController : MonoBehaviour
         {
             int.TryParse(parameters[0], out inputIndex);
             int.TryParse(parameters[1], out triggerIndex);
-            float.TryParse(parameters[2], out value);
+            float.TryParse(parameters[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
 
             if (inputIndex >= 0 && inputIndex < sets.Length && triggerIndex >= 0 && triggerIndex < sets[inputIndex].triggers.Length)
             {

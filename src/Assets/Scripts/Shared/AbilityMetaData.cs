@@ -114,7 +114,7 @@ public class AbilityMetaData
         if (m_customVariables.TryGetValue(varName, out strValue))
         {
             float val;
-            if (float.TryParse(strValue, out val))
+            if (float.TryParse(strValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
             {
                 return Fx.FromFloat(val);
             }

@@ -111,10 +111,52 @@ public class KragleKodeTests
 		Assert.Null(KragleModuleParser.ParseKragleModules(good.Replace("(1 + 2)", "(1 + 2))"), out error));
 		Assert.Equal("Generate intermediates Error! Closer ) does not match opener {", error.Message);
 		Assert.Equal(1, error.Line);
+		Assert.Null(KragleModuleParser.ParseKragleModules(good.Replace("\t}\n", "\n"), out error));
+		Assert.Equal("Generate intermediates Error! Unmatched opener {", error.Message);
 
 		modules = KragleModuleParser.ParseKragleModules(good.Replace("(1 + 2)", "(1 + )"), out error);
 		modules[0].Nodes[0].KodeStatement.GenerateExecutable(kodeError);
 		Assert.True(kodeError.HasError);
 		Assert.StartsWith("Unhandled token: +", kodeError.Message);
+	}
+
+	[Fact]
+	public void TokensKeepEmptyStringsAndBlockCommentsEndAtTheirCloser()
+	{
+		bool error;
+		List<KragleKodeToken> tokens = new KragleKodeTokenizer().Tokenize("a = \"\"; /** note **/ b = 1;", out error);
+		Assert.False(error);
+		Assert.Equal(new[] { "a", "=", "", ";", "b", "=", "1", ";" }, tokens.ConvertAll(token => token.Token));
+	}
+
+	[Fact]
+	public void KodeDividingByZeroIsAScriptErrorAndFiresNothing()
+	{
+		foreach (string op in new[] { "/", "%" })
+		{
+			string script =
+				"module Divide\n" +
+				"import inTrigger\n" +
+				"import inDivisor\n" +
+				"export outResult @work.outResult\n" +
+				"node work : Kode\n" +
+				"\tinTrigger = @inTrigger\n" +
+				"\tinDivisor = @inDivisor\n" +
+				"\tkode = {\n" +
+				"\t\tfire outResult = 7 " + op + " inDivisor;\n" +
+				"\t}\n";
+			KragleNodeFactory factory = new KragleNodeFactory();
+			Assert.True(factory.AddModulesFromScript(script));
+			KragleEnvironment environment = new KragleEnvironment(factory);
+			List<string> fired = new List<string>();
+			environment.OnKragleEvent += (name, value) => fired.Add(name);
+			Assert.True(environment.LoadModule("Divide"));
+
+			GameWorld.Errors.Clear();
+			environment.PropagateEnvironmentValue("inDivisor", 0);
+			environment.PropagateEnvironmentValue("inTrigger", environment.TriggerValue);
+			Assert.Empty(fired);
+			Assert.Contains(GameWorld.Errors, text => text.EndsWith("with a zero right operand"));
+		}
 	}
 }

@@ -35,6 +35,7 @@ public class PlayerDataTests
 		Assert.True(loaded.HasFriend("friend7"));
 		Assert.Equal(player.Times.EnergyTime, loaded.Times.EnergyTime);
 		Assert.Equal(new List<uint> { 1, 2, 3 }, loaded.Parties[0].PartyMemberIds);
+		Assert.Equal(new[] { "m1", "m2", "m3" }, loaded.AllMessages.ConvertAll(message => message.MessageId));
 		InventoryUnitDataDB loadedUnit = loaded.UnitInventoryMap[9];
 		Assert.Equal("104", loadedUnit.UnitMetaId);
 		Assert.Equal(250u, loadedUnit.TotalXP);

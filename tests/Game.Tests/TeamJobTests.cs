@@ -69,6 +69,9 @@ public class TeamJobTests
 
 		Drag(team.GetChild(2), Center(inventory));
 		Assert.Equal(new uint[] { 1, 2 }, Party);
+		ExecuteEvents.Execute(team.GetChild(2).GetComponent<UnitCardController>().Button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Engine.RunFrames(30);
+		Assert.True(GameWorld.IsTop("teamUnitSelect"));
 		Drag(inventory.GetChild(0).GetChild(3), Center(team.GetChild(2)));
 		Assert.Equal(new uint[] { 1, 2, 4 }, Party);
 		Assert.Equal("9/12", Find("m_teamCostText").GetComponent<TMPro.TextMeshProUGUI>().text);

@@ -41,6 +41,7 @@ public class TestScenesTests
 		Click("DamageNumberTest/Hit3");
 		Assert.Equal("415", GameObject.Find("DamageNumberTest/DamageLabel").GetComponent<TextMeshPro>().text);
 		Click("DamageNumberTest/Reset");
+		Assert.Equal("0", GameObject.Find("DamageNumberTest/DamageLabel").GetComponent<TextMeshPro>().text);
 		Click("DamageNumberTest/Hit1");
 		Assert.Equal("120", GameObject.Find("DamageNumberTest/DamageLabel").GetComponent<TextMeshPro>().text);
 

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -47,6 +48,15 @@ public class TutorialTests
 		Assert.Equal("tutorialBattle1", tutorial.CurrentTutorial);
 		Assert.Equal("101", GameMaster.Instance.LocalPlayerData.GetUnit(tutorial.StarterUnits[0]).UnitMetaId);
 		Assert.Empty(GameWorld.Errors);
+
+		string saved = Path.Combine(Application.persistentDataPath, "PlayerIOPlayerData.json");
+		string savedText = File.ReadAllText(saved);
+		Assert.Contains("\"tutorialBattle1\"", savedText);
+		File.WriteAllText(saved, savedText.Replace("\"tutorialBattle1\"", "\"retiredTutorial\""));
+		GameWorld.Reset(keepPersistentData: true);
+		GameWorld.StartGame("mainMenu");
+		Assert.True(GameWorld.IsTop("mainMenu"));
+		Assert.Equal(new[] { "Could not find tutorial mission retiredTutorial" }, GameWorld.Errors);
 	}
 
 	[Fact]

@@ -138,7 +138,7 @@ public class ConfirmUnitPurchasePopup : GenericConfirmPopup {
 		} else {
 			ErrorPopupParameters epp = new ErrorPopupParameters();
 			epp.title = Localization.Instance.Get("strErrorPurchaseBoosterPackFailTitle");
-			if (transaction.ErrorCode == 1121) {
+			if (transaction.ErrorCode == OkraErrorCode.InventoryFull) {
 				epp.failReason = Localization.Instance.Get("strErrorPurchaseBoosterPackFailFull");
 			} else {
 				epp.failReason = string.Format(Localization.Instance.Get("strErrorPurchaseBoosterPackFailGeneric"), transaction.ErrorCodeString);

@@ -375,7 +375,7 @@ public class FriendRequestScreen : GenericMenuFilterScreen {
 					GameMaster.Instance.PrefabFactory.RecyclePrefab(friendItem.gameObject);
 				} else {
 					// friend list is full
-					if (answerInvite.ErrorCode == 1119) {
+					if (answerInvite.ErrorCode == OkraErrorCode.OtherPlayerFriendsListFull) {
 						PlayerFriendListFullParameters pfpp = new PlayerFriendListFullParameters();
 						pfpp.friendRequest = friendItem;
 						pfpp.removeDelegate = OnRejectFriendRequest;

@@ -257,4 +257,28 @@ public class BattleSimulationTests
 
 		Assert.Equal(150u, druid.CurrentHealth);
 	}
+
+	[Fact]
+	public void TemporaryStatusBurnsAtItsHealthRatioAndDoublesOnlyAfterItsTime()
+	{
+		BattleSimulation sim = Setup(0, 5, new List<BattleInitializationPlayerUnit> { Unit("-2", 1, new Vector2i(0, 2)) },
+			new List<BattleInitializationPlayerUnit> { Unit("100", 30, new Vector2i(2, 2)) });
+		UnitInstance knight = sim.GetUnit(sim.PlayerBoard.Units[0]);
+		knight.AddAbility(new AbilityFactory().CreateBattleAbility("Temporary"));
+		List<uint> burns = new List<uint>();
+		uint health = knight.CurrentHealth;
+		for (int t = 0; t < 300 && burns.Count < 6; t++)
+		{
+			Run(sim, CommandTokenUtil.CreateTickToken(1));
+			if (knight.CurrentHealth != health)
+			{
+				burns.Add(health - knight.CurrentHealth);
+				health = knight.CurrentHealth;
+			}
+		}
+
+		// 5% of 260 health a second, a third of it each burn; twice that once DoubleTimeInSecs has passed.
+		Assert.Equal(3u, burns[0]);
+		Assert.Equal(7u, burns[burns.Count - 1]);
+	}
 }

@@ -23,7 +23,7 @@ public class MenuWidgetTests
 	}
 
 	[Fact]
-	public void ASwipeLeftMovesTheInventoryToItsNextPageAndAShortOneDoesNot()
+	public void InventoryPageTurnsOnALongSwipeOnlyAndASearchFromPageTwoShowsTheOnePageFound()
 	{
 		PlayerDataDB player = GameMaster.Instance.LocalPlayerData;
 		for (int i = 0; i < 40; i++)
@@ -45,6 +45,12 @@ public class MenuWidgetTests
 		Drag(swipe, 500, 100);
 		Engine.RunFrames(60);
 		Assert.StartsWith("2/", inventory.Find("m_pageText").GetComponent<TMPro.TMP_Text>().text);
+
+		StateBehavior.TopState.ActionKey("SearchButton");
+		TouchScreenKeyboard.Submit("Druid");
+		Engine.RunFrames(60);
+		Assert.Equal("1/1", inventory.Find("m_pageText").GetComponent<TMPro.TMP_Text>().text);
+		Assert.Contains(inventory.GetComponentsInChildren<UnitCardController>(), c => c.InventoryUnitData != null && c.InventoryUnitData.UnitMetaId == "102");
 		Assert.Empty(GameWorld.Errors);
 	}
 

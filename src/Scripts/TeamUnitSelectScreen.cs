@@ -166,14 +166,13 @@ public class TeamUnitSelectScreen : BaseShellScreen
 			
 			unitCard.SetChangeCardDelegate(ChangeCard, m_inventoryCardItems, i);
 			unitCard.SetAllowPageSwipe(true);
-			unitCard.OnPageSwipe -= ChangePage;
-			unitCard.OnPageSwipeStateChange -= ChangePageStarted;
-			unitCard.OnPageSwipeCanceled -= PageDragCanceled;
-			unitCard.OnPageSwipeUpdate -= PageDragUpdate;
-			unitCard.OnPageSwipe += ChangePage;
-			unitCard.OnPageSwipeStateChange += ChangePageStarted;
-			unitCard.OnPageSwipeCanceled += PageDragCanceled;
-			unitCard.OnPageSwipeUpdate+= PageDragUpdate;
+			if(unitCard.NeedsPageSwipe())
+			{
+				unitCard.OnPageSwipe += ChangePage;
+				unitCard.OnPageSwipeStateChange += ChangePageStarted;
+				unitCard.OnPageSwipeCanceled += PageDragCanceled;
+				unitCard.OnPageSwipeUpdate+= PageDragUpdate;
+			}
 		}
 		m_searchButton.SetActive(m_textInput.InputString.Length == 0);
 		m_splitSearchButton.SetActive(m_textInput.InputString.Length > 0);

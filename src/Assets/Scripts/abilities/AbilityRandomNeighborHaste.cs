@@ -58,6 +58,7 @@ public class AbilityRandomNeighborHaste : AbilityBase
 			UnitInstance winner = possible[index];
 
 			AbilityKeywordHaste ab = AceScripter.CreateAbility<AbilityKeywordHaste>("Haste");
+			ab.HasteMeter = m_hasteMeter;
 			winner.AddAbility(ab);
 
 			VisualTaskKragleScript visuals = new VisualTaskKragleScript(

@@ -5,6 +5,7 @@ public class AbilitySlowed : AbilityShieldBase
 	public AbilitySlowed() : base()
 	{
 		m_slowPct = Fx.Zero;
+		m_removeOnDepletion = false;
 	}
 
 	
